@@ -1,0 +1,47 @@
+using Falcon.Constants;
+using Newtonsoft.Json;
+using System.Collections.Generic;
+using System.IO;
+
+namespace Falcon.Vehicles
+{
+    public static class VehicleLoader
+    {
+        public static bool IsDataLoaded { get; private set; } = false;
+        public static Dictionary<string, VehicleData> Vehicles = new Dictionary<string, VehicleData>();
+
+        /// <summary>
+        /// Touching any member first runs this and loads every file, so IsDataLoaded is already
+        /// true afterwards.
+        /// </summary>
+        static VehicleLoader()
+        {
+            LoadAllVehicles();
+        }
+
+        public static void LoadAllVehiclesSafe()
+        {
+            if (!IsDataLoaded)
+            {
+                LoadAllVehicles();
+            }
+        }
+
+        public static void LoadAllVehicles()
+        {
+            Vehicles.Clear();
+            var airPaths = Directory.GetFiles(Directories.VehiclesPath);
+            foreach (var item in airPaths)
+            {
+                if (!File.Exists(item)) continue;
+                // The match is case-sensitive, so ".JSON" files are skipped.
+                if (Path.GetExtension(item) != ".json") continue;
+
+                var data = JsonConvert.DeserializeObject<VehicleData>(File.ReadAllText(item));
+                // A repeated Name makes Add throw, which ends the load before IsDataLoaded is set.
+                Vehicles.Add(data.Name, data);
+            }
+            IsDataLoaded = true;
+        }
+    }
+}
