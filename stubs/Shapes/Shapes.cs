@@ -1,0 +1,190 @@
+// Stand-in for the Shapes vector drawing library: draw calls and state are accepted and counted, nothing is drawn.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
+
+namespace Shapes
+{
+    public enum ThicknessSpace { Meters, Pixels, Noots }
+    public enum ShapesBlendMode { Opaque, Transparent, Additive, Multiplicative, Screen, Exclusion, LinearBurn, Subtractive, ColorDodge, ColorBurn }
+    public enum ScaleMode { Uniform, Coordinate }
+    public enum LineGeometry { Flat2D, Billboard, Volumetric3D }
+    public enum LineEndCap { None, Square, Round }
+    public enum DashType { Basic, Angled, Rounded }
+    public enum DashSpace { Meters, Relative, FixedCount }
+    public enum PolygonTriangulation { FastConvexOnly, EarClipping }
+    public enum DiscType { Disc, Pie, Ring, Arc }
+
+    public struct DashStyle
+    {
+        public DashType type;
+        public DashSpace space;
+        public float size, spacing, offset;
+        public static DashStyle defaultDashStyle => new DashStyle { size = 4f, spacing = 4f };
+        /// <summary>A dash pattern of count dashes over the line; also becomes Draw.DashStyle.</summary>
+        public static DashStyle FixedDashCount(DashType type, float count, float offset = 0f)
+        {
+            var s = new DashStyle { type = type, space = DashSpace.FixedCount, size = count, spacing = count, offset = offset };
+            Draw.DashStyle = s;
+            return s;
+        }
+        public static DashStyle MeterDashes(DashType type, float size, float spacing, float offset = 0f) =>
+            new DashStyle { type = type, space = DashSpace.Meters, size = size, spacing = spacing, offset = offset };
+    }
+
+    public class PolygonPath : IDisposable
+    {
+        public readonly List<Vector2> points = new List<Vector2>();
+        public int Count => points.Count;
+        public void AddPoint(Vector2 p) => points.Add(p);
+        public void AddPoint(float x, float y) => points.Add(new Vector2(x, y));
+        public void AddPoints(IEnumerable<Vector2> pts) => points.AddRange(pts);
+        public void ClearAllPoints() => points.Clear();
+        public void Dispose() => points.Clear();
+    }
+
+    /// <summary>Immediate-mode drawing state and calls; ShapeCount and CommandCount count what was asked.</summary>
+    public static class Draw
+    {
+        static readonly Stack<Matrix4x4> matrices = new Stack<Matrix4x4>();
+        public static int ShapeCount { get; private set; }
+        public static int CommandCount { get; private set; }
+        /// <summary>Shapes drawn outside a Draw.Command scope (Shapes would drop them).</summary>
+        public static int ShapesOutsideCommand { get; private set; }
+        static int openCommands;
+
+        public static Color Color = Color.white;
+        public static float Thickness = 0.05f;
+        public static ThicknessSpace ThicknessSpace;
+        public static ShapesBlendMode BlendMode = ShapesBlendMode.Transparent;
+        public static ScaleMode ScaleMode;
+        public static CompareFunction ZTest = CompareFunction.LessEqual;
+        public static float ZOffsetFactor, ZOffsetUnits;
+        public static LineGeometry LineGeometry;
+        public static LineEndCap LineEndCaps = LineEndCap.Round;
+        public static Matrix4x4 Matrix = Matrix4x4.identity;
+        public static bool UseDashes;
+        public static DashStyle DashStyle = DashStyle.defaultDashStyle;
+        public static float RingThickness = 0.05f, DiscRadius = 1f;
+
+        public static void ResetAllDrawStates()
+        {
+            Color = Color.white; Thickness = 0.05f; ThicknessSpace = ThicknessSpace.Meters; BlendMode = ShapesBlendMode.Transparent;
+            ScaleMode = ScaleMode.Uniform; ZTest = CompareFunction.LessEqual; ZOffsetFactor = ZOffsetUnits = 0f;
+            LineGeometry = LineGeometry.Flat2D; LineEndCaps = LineEndCap.Round; Matrix = Matrix4x4.identity;
+            UseDashes = false; DashStyle = DashStyle.defaultDashStyle; RingThickness = 0.05f; DiscRadius = 1f;
+        }
+        public static void PushMatrix() => matrices.Push(Matrix);
+        public static void PopMatrix() { if (matrices.Count > 0) Matrix = matrices.Pop(); }
+        public static void ApplyMatrix(Matrix4x4 m) => Matrix = Matrix * m;
+        public static void Translate(Vector3 v) => ApplyMatrix(Matrix4x4.Translate(v));
+        public static void Rotate(Quaternion q) => ApplyMatrix(Matrix4x4.Rotate(q));
+
+        public static IDisposable Command(Camera cam, RenderPassEvent cameraEvent = RenderPassEvent.BeforeRenderingPostProcessing)
+        {
+            CommandCount++;
+            openCommands++;
+            return new Scope(() => openCommands--);
+        }
+        public static IDisposable DashedScope() => DashedScope(DashStyle);
+        public static IDisposable DashedScope(DashStyle style)
+        {
+            bool oldUse = UseDashes; DashStyle oldStyle = DashStyle;
+            UseDashes = true; DashStyle = style;
+            return new Scope(() => { UseDashes = oldUse; DashStyle = oldStyle; });
+        }
+        public static IDisposable MatrixScope { get { PushMatrix(); return new Scope(PopMatrix); } }
+
+        static void Shape() { ShapeCount++; if (openCommands == 0) ShapesOutsideCommand++; }
+
+        public static void Line(Vector3 start, Vector3 end) => Shape();
+        public static void Line(Vector3 start, Vector3 end, float thickness) => Shape();
+        public static void Line(Vector3 start, Vector3 end, Color color) => Shape();
+        public static void Line(Vector3 start, Vector3 end, float thickness, Color color) => Shape();
+        public static void Line(Vector3 start, Vector3 end, Color colorStart, Color colorEnd) => Shape();
+        public static void Ring(Vector3 pos, float radius) => Shape();
+        public static void Ring(Vector3 pos, float radius, float thickness) => Shape();
+        public static void Ring(Vector3 pos, float radius, float thickness, Color color) => Shape();
+        public static void Ring(Vector3 pos, Quaternion rot, float radius, float thickness, Color color) => Shape();
+        public static void Disc(Vector3 pos, float radius) => Shape();
+        public static void Disc(Vector3 pos, float radius, Color color) => Shape();
+        public static void Disc(Vector3 pos, Quaternion rot, float radius, Color color) => Shape();
+        public static void Arc(Vector3 pos, float radius, float thickness, float angRadStart, float angRadEnd) => Shape();
+        public static void Arc(Vector3 pos, float radius, float thickness, float angRadStart, float angRadEnd, Color color) => Shape();
+        public static void Pie(Vector3 pos, float radius, float angRadStart, float angRadEnd, Color color) => Shape();
+        public static void Rectangle(Vector3 pos, Vector2 size) => Shape();
+        public static void Rectangle(Vector3 pos, Vector2 size, Color color) => Shape();
+        public static void Rectangle(Rect rect) => Shape();
+        public static void Rectangle(Rect rect, Color color) => Shape();
+        public static void RectangleBorder(Vector3 pos, Vector2 size, float thickness, Color color) => Shape();
+        public static void Triangle(Vector3 a, Vector3 b, Vector3 c) => Shape();
+        public static void Triangle(Vector3 a, Vector3 b, Vector3 c, Color color) => Shape();
+        public static void Quad(Vector3 a, Vector3 b, Vector3 c, Vector3 d, Color color) => Shape();
+        public static void Polygon(PolygonPath path) => Shape();
+        public static void Polygon(PolygonPath path, Color color) => Shape();
+        public static void Polygon(PolygonPath path, PolygonTriangulation triangulation, Color color) => Shape();
+        public static void Sphere(Vector3 pos, float radius, Color color) => Shape();
+        public static void Cuboid(Vector3 pos, Vector3 size, Color color) => Shape();
+        public static void Text(Vector3 pos, string content, float fontSize, Color color) => Shape();
+
+        sealed class Scope : IDisposable
+        {
+            Action onDispose;
+            public Scope(Action onDispose) { this.onDispose = onDispose; }
+            public void Dispose() { onDispose?.Invoke(); onDispose = null; }
+        }
+    }
+
+    /// <summary>Calls DrawShapes(camera) for each camera render while enabled.</summary>
+    public class ImmediateModeShapeDrawer : MonoBehaviour
+    {
+        public virtual void OnEnable() => RenderPipelineManager.beginCameraRendering += DrawShapesSRP;
+        public virtual void OnDisable() => RenderPipelineManager.beginCameraRendering -= DrawShapesSRP;
+        void DrawShapesSRP(ScriptableRenderContext ctx, Camera cam) => DrawShapes(cam);
+        public virtual void DrawShapes(Camera cam) { }
+    }
+
+    public class ShapeRenderer : MonoBehaviour
+    {
+        public Color Color = Color.white;
+        public ShapesBlendMode BlendMode = ShapesBlendMode.Transparent;
+        public CompareFunction ZTest = CompareFunction.LessEqual;
+        public float ZOffsetFactor, ZOffsetUnits;
+        public int SortingOrder;
+    }
+
+    public class Disc : ShapeRenderer
+    {
+        public DiscType Type = DiscType.Disc;
+        public float Radius = 1f;
+        public float Thickness = 0.5f;
+        public ThicknessSpace ThicknessSpace;
+        public float AngRadiansStart;
+        public float AngRadiansEnd = Mathf.PI * 2f;
+    }
+
+    public class Line : ShapeRenderer
+    {
+        public Vector3 Start = Vector3.zero, End = Vector3.right;
+        public float Thickness = 0.125f;
+        public ThicknessSpace ThicknessSpace;
+        public LineGeometry Geometry;
+        public bool Dashed;
+    }
+
+    public class Rectangle : ShapeRenderer
+    {
+        public float Width = 1f, Height = 1f;
+        public float Thickness = 0.1f;
+        public float CornerRadius;
+    }
+
+    public class Polyline : ShapeRenderer
+    {
+        public List<Vector3> points = new List<Vector3>();
+        public bool Closed;
+        public float Thickness = 0.125f;
+    }
+}
