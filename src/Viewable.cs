@@ -77,6 +77,7 @@ namespace Falcon
         private Vector3 position = Vector3.zero;
         private Vector3 flybyStartPosition = Vector3.zero;
         private Vector3 lastPosition = Vector3.zero;
+        private float fakeElapsed = 0f;
         private Vector3 lastVelocity = Vector3.zero;
 
         private UniAircraft uniAircraft = null;
@@ -146,13 +147,15 @@ namespace Falcon
                 // Without a rigidbody, velocity comes from displacement since the last stored
                 // position. lastPosition only moves once the threshold below is passed, so slow
                 // movement builds up across steps instead of being lost.
-                Vector3 fakeVel = (currentPos - lastPosition) / Time.unscaledDeltaTime;
+                fakeElapsed += Time.fixedDeltaTime;
+                Vector3 fakeVel = (currentPos - lastPosition) / fakeElapsed;
                 G = 1f;
                 // 0.01 squared means a speed above 0.1.
                 if ( fakeVel.sqrMagnitude > 0.01f ) // it's minimum, don't have to waste time updating
                 {
                     lastPosition = currentPos;
-                    Acceleration = fakeVel;
+                    Acceleration = (fakeVel - Velocity) / fakeElapsed;
+                    fakeElapsed = 0f;
                     Velocity = fakeVel;
                     Speed = fakeVel.magnitude;
                     // 0.1 squared is roughly 0.32 in speed.
@@ -227,7 +230,7 @@ namespace Falcon
                 flybyFocus.localPosition = Vector3.Lerp( Vector3.zero, flybyStartPosition, t );
             }
 
-            position = hasViewTransform ? viewTarget.position : ownPosition;
+            Position = position = hasViewTransform ? viewTarget.position : ownPosition;
             FlybyFocusPosition = hasFlybyFocus ? flybyFocus.position : position; // we make this parented to object, so it's already in local space and we don't want to move it around
 
             // basis vectors

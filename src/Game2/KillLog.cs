@@ -8,6 +8,9 @@ namespace Falcon.Game2
     /// </summary>
     public class KillLog
     {
+        /// <summary>
+        /// Number of kills of each type.
+        /// </summary>
         public Dictionary<TargetType, int> Kills = new Dictionary<TargetType, int>();
 
         /// <summary>

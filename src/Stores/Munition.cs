@@ -165,9 +165,9 @@ namespace Falcon.Stores
                 // While jettisoned, the added Rigidbody drives the motion, so velocity is read
                 // from it rather than from the ownship.
                 Vector3 shownVelocity = IsJettisoned ? jettisonedRigidbody.velocity : trueVelocity;
-                Vector3 acceleration = (lastVelocity - shownVelocity) / Time.fixedDeltaTime;
+                Vector3 carriedAcceleration = (shownVelocity - lastVelocity) / Time.fixedDeltaTime;
 
-                viewable.UpdateStats(transform.position, shownVelocity, acceleration, 0);
+                viewable.UpdateStats(transform.position, shownVelocity, carriedAcceleration, 0);
 
                 lastVelocity = shownVelocity;
 
@@ -469,7 +469,7 @@ namespace Falcon.Stores
             return StoreData.Warhead.SelfDestruct - SecondsSinceLaunch;
         }
 
-        public (float, Vector3) GetImpactInfo()
+        public (float TimeToImpact, Vector3 Position) GetImpactInfo()
         {
             if (HasSeeker && seeker.HasTarget)
             {

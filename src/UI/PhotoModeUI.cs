@@ -30,6 +30,7 @@ namespace Falcon.UI
 
         [Space]
         [SerializeField] private Image shutter;
+        [SerializeField] private Text statsText;
 
         /// <summary>
         /// Full has no box, so selecting it turns every box off.
@@ -185,6 +186,14 @@ namespace Falcon.UI
 
             // Stored so later guide toggles know whether fullGuides applies.
             this.currentRes = resolution;
+        }
+
+        /// <summary>
+        /// Writes the free camera's field of view, speed, altitude in feet and heading to the stats text.
+        /// </summary>
+        public void UpdateStats(float fieldOfView, int speed, int altitudeFeet, int heading)
+        {
+            if (statsText != null) statsText.text = $"FOV: {fieldOfView:0}  Speed: {speed}  Altitude: {altitudeFeet} ft  Heading: {heading:000}";
         }
 
         /// <summary>

@@ -572,7 +572,7 @@ namespace Falcon.Vehicles
 					WorkingBarrels.Add(barrel);
 				}
 
-				if (turretData.Type == GunType.Turret && WorkingBarrels.Count == 0)
+				if (turretData.Type == VehicleTurretType.Gun && WorkingBarrels.Count == 0)
 					Debug.LogError(turretData.Weapon + " turret on " + Data.Name + " has no barrels!");
 
 				Radar tracking = null;
@@ -650,12 +650,12 @@ namespace Falcon.Vehicles
 
 			if (visual == null)
 			{
-				VehicleGroupVisual visualPrefab = leadVehicle.Target.Coalition == Coalition.Friendly ?
+				VehicleGroupVisual visualPrefab = leadVehicle.Target.Coalition == Coalition.Blue ?
 					Resources.Load<VehicleGroupVisual>("GroupIcons/GroupIconBlue") : Resources.Load<VehicleGroupVisual>("GroupIcons/GroupIconRed");
 
 				leadVehicle.Visual = Instantiate<VehicleGroupVisual>(visualPrefab);
 				leadVehicle.Visual.InitializeAll(groupName, leadVehicle.name, leadVehicle.Target.TargetType, 
-					FactionLoader.GetFactionColor(leadVehicle.Target.Faction));
+					FactionLoader.GetFactionColor(leadVehicle.Target.Faction), null);
 			}
 			else
 				leadVehicle.Visual = visual;
@@ -715,7 +715,7 @@ namespace Falcon.Vehicles
 		{
 			if (StrategicTarget == null || StrategicTarget.Coalition == Target.Coalition)
 			{
-				Coalition enemyCoalition = Target.Coalition == Coalition.Friendly ? Coalition.Enemy : Coalition.Friendly;
+				Coalition enemyCoalition = Target.Coalition == Coalition.Blue ? Coalition.Red : Coalition.Blue;
 				StrategicTarget = StrategicTarget2.FindClosestStrategicTargetOfCoalition(transform.position, enemyCoalition);
 			}
 
@@ -801,7 +801,7 @@ namespace Falcon.Vehicles
 			// one is already set.
 			if (AutoCapture || StrategicTarget == null || StrategicTarget.Coalition == Target.Coalition)
 			{
-				Coalition enemyCoalition = Target.Coalition == Coalition.Friendly ? Coalition.Enemy : Coalition.Friendly;
+				Coalition enemyCoalition = Target.Coalition == Coalition.Blue ? Coalition.Red : Coalition.Blue;
 				StrategicTarget = StrategicTarget2.FindClosestStrategicTargetOfCoalition(transform.position, enemyCoalition);
 			}
 

@@ -58,7 +58,7 @@ namespace Falcon.Vehicles
             OwnTarget = ownTarget;
 
             // Other turret types leave Gun null and aim in LookAt mode.
-            if (data.Type == VehicleTurretData.TurretType.Gun)
+            if (data.Type == VehicleTurretType.Gun)
             {
                 GunData gunData = GunLoader.GetGunData(data.Weapon);
                 BulletData bulletData = BulletLoader.GetBulletData(gunData.Bullet);

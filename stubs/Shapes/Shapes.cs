@@ -30,8 +30,6 @@ namespace Shapes
             Draw.DashStyle = s;
             return s;
         }
-        public static DashStyle MeterDashes(DashType type, float size, float spacing, float offset = 0f) =>
-            new DashStyle { type = type, space = DashSpace.Meters, size = size, spacing = spacing, offset = offset };
     }
 
     public class PolygonPath : IDisposable
@@ -79,8 +77,6 @@ namespace Shapes
         public static void PushMatrix() => matrices.Push(Matrix);
         public static void PopMatrix() { if (matrices.Count > 0) Matrix = matrices.Pop(); }
         public static void ApplyMatrix(Matrix4x4 m) => Matrix = Matrix * m;
-        public static void Translate(Vector3 v) => ApplyMatrix(Matrix4x4.Translate(v));
-        public static void Rotate(Quaternion q) => ApplyMatrix(Matrix4x4.Rotate(q));
 
         public static IDisposable Command(Camera cam, RenderPassEvent cameraEvent = RenderPassEvent.BeforeRenderingPostProcessing)
         {
@@ -95,7 +91,6 @@ namespace Shapes
             UseDashes = true; DashStyle = style;
             return new Scope(() => { UseDashes = oldUse; DashStyle = oldStyle; });
         }
-        public static IDisposable MatrixScope { get { PushMatrix(); return new Scope(PopMatrix); } }
 
         static void Shape() { ShapeCount++; if (openCommands == 0) ShapesOutsideCommand++; }
 
@@ -111,23 +106,11 @@ namespace Shapes
         public static void Disc(Vector3 pos, float radius) => Shape();
         public static void Disc(Vector3 pos, float radius, Color color) => Shape();
         public static void Disc(Vector3 pos, Quaternion rot, float radius, Color color) => Shape();
-        public static void Arc(Vector3 pos, float radius, float thickness, float angRadStart, float angRadEnd) => Shape();
-        public static void Arc(Vector3 pos, float radius, float thickness, float angRadStart, float angRadEnd, Color color) => Shape();
-        public static void Pie(Vector3 pos, float radius, float angRadStart, float angRadEnd, Color color) => Shape();
         public static void Rectangle(Vector3 pos, Vector2 size) => Shape();
         public static void Rectangle(Vector3 pos, Vector2 size, Color color) => Shape();
-        public static void Rectangle(Rect rect) => Shape();
-        public static void Rectangle(Rect rect, Color color) => Shape();
-        public static void RectangleBorder(Vector3 pos, Vector2 size, float thickness, Color color) => Shape();
-        public static void Triangle(Vector3 a, Vector3 b, Vector3 c) => Shape();
-        public static void Triangle(Vector3 a, Vector3 b, Vector3 c, Color color) => Shape();
-        public static void Quad(Vector3 a, Vector3 b, Vector3 c, Vector3 d, Color color) => Shape();
         public static void Polygon(PolygonPath path) => Shape();
         public static void Polygon(PolygonPath path, Color color) => Shape();
         public static void Polygon(PolygonPath path, PolygonTriangulation triangulation, Color color) => Shape();
-        public static void Sphere(Vector3 pos, float radius, Color color) => Shape();
-        public static void Cuboid(Vector3 pos, Vector3 size, Color color) => Shape();
-        public static void Text(Vector3 pos, string content, float fontSize, Color color) => Shape();
 
         sealed class Scope : IDisposable
         {
@@ -163,28 +146,5 @@ namespace Shapes
         public ThicknessSpace ThicknessSpace;
         public float AngRadiansStart;
         public float AngRadiansEnd = Mathf.PI * 2f;
-    }
-
-    public class Line : ShapeRenderer
-    {
-        public Vector3 Start = Vector3.zero, End = Vector3.right;
-        public float Thickness = 0.125f;
-        public ThicknessSpace ThicknessSpace;
-        public LineGeometry Geometry;
-        public bool Dashed;
-    }
-
-    public class Rectangle : ShapeRenderer
-    {
-        public float Width = 1f, Height = 1f;
-        public float Thickness = 0.1f;
-        public float CornerRadius;
-    }
-
-    public class Polyline : ShapeRenderer
-    {
-        public List<Vector3> points = new List<Vector3>();
-        public bool Closed;
-        public float Thickness = 0.125f;
     }
 }

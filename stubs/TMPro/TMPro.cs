@@ -41,10 +41,9 @@ namespace TMPro
         public bool richText = true;
         public bool enableWordWrapping = true;
         public TextOverflowModes overflowMode;
-        public float characterSpacing, lineSpacing, wordSpacing;
+        public float characterSpacing, lineSpacing;
         public int maxVisibleCharacters = 99999;
         public Vector4 margin;
-        public bool isRightToLeftText;
         public float alpha { get => color.a; set { var c = color; c.a = value; color = c; } }
 
         public void SetText(string sourceText) => text = sourceText;
@@ -68,8 +67,6 @@ namespace TMPro
         public string GetParsedText() => richText ? Tags.Replace(m_text, "") : m_text;
         public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
         public int textLength => GetParsedText().Length;
-        public float preferredWidth => GetParsedText().Length * fontSize * 0.5f;
-        public float preferredHeight => fontSize * (1f + lineSpacing / 100f) * GetParsedText().Split('\n').Length;
     }
 
     public class TextMeshProUGUI : TMP_Text { }

@@ -9,6 +9,7 @@ using Rewired;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
+using MathUtils = Falcon.Constants.Units;
 
 namespace Falcon.Game2.Cameras
 {
@@ -29,7 +30,7 @@ namespace Falcon.Game2.Cameras
         [Header("Audio")]
         [SerializeField] private CockpitAudioFiltering CockpitAudio;
         [Header("Photo Mode UI")]
-        [SerializeField] private PhotoModeUI PhotoModeUI;
+        [SerializeField] private Falcon.UI.PhotoModeUI PhotoModeUI;
         [SerializeField] private Canvas EventLog;
         [Header("Camera Text")]
         [SerializeField] private TextMeshProUGUI CameraText;
@@ -752,7 +753,7 @@ namespace Falcon.Game2.Cameras
         {
             if (Cockpit.PadlockTarget != null)
             {
-                Viewable padlockViewTarget = Cockpit.PadlockTarget;
+                Targeting.Target padlockViewTarget = Cockpit.PadlockTarget;
                 string faction = padlockViewTarget.Faction;
                 // ToHtmlStringRGB gives a six-digit hex string without '#'. For example, pure red
                 // becomes "FF0000" and the tag becomes <color=#FF0000>.

@@ -168,7 +168,7 @@ namespace Falcon.Game2.Cameras
             }
 
             // Runs after the general clamp, so for other view types the 5..75 range wins.
-            if (ChaseTarget.ViewType != ViewType.Default && ChaseTarget.ViewType != ViewType.Munition)
+            if (ChaseTarget.ViewType != ViewType.Aircraft && ChaseTarget.ViewType != ViewType.Munition)
             {
                 elevation = Mathf.Clamp(elevation, 5f, 75f);
             }

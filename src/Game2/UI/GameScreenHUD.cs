@@ -605,9 +605,9 @@ namespace Falcon.Game2.UI
                     // is invisible under additive blending.
                     var t = Maths.Remap(10.0f, 15.0f, 0.0f, 1.0f, angle);
 
-                    var color = Color.Lerp(Color.black, BaseColor, t);
-                    Draw.Line(new Vector3(-5, 0, 0), new Vector3(5, 0, 0), 1f, color);
-                    Draw.Line(new Vector3(0, 5, 0), new Vector3(0, -5, 0), 1f, color);
+                    var centerColor = Color.Lerp(Color.black, BaseColor, t);
+                    Draw.Line(new Vector3(-5, 0, 0), new Vector3(5, 0, 0), 1f, centerColor);
+                    Draw.Line(new Vector3(0, 5, 0), new Vector3(0, -5, 0), 1f, centerColor);
                 }
             }
 

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.AI's NavMeshAgent and NavMeshObstacle: agents drive straight to their destination over the stand-in ground.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.AI
@@ -42,7 +41,7 @@ namespace UnityEngine.AI
         bool placed, moving;
         bool stopped;
         Vector3 simPosition, vel, desired, dest, lastWritten;
-        readonly float[] areaCosts = new float[32];
+        float[] areaCosts = new float[32];
         NavMeshPath currentPath = new NavMeshPath();
 
 #pragma warning disable CA2255
@@ -53,6 +52,7 @@ namespace UnityEngine.AI
         {
             if (!agents.Contains(this)) agents.Add(this);
             currentPath = new NavMeshPath();
+            areaCosts = (float[])areaCosts.Clone();
             placed = moving = false;
         }
         protected internal override void OnComponentDestroyed() { agents.Remove(this); }
@@ -89,21 +89,23 @@ namespace UnityEngine.AI
         void EnsurePlaced()
         {
             if (placed) return;
-            if (NavMesh.SamplePosition(transform.position - Vector3.up * baseOffset, out NavMeshHit hit, Mathf.Max(height, 5f), areaMask))
-            {
-                simPosition = hit.position;
-                placed = true;
-            }
+            Place(transform.position - Vector3.up * baseOffset);
+        }
+
+        bool Place(Vector3 at)
+        {
+            if (!NavMesh.SamplePosition(at, out NavMeshHit hit, Mathf.Max(height, 5f), areaMask)) return false;
+            simPosition = hit.position;
+            placed = true;
+            if (updatePosition) WriteTransform();
+            return true;
         }
 
         public bool Warp(Vector3 newPosition)
         {
-            if (!NavMesh.SamplePosition(newPosition, out NavMeshHit hit, Mathf.Max(height, 5f), areaMask)) return false;
-            simPosition = hit.position;
-            placed = true;
+            if (!Place(newPosition)) return false;
             moving = false;
             vel = desired = Vector3.zero;
-            if (updatePosition) WriteTransform();
             return true;
         }
 
@@ -163,8 +165,9 @@ namespace UnityEngine.AI
         /// <summary>Steers the velocity towards the destination (braking to stop there) within the acceleration, then moves.</summary>
         void Tick(float dt)
         {
+            // A transform moved by a script takes the agent along.
             if (placed && updatePosition && (transform.position - lastWritten).sqrMagnitude > 1e-6f)
-                Warp(transform.position - Vector3.up * baseOffset);
+                Place(transform.position - Vector3.up * baseOffset);
             EnsurePlaced();
             if (!placed || dt <= 0f) return;
             desired = Vector3.zero;

@@ -1,17 +1,13 @@
 // Stand-in for UnityEngine's Collider, BoxCollider, SphereCollider, CapsuleCollider, MeshCollider and PhysicMaterial (headless physics).
-using System;
 
 namespace UnityEngine
 {
-    public enum PhysicMaterialCombine { Average, Minimum, Multiply, Maximum }
-
+    /// <summary>Friction and bounce of a surface; a pair uses the average of its two materials.</summary>
     public class PhysicMaterial : Object
     {
         public float dynamicFriction = 0.6f;
         public float staticFriction = 0.6f;
         public float bounciness;
-        public PhysicMaterialCombine frictionCombine;
-        public PhysicMaterialCombine bounceCombine;
         public PhysicMaterial() { }
         public PhysicMaterial(string name) { this.name = name; }
     }

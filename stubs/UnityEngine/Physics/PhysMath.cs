@@ -50,10 +50,15 @@ namespace UnityEngine
         }
 
         /// <summary>Ray (unit dir) against the shape grown by inflate; misses when the origin starts inside.</summary>
-        public static bool RayShape(PhysShape s, Vector3 o, Vector3 d, float inflate, out float t, out Vector3 normal)
+        public static bool RayShape(PhysShape s, Vector3 o, Vector3 d, float inflate, out float t, out Vector3 normal, float maxDistance = float.PositiveInfinity)
         {
             t = 0f;
             normal = Vector3.zero;
+            // Quick reject by the shape's bounding sphere.
+            Vector3 mid = s.IsBox ? s.Center : (s.P0 + s.P1) * 0.5f;
+            float reach = (s.IsBox ? s.Half.magnitude : (s.P1 - s.P0).magnitude * 0.5f + s.Radius) + inflate;
+            float along = Mathf.Clamp(Vector3.Dot(mid - o, d), 0f, maxDistance);
+            if ((o + d * along - mid).sqrMagnitude > reach * reach) return false;
             if (s.IsBox)
             {
                 Quaternion inv = Quaternion.Inverse(s.Rotation);
@@ -123,24 +128,25 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Contact between shapes a and b. normal points from b to a (the way to push a out), depth is the
+        /// Contact between shapes a and b, with for each point how much farther apart it is than the deepest one. normal points from b to a (the way to push a out), depth is the
         /// overlap, points are where they touch.
         /// </summary>
-        public static bool Contact(PhysShape a, PhysShape b, out Vector3 normal, out float depth, List<Vector3> points)
+        public static bool Contact(PhysShape a, PhysShape b, out Vector3 normal, out float depth, List<Vector3> points, List<float> extra)
         {
             points.Clear();
+            extra.Clear();
             if (a.IsBox && !b.IsBox)
             {
-                if (!Contact(b, a, out normal, out depth, points)) return false;
+                if (!Contact(b, a, out normal, out depth, points, extra)) return false;
                 for (int i = 0; i < points.Count; i++) points[i] -= normal * depth;
                 normal = -normal;
                 return true;
             }
-            if (!a.IsBox) return RoundContact(a, b, out normal, out depth, points);
-            return BoxBox(a, b, out normal, out depth, points);
+            if (!a.IsBox) return RoundContact(a, b, out normal, out depth, points, extra);
+            return BoxBox(a, b, out normal, out depth, points, extra);
         }
 
-        static bool RoundContact(PhysShape a, PhysShape b, out Vector3 normal, out float depth, List<Vector3> points)
+        static bool RoundContact(PhysShape a, PhysShape b, out Vector3 normal, out float depth, List<Vector3> points, List<float> extra)
         {
             normal = Vector3.up;
             depth = 0f;
@@ -154,6 +160,7 @@ namespace UnityEngine
                 if (dist > 1e-6f) normal = d / dist;
                 depth = sum - dist;
                 points.Add(c + normal * b.Radius);
+                extra.Add(0f);
                 return true;
             }
             q = (a.P0 + a.P1) * 0.5f;
@@ -167,12 +174,13 @@ namespace UnityEngine
                 normal = off / dd;
                 depth = a.Radius - dd;
                 points.Add(c);
+                extra.Add(0f);
                 // A capsule lying along the face touches along its length: add its ends when they touch too.
                 foreach (Vector3 end in new[] { a.P0, a.P1 })
                 {
                     Vector3 ce = BoxClamp(b, end);
                     float de = (end - ce).magnitude;
-                    if (de > 1e-5f && de < a.Radius && (ce - c).sqrMagnitude > 1e-4f) points.Add(ce);
+                    if (de > 1e-5f && de < a.Radius && (ce - c).sqrMagnitude > 1e-4f) { points.Add(ce); extra.Add(Math.Max(0f, depth - (a.Radius - de))); }
                 }
                 return true;
             }
@@ -190,10 +198,11 @@ namespace UnityEngine
             normal = b.Rotation * ln;
             depth = pen + a.Radius;
             points.Add(q + normal * pen);
+            extra.Add(0f);
             return true;
         }
 
-        static bool BoxBox(PhysShape a, PhysShape b, out Vector3 normal, out float depth, List<Vector3> points)
+        static bool BoxBox(PhysShape a, PhysShape b, out Vector3 normal, out float depth, List<Vector3> points, List<float> extra)
         {
             normal = Vector3.up;
             depth = float.PositiveInfinity;
@@ -221,22 +230,27 @@ namespace UnityEngine
                     normal = dist >= 0f ? L : -L;
                 }
             }
-            foreach (Vector3 v in Corners(a))
-                if ((BoxClamp(b, v) - v).sqrMagnitude < 1e-6f) points.Add(v);
-            foreach (Vector3 v in Corners(b))
-                if ((BoxClamp(a, v) - v).sqrMagnitude < 1e-6f) points.Add(v);
-            if (points.Count == 0)
-            {
-                // No corner inside: use the middle of a's deepest feature, clamped onto b.
-                Vector3[] ca = Corners(a);
-                float min = float.PositiveInfinity;
-                foreach (Vector3 v in ca) min = Math.Min(min, Vector3.Dot(v, normal));
-                Vector3 sum = Vector3.zero;
-                int n = 0;
-                foreach (Vector3 v in ca) if (Vector3.Dot(v, normal) <= min + 1e-3f) { sum += v; n++; }
-                points.Add(BoxClamp(b, sum / n));
-            }
+            // Manifold: corners of each box on its deepest side (within a tolerance) that lie over the other box.
+            FeatureCorners(a, b, -normal, points, extra);
+            FeatureCorners(b, a, normal, points, extra);
+            if (points.Count == 0) { points.Add(BoxClamp(b, a.Center)); extra.Add(0f); }
             return true;
+        }
+
+        static void FeatureCorners(PhysShape box, PhysShape other, Vector3 into, List<Vector3> points, List<float> extra)
+        {
+            const float tol = 0.02f;
+            Vector3[] corners = Corners(box);
+            float deepest = float.NegativeInfinity;
+            foreach (Vector3 v in corners) deepest = Math.Max(deepest, Vector3.Dot(v, into));
+            PhysShape grown = other;
+            grown.Half += Vector3.one * tol;
+            foreach (Vector3 v in corners)
+            {
+                if (Vector3.Dot(v, into) < deepest - tol) continue;
+                Vector3 w = v - into * Vector3.Dot(v - other.Center, into);
+                if ((BoxClamp(grown, w) - w).sqrMagnitude < 1e-8f) { points.Add(v); extra.Add(deepest - Vector3.Dot(v, into)); }
+            }
         }
 
         static void SegmentSegment(Vector3 p1, Vector3 q1, Vector3 p2, Vector3 q2, out Vector3 c1, out Vector3 c2)

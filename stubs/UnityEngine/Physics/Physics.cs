@@ -52,7 +52,7 @@ namespace UnityEngine
             foreach (Collider c in PhysicsWorld.LiveColliders())
             {
                 if (!Passes(c, mask, q) || (filter != null && !filter(c))) continue;
-                if (PhysMath.RayShape(c.GetShape(), origin, d, radius, out float t, out Vector3 n) && t <= maxDistance)
+                if (PhysMath.RayShape(c.GetShape(), origin, d, radius, out float t, out Vector3 n, maxDistance) && t <= maxDistance)
                     hits.Add(PhysMath.MakeHit(c, origin, d, t, n, radius));
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));

@@ -8,6 +8,7 @@ namespace UnityEngine
     {
         const float Margin = 0.01f, Slop = 0.001f;
         const int Iterations = 8;
+        const float WideSize = 100f;
         static readonly List<Collider> colliders = new List<Collider>();
         static readonly List<Rigidbody> bodies = new List<Rigidbody>();
         static int nextSerial;
@@ -22,6 +23,7 @@ namespace UnityEngine
             public Vector3 N, Impulse, RelVel, Mid;
             public float Gap, InvA, InvB, Mu;
             public Vector3[] Points;
+            public float[] Extra;
             public float[] Target, NormalAcc;
             public Vector3[] FrictionAcc;
             public List<ContactPoint> Contacts = new List<ContactPoint>();
@@ -61,7 +63,7 @@ namespace UnityEngine
         /// </summary>
         public static void Step(float dt)
         {
-            if (dt <= 0f) return;
+            if (dt <= 0f || (bodies.Count == 0 && previous.Count == 0)) return;
             var live = LiveColliders();
             foreach (Collider c in live) c.stepBody = c.attachedRigidbody;
             var active = new List<Rigidbody>();
@@ -76,11 +78,32 @@ namespace UnityEngine
             var current = new Dictionary<long, Pair>();
             var solid = new List<Pair>();
             var points = new List<Vector3>();
+            var extra = new List<float>();
+            // Broad phase: narrow colliders sorted by their low x; wide ones (the ground) are always tried.
+            var wide = new List<Collider>();
+            var narrow = new List<Collider>();
+            float widest = 0f;
+            foreach (Collider c in live)
+            {
+                bool isWide = c.stepBounds.size.x > WideSize;
+                (isWide ? wide : narrow).Add(c);
+                if (!isWide) widest = Math.Max(widest, c.stepBounds.size.x);
+            }
+            narrow.Sort((x, y) => x.stepBounds.min.x.CompareTo(y.stepBounds.min.x));
+            var lows = narrow.ConvertAll(c => c.stepBounds.min.x);
+            var candidates = new List<Collider>();
             foreach (Collider a in live)
             {
                 Rigidbody ba = a.stepBody;
                 if (ba == null || !ba.detectCollisions) continue;
-                foreach (Collider b in live)
+                candidates.Clear();
+                candidates.AddRange(wide);
+                float low = a.stepBounds.min.x - widest - Margin, high = a.stepBounds.max.x + Margin;
+                int start = lows.BinarySearch(low);
+                start = start < 0 ? ~start : start;
+                while (start > 0 && lows[start - 1] >= low) start--;
+                for (int k = start; k < narrow.Count && lows[k] <= high; k++) candidates.Add(narrow[k]);
+                foreach (Collider b in candidates)
                 {
                     Rigidbody bb = b.stepBody;
                     if (b == a || bb == ba || (bb != null && (!bb.detectCollisions || bb.serial < ba.serial))) continue;
@@ -88,14 +111,15 @@ namespace UnityEngine
                     if (!trigger && !Dynamic(ba) && !Dynamic(bb)) continue;
                     if (!PhysMath.Overlaps(a.stepBounds, b.stepBounds, Margin) || !Physics.Collides(a, b)) continue;
                     float grow = trigger ? 0f : Margin * 0.5f;
-                    if (!PhysMath.Contact(Grow(a.stepShape, grow), Grow(b.stepShape, grow), out Vector3 n, out float depth, points)) continue;
-                    var pair = new Pair { A = a, B = b, BodyA = ba, BodyB = bb, Trigger = trigger, N = n, Gap = 2f * grow - depth, Points = points.ToArray() };
+                    if (!PhysMath.Contact(Grow(a.stepShape, grow), Grow(b.stepShape, grow), out Vector3 n, out float depth, points, extra)) continue;
+                    var pair = new Pair { A = a, B = b, BodyA = ba, BodyB = bb, Trigger = trigger, N = n, Gap = 2f * grow - depth, Points = points.ToArray(), Extra = extra.ToArray() };
                     current[((long)a.serial << 32) | (uint)b.serial] = pair;
                     if (!trigger) { Prepare(pair, dt); solid.Add(pair); }
                 }
             }
+            // Passes alternate direction so that the order of contacts does not turn symmetric stacks.
             for (int iter = 0; iter < Iterations; iter++)
-                foreach (Pair p in solid) SolveVelocity(p);
+                for (int k = 0; k < solid.Count; k++) SolveVelocity(solid[iter % 2 == 0 ? k : solid.Count - 1 - k], iter % 2 == 1);
             foreach (Pair p in solid) Finish(p);
             foreach (Rigidbody b in active)
             {
@@ -118,7 +142,7 @@ namespace UnityEngine
                 if (go != null) PlayerLoopHost.SendToBehaviours(go, message, arg);
         }
 
-        static Vector3 RelVel(Pair p, Vector3 at) => p.BodyA.GetPointVelocity(at) - (p.BodyB != null ? p.BodyB.GetPointVelocity(at) : Vector3.zero);
+        static Vector3 RelVel(Pair p, Vector3 at) => p.BodyA.StepPointVelocity(at) - (p.BodyB != null ? p.BodyB.StepPointVelocity(at) : Vector3.zero);
 
         static void Prepare(Pair p, float dt)
         {
@@ -127,8 +151,8 @@ namespace UnityEngine
             p.Mid /= Math.Max(1, m);
             p.RelVel = -RelVel(p, p.Mid);
             // An awake body touching a sleeping one wakes it; a sleeping body does not move.
-            if (Awake(p.BodyA) && Dynamic(p.BodyB)) p.BodyB.WakeUp();
-            if (Awake(p.BodyB)) p.BodyA.WakeUp();
+            if (Awake(p.BodyA) && Dynamic(p.BodyB) && p.BodyB.sleeping) p.BodyB.WakeUp();
+            if (Awake(p.BodyB) && p.BodyA.sleeping) p.BodyA.WakeUp();
             p.InvA = Awake(p.BodyA) ? 1f / Mathf.Max(p.BodyA.mass, 1e-6f) : 0f;
             p.InvB = Awake(p.BodyB) ? 1f / Mathf.Max(p.BodyB.mass, 1e-6f) : 0f;
             PhysicMaterial ma = p.A.sharedMaterial, mb = p.B.sharedMaterial;
@@ -140,17 +164,19 @@ namespace UnityEngine
             for (int i = 0; i < m; i++)
             {
                 float vn0 = Vector3.Dot(RelVel(p, p.Points[i]), p.N);
-                // Closing is allowed up to the remaining gap; a fast approach bounces.
-                p.Target[i] = Math.Max(-vn0 >= Physics.bounceThreshold ? -bounce * vn0 : 0f, -Math.Max(p.Gap, 0f) / dt);
+                // Closing is allowed up to the remaining gap; a fast approach into touch bounces.
+                float gap = p.Gap + p.Extra[i];
+                p.Target[i] = gap > 0f ? -gap / dt : -vn0 >= Physics.bounceThreshold ? -bounce * vn0 : 0f;
             }
         }
 
-        static void SolveVelocity(Pair p)
+        static void SolveVelocity(Pair p, bool backwards)
         {
             if (p.InvA + p.InvB <= 0f) return;
-            Vector3 comA = p.BodyA.worldCenterOfMass, comB = p.BodyB != null ? p.BodyB.worldCenterOfMass : Vector3.zero;
-            for (int i = 0; i < p.Points.Length; i++)
+            Vector3 comA = p.BodyA.StepCom, comB = p.BodyB != null ? p.BodyB.StepCom : Vector3.zero;
+            for (int k = 0; k < p.Points.Length; k++)
             {
+                int i = backwards ? p.Points.Length - 1 - k : k;
                 Vector3 rA = p.Points[i] - comA, rB = p.Points[i] - comB;
                 float vn = Vector3.Dot(RelVel(p, p.Points[i]), p.N);
                 float acc = Mathf.Max(0f, p.NormalAcc[i] + (p.Target[i] - vn) / EffectiveInverseMass(p, rA, rB, p.N));
@@ -172,7 +198,7 @@ namespace UnityEngine
             for (int i = 0; i < p.Points.Length; i++) p.Impulse += p.N * p.NormalAcc[i] + p.FrictionAcc[i];
             if (p.InvA + p.InvB > 0f && -p.Gap > Slop)
             {
-                Vector3 comA = p.BodyA.worldCenterOfMass, comB = p.BodyB != null ? p.BodyB.worldCenterOfMass : Vector3.zero;
+                Vector3 comA = p.BodyA.StepCom, comB = p.BodyB != null ? p.BodyB.StepCom : Vector3.zero;
                 Vector3 mA = p.Mid - comA, mB = p.Mid - comB;
                 float push = (-p.Gap - Slop) / EffectiveInverseMass(p, mA, mB, p.N);
                 if (p.InvA > 0f) Shift(p.BodyA, p.N * (push * p.InvA), p.BodyA.InverseInertiaWorld(Vector3.Cross(mA, p.N * push)), comA);

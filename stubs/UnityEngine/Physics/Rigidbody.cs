@@ -124,6 +124,8 @@ namespace UnityEngine
             AddForceAtPosition(dir.normalized * (explosionForce * scale), target, mode);
         }
 
+        internal Vector3 StepCom => transform.position + transform.rotation * stepCom;
+        internal Vector3 StepPointVelocity(Vector3 worldPoint) => linVel + Vector3.Cross(angVel, worldPoint - StepCom);
         public Vector3 GetPointVelocity(Vector3 worldPoint) => linVel + Vector3.Cross(angVel, worldPoint - worldCenterOfMass);
         public Vector3 GetRelativePointVelocity(Vector3 relativePoint) => GetPointVelocity(transform.TransformPoint(relativePoint));
 
@@ -179,8 +181,9 @@ namespace UnityEngine
             if (hasMovePos) transform.position = movePos;
             if (hasMoveRot) transform.rotation = moveRot;
             hasMovePos = hasMoveRot = false;
-            stepCom = centerOfMass;
-            stepInertia = inertiaTensor;
+            Vector3 autoCom = customCom && customInertia ? com : AutoMassProperties(out stepInertia);
+            stepCom = customCom ? com : autoCom;
+            if (customInertia) stepInertia = inertia;
             if (!isKinematic && !sleeping)
             {
                 linVel += (accel + (useGravity ? Physics.gravity : Vector3.zero)) * dt + deltaV;

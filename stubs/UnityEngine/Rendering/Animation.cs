@@ -67,7 +67,6 @@ namespace UnityEngine
         public static void DrawCube(Vector3 center, Vector3 size) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawIcon(Vector3 center, string name, bool allowScaling = true) { }
     }
 
     public enum ShadowQuality { Disable, HardOnly, All }
@@ -84,15 +83,8 @@ namespace UnityEngine
         public static ShadowQuality shadows = ShadowQuality.All;
         public static AnisotropicFiltering anisotropicFiltering = AnisotropicFiltering.Enable;
         public static float lodBias = 1f;
-        public static int masterTextureLimit;
-        public static int globalTextureMipmapLimit;
         public static int pixelLightCount = 4;
-        public static bool realtimeReflectionProbes = true;
-        public static bool softParticles = true;
-        public static int maxQueuedFrames = 2;
         public static int GetQualityLevel() => level;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = Mathf.Clamp(index, 0, names.Length - 1);
-        public static void IncreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(level + 1);
-        public static void DecreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(level - 1);
     }
 }

@@ -5,8 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public class Camera : Behaviour
     {
         internal static readonly List<Camera> all = new List<Camera>();
@@ -19,12 +17,8 @@ namespace UnityEngine
         public int cullingMask = -1;
         public bool orthographic;
         public float orthographicSize = 5f;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture;
-        public bool useOcclusionCulling = true;
-        public bool allowHDR = true;
-        public bool allowMSAA = true;
 
         protected internal override void OnComponentCreated() { if (!all.Contains(this)) all.Add(this); }
         protected internal override void OnComponentDestroyed() { all.Remove(this); }
@@ -40,7 +34,6 @@ namespace UnityEngine
         }
         public static Camera current { get; internal set; }
         public static Camera[] allCameras => all.Where(c => c != null && c.isActiveAndEnabled).ToArray();
-        public static int allCamerasCount => allCameras.Length;
 
         public int pixelWidth => targetTexture != null ? targetTexture.width : Math.Max(1, Screen.width);
         public int pixelHeight => targetTexture != null ? targetTexture.height : Math.Max(1, Screen.height);

@@ -7,8 +7,6 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
-        static readonly HashSet<string> globalKeywords = new HashSet<string>();
-        internal static readonly Dictionary<int, object> globals = new Dictionary<int, object>();
 
         public static int PropertyToID(string name)
         {
@@ -20,16 +18,6 @@ namespace UnityEngine
             if (!found.TryGetValue(name, out var s)) found[name] = s = new Shader { name = name };
             return s;
         }
-        public bool isSupported => true;
-        public static void SetGlobalFloat(string name, float value) => globals[PropertyToID(name)] = value;
-        public static void SetGlobalFloat(int id, float value) => globals[id] = value;
-        public static void SetGlobalColor(string name, Color value) => globals[PropertyToID(name)] = value;
-        public static void SetGlobalVector(string name, Vector4 value) => globals[PropertyToID(name)] = value;
-        public static void SetGlobalTexture(string name, Texture value) => globals[PropertyToID(name)] = value;
-        public static float GetGlobalFloat(string name) => globals.TryGetValue(PropertyToID(name), out var v) && v is float f ? f : 0f;
-        public static void EnableKeyword(string keyword) => globalKeywords.Add(keyword);
-        public static void DisableKeyword(string keyword) => globalKeywords.Remove(keyword);
-        public static bool IsKeywordEnabled(string keyword) => globalKeywords.Contains(keyword);
     }
 
     /// <summary>Shared property store of Material and MaterialPropertyBlock.</summary>
@@ -50,9 +38,6 @@ namespace UnityEngine
         public void SetVector(int id, Vector4 value) => values[id] = value;
         public void SetTexture(string name, Texture value) => values[Id(name)] = value;
         public void SetTexture(int id, Texture value) => values[id] = value;
-        public void SetMatrix(string name, Matrix4x4 value) => values[Id(name)] = value;
-        public void SetMatrix(int id, Matrix4x4 value) => values[id] = value;
-        public void SetFloatArray(string name, float[] value) => values[Id(name)] = value;
         public float GetFloat(string name) => GetFloat(Id(name));
         public float GetFloat(int id) => Get(id, 0f);
         public int GetInt(string name) => (int)GetFloat(name);
@@ -63,7 +48,6 @@ namespace UnityEngine
         public Vector4 GetVector(int id) => values.TryGetValue(id, out var v) && v is Color c ? (Vector4)c : Get(id, default(Vector4));
         public Texture GetTexture(string name) => GetTexture(Id(name));
         public Texture GetTexture(int id) => Get<Texture>(id, null);
-        public Matrix4x4 GetMatrix(string name) => Get(Id(name), Matrix4x4.identity);
         public bool HasProperty(string name) => values.ContainsKey(Id(name));
         public bool HasProperty(int id) => values.ContainsKey(id);
     }
@@ -81,7 +65,6 @@ namespace UnityEngine
 
         public Shader shader;
         public int renderQueue = 2000;
-        public bool enableInstancing;
 
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; SetColor(colorId, Color.white); }
         public Material(Material source)
@@ -95,19 +78,15 @@ namespace UnityEngine
 
         public Color color { get => GetColor(colorId); set => SetColor(colorId, value); }
         public Texture mainTexture { get => GetTexture(mainTexId); set => SetTexture(mainTexId, value); }
-        public Vector2 mainTextureScale { get; set; } = Vector2.one;
-        public Vector2 mainTextureOffset { get; set; }
         public string[] shaderKeywords { get => new List<string>(keywords).ToArray(); set { keywords.Clear(); keywords.UnionWith(value); } }
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
-        public void CopyPropertiesFromMaterial(Material m) => values = new Dictionary<int, object>(m.values);
-        public void Lerp(Material a, Material b, float t) { color = Color.Lerp(a.color, b.color, t); }
     }
 
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGBAFloat = 20 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
     public class Texture : Object
     {
@@ -115,7 +94,6 @@ namespace UnityEngine
         public virtual int height { get; set; }
         public FilterMode filterMode = FilterMode.Bilinear;
         public TextureWrapMode wrapMode;
-        public int anisoLevel = 1;
     }
 
     public class Texture2D : Texture
@@ -123,28 +101,16 @@ namespace UnityEngine
         Color[] pixels;
         public Texture2D(int width, int height) { this.width = width; this.height = height; pixels = new Color[width * height]; }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
-        public static Texture2D whiteTexture => Filled(Color.white);
-        public static Texture2D blackTexture => Filled(Color.black);
-        static Texture2D Filled(Color c) { var t = new Texture2D(4, 4); for (int i = 0; i < 16; i++) t.pixels[i] = c; return t; }
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
         public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        public void SetPixels(Color[] colors) => colors.CopyTo(pixels, 0);
-        public Color[] GetPixels() => (Color[])pixels.Clone();
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
     }
-
-    public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, Default = 7, DefaultHDR = 9 }
 
     public class RenderTexture : Texture
     {
         public int depth;
-        public RenderTextureFormat format;
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
-        public static RenderTexture active { get; set; }
-        public bool Create() => true;
         public void Release() { }
-        public bool IsCreated() => true;
     }
 
     public class Sprite : Object

@@ -6,15 +6,13 @@ namespace UnityEngine
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
     public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
-    public enum ParticleSystemStopAction { None, Disable, Destroy, Callback }
     public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Circle = 10, Edge = 12 }
 
     public struct MinMaxCurve
     {
         public ParticleSystemCurveMode mode;
         public float constantMin, constantMax, curveMultiplier;
-        public AnimationCurve curve, curveMin, curveMax;
+        public AnimationCurve curve;
 
         public MinMaxCurve(float constant) : this() { constantMax = constant; curveMultiplier = 1f; }
         public MinMaxCurve(float min, float max) : this() { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; curveMultiplier = 1f; }
@@ -26,8 +24,6 @@ namespace UnityEngine
             {
                 case ParticleSystemCurveMode.TwoConstants: return Mathf.Lerp(constantMin, constantMax, lerp);
                 case ParticleSystemCurveMode.Curve: return curve != null ? curve.Evaluate(time) * curveMultiplier : 0f;
-                case ParticleSystemCurveMode.TwoCurves:
-                    return Mathf.Lerp(curveMin != null ? curveMin.Evaluate(time) : 0f, curveMax != null ? curveMax.Evaluate(time) : 0f, lerp) * curveMultiplier;
                 default: return constantMax;
             }
         }
@@ -38,7 +34,7 @@ namespace UnityEngine
     {
         public ParticleSystemGradientMode mode;
         public Color colorMin, colorMax;
-        public Gradient gradient, gradientMin, gradientMax;
+        public Gradient gradient;
 
         public MinMaxGradient(Color color) : this() { colorMax = color; }
         public MinMaxGradient(Color min, Color max) : this() { mode = ParticleSystemGradientMode.TwoColors; colorMin = min; colorMax = max; }
@@ -63,11 +59,9 @@ namespace UnityEngine
         // Module state, kept on the system so that module copies (structs) write through, as in Unity.
         internal float duration = 5f, startDelay, simulationSpeed = 1f, rate = 10f, rateDistance, radius = 1f, angle = 25f;
         internal bool loop = true, playOnAwake = true, emissionEnabled = true, shapeEnabled = true;
-        internal MinMaxCurve startLifetime = 5f, startSpeed = 5f, startSize = 1f, startRotation = 0f, gravityModifier = 0f;
+        internal MinMaxCurve startLifetime = 5f, startSpeed = 5f, startSize = 1f, gravityModifier = 0f;
         internal MinMaxGradient startColor = Color.white;
         internal int maxParticles = 1000;
-        internal ParticleSystemSimulationSpace simulationSpace;
-        internal ParticleSystemStopAction stopAction;
         internal ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone;
         internal Vector3 shapeScale = Vector3.one;
 
@@ -135,7 +129,6 @@ namespace UnityEngine
         public void Pause(bool withChildren = true) { foreach (var ps in Systems(withChildren)) if (ps.isPlaying) ps.paused = true; }
         public void Clear(bool withChildren = true) { foreach (var ps in Systems(withChildren)) ps.emitted = 0; }
         public bool IsAlive(bool withChildren = true) => Systems(withChildren).Any(ps => ps.isPlaying);
-        public void Simulate(float t, bool withChildren = true, bool restart = true) { Play(withChildren); }
 
         /// <summary>Emits count particles now; they live for the start lifetime.</summary>
         public void Emit(int count)
@@ -156,13 +149,10 @@ namespace UnityEngine
             public MinMaxCurve startLifetime { get => ps.startLifetime; set => ps.startLifetime = value; }
             public MinMaxCurve startSpeed { get => ps.startSpeed; set => ps.startSpeed = value; }
             public MinMaxCurve startSize { get => ps.startSize; set => ps.startSize = value; }
-            public MinMaxCurve startRotation { get => ps.startRotation; set => ps.startRotation = value; }
             public MinMaxCurve gravityModifier { get => ps.gravityModifier; set => ps.gravityModifier = value; }
             public MinMaxGradient startColor { get => ps.startColor; set => ps.startColor = value; }
             public float simulationSpeed { get => ps.simulationSpeed; set => ps.simulationSpeed = value; }
             public int maxParticles { get => ps.maxParticles; set => ps.maxParticles = value; }
-            public ParticleSystemSimulationSpace simulationSpace { get => ps.simulationSpace; set => ps.simulationSpace = value; }
-            public ParticleSystemStopAction stopAction { get => ps.stopAction; set => ps.stopAction = value; }
         }
 
         public struct EmissionModule
@@ -185,10 +175,5 @@ namespace UnityEngine
             public float angle { get => ps.angle; set => ps.angle = value; }
             public Vector3 scale { get => ps.shapeScale; set => ps.shapeScale = value; }
         }
-    }
-
-    public class ParticleSystemRenderer : Renderer
-    {
-        public float lengthScale = 2f, maxParticleSize = 0.5f;
     }
 }

@@ -62,10 +62,8 @@ namespace UnityEngine.Rendering
     }
 
     public class BoolParameter : VolumeParameter<bool> { public BoolParameter(bool value, bool overrideState = false) : base(value, overrideState) { } }
-    public class IntParameter : VolumeParameter<int> { public IntParameter(int value, bool overrideState = false) : base(value, overrideState) { } }
     public class FloatParameter : VolumeParameter<float> { public FloatParameter(float value, bool overrideState = false) : base(value, overrideState) { } }
     public class Vector2Parameter : VolumeParameter<Vector2> { public Vector2Parameter(Vector2 value, bool overrideState = false) : base(value, overrideState) { } }
-    public class TextureParameter : VolumeParameter<Texture> { public TextureParameter(Texture value, bool overrideState = false) : base(value, overrideState) { } }
     public class ColorParameter : VolumeParameter<Color>
     {
         public ColorParameter(Color value, bool overrideState = false) : base(value, overrideState) { }
@@ -82,12 +80,6 @@ namespace UnityEngine.Rendering
         public float min, max;
         public ClampedFloatParameter(float value, float min, float max, bool overrideState = false) : base(value, overrideState) { this.min = min; this.max = max; }
         public override float value { get => m_Value; set => m_Value = Mathf.Clamp(value, min, max); }
-    }
-    public class ClampedIntParameter : IntParameter
-    {
-        public int min, max;
-        public ClampedIntParameter(int value, int min, int max, bool overrideState = false) : base(value, overrideState) { this.min = min; this.max = max; }
-        public override int value { get => m_Value; set => m_Value = Mathf.Clamp(value, min, max); }
     }
 
     public class VolumeComponent : ScriptableObject
@@ -118,11 +110,6 @@ namespace UnityEngine.Rendering
         public bool TryGet<T>(out T component) where T : VolumeComponent
         {
             component = (T)components.FirstOrDefault(c => c.GetType() == typeof(T));
-            return component != null;
-        }
-        public bool TryGet<T>(Type type, out T component) where T : VolumeComponent
-        {
-            component = (T)components.FirstOrDefault(c => c.GetType() == type);
             return component != null;
         }
         internal VolumeProfile Copy()
@@ -189,22 +176,5 @@ namespace UnityEngine.Rendering.Universal
         public ColorParameter colorFilter = new ColorParameter(Color.white, true, false, true);
         public ClampedFloatParameter hueShift = new ClampedFloatParameter(0f, -180f, 180f);
         public ClampedFloatParameter saturation = new ClampedFloatParameter(0f, -100f, 100f);
-    }
-
-    public class Bloom : VolumeComponent
-    {
-        public MinFloatParameter threshold = new MinFloatParameter(0.9f, 0f);
-        public MinFloatParameter intensity = new MinFloatParameter(0f, 0f);
-        public ClampedFloatParameter scatter = new ClampedFloatParameter(0.7f, 0f, 1f);
-        public ColorParameter tint = new ColorParameter(Color.white, false, false, true);
-    }
-
-    public enum AntialiasingMode { None, FastApproximateAntialiasing, SubpixelMorphologicalAntiAliasing }
-
-    public class UniversalAdditionalCameraData : MonoBehaviour
-    {
-        public bool renderPostProcessing;
-        public AntialiasingMode antialiasing;
-        public bool renderShadows = true;
     }
 }

@@ -23,8 +23,6 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public uint renderingLayerMask { get; set; } = 1;
-        public bool forceRenderingOff { get; set; }
 
         public Material sharedMaterial
         {
@@ -95,7 +93,6 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer
     {
-        public Mesh additionalVertexStreams;
     }
 
     public class MeshFilter : Component
@@ -118,16 +115,12 @@ namespace UnityEngine
         }
     }
 
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
-
     public class Mesh : Object
     {
         Vector3[] verts = new Vector3[0];
         int[] tris = new int[0];
         public Vector3[] normals = new Vector3[0];
-        public Vector4[] tangents = new Vector4[0];
         public Vector2[] uv = new Vector2[0];
-        public Vector2[] uv2 = new Vector2[0];
         public Color[] colors = new Color[0];
         public Bounds bounds;
         public int subMeshCount = 1;
@@ -135,22 +128,19 @@ namespace UnityEngine
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set { verts = (Vector3[])value.Clone(); RecalculateBounds(); } }
         public int[] triangles { get => (int[])tris.Clone(); set => tris = (int[])value.Clone(); }
         public int vertexCount => verts.Length;
-        public bool isReadable => true;
 
         internal static Mesh Copy(Mesh m) => new Mesh
         {
-            name = m.name, verts = m.verts, tris = m.tris, normals = m.normals, tangents = m.tangents,
-            uv = m.uv, uv2 = m.uv2, colors = m.colors, bounds = m.bounds, subMeshCount = m.subMeshCount,
+            name = m.name, verts = m.verts, tris = m.tris, normals = m.normals,
+            uv = m.uv, colors = m.colors, bounds = m.bounds, subMeshCount = m.subMeshCount,
         };
 
         public void SetVertices(List<Vector3> v) => vertices = v.ToArray();
         public void SetTriangles(int[] t, int submesh) => triangles = t;
         public void SetTriangles(List<int> t, int submesh) => triangles = t.ToArray();
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh) => triangles = indices;
         public int[] GetTriangles(int submesh) => triangles;
         public void SetNormals(List<Vector3> n) => normals = n.ToArray();
-        public void SetUVs(int channel, List<Vector2> u) { if (channel == 0) uv = u.ToArray(); else uv2 = u.ToArray(); }
-        public void SetColors(List<Color> c) => colors = c.ToArray();
+        public void SetUVs(int channel, List<Vector2> u) => uv = u.ToArray();
         public void Clear(bool keepVertexLayout = true)
         {
             verts = new Vector3[0]; tris = new int[0]; normals = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0];
@@ -175,8 +165,5 @@ namespace UnityEngine
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             normals = n;
         }
-        public void RecalculateTangents() { }
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
     }
 }

@@ -4,8 +4,6 @@ namespace UnityEngine
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
 
     public class Font : Object
     {
@@ -24,8 +22,6 @@ namespace UnityEngine
         public int sortingOrder;
         public bool overrideSorting;
         public bool pixelPerfect;
-        public string sortingLayerName = "Default";
-        public int targetDisplay;
 
         public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>(true) == null;
         public Canvas rootCanvas

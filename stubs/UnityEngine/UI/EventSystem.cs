@@ -7,8 +7,6 @@ namespace UnityEngine.EventSystems
     public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
     public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
@@ -21,13 +19,11 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        public BaseEventData(EventSystem eventSystem) { currentInputModule = null; this.eventSystem = eventSystem; }
+        public BaseEventData(EventSystem eventSystem) { this.eventSystem = eventSystem; }
         readonly EventSystem eventSystem;
-        public BaseInputModule currentInputModule { get; }
         public GameObject selectedObject { get => eventSystem != null ? eventSystem.currentSelectedGameObject : null; set { if (eventSystem != null) eventSystem.SetSelectedGameObject(value); } }
         public bool used { get; private set; }
         public void Use() => used = true;
-        public void Reset() => used = false;
     }
 
     public class PointerEventData : BaseEventData
@@ -37,21 +33,13 @@ namespace UnityEngine.EventSystems
         public GameObject pointerEnter;
         public GameObject pointerPress;
         public GameObject pointerClick;
-        public GameObject rawPointerPress;
         public Vector2 position;
         public Vector2 delta;
-        public Vector2 pressPosition;
-        public Vector2 scrollDelta;
         public InputButton button;
         public int clickCount = 1;
-        public float clickTime;
-        public int pointerId = -1;
-        public bool eligibleForClick = true;
-        public List<GameObject> hovered = new List<GameObject>();
     }
 
-    public abstract class BaseInputModule : UIBehaviour { }
-    public class StandaloneInputModule : BaseInputModule { }
+    public class StandaloneInputModule : UIBehaviour { }
 
     /// <summary>The selection and pointer state; the host's hover command sets what the pointer is over.</summary>
     public class EventSystem : UIBehaviour
@@ -59,8 +47,6 @@ namespace UnityEngine.EventSystems
         static readonly List<EventSystem> systems = new List<EventSystem>();
         GameObject selected;
         public GameObject firstSelectedGameObject;
-        public bool sendNavigationEvents = true;
-        public int pixelDragThreshold = 10;
 
         /// <summary>The object the pointer is over (set by the host's hover command).</summary>
         internal static GameObject Hovered;

@@ -14,9 +14,6 @@ namespace UnityEngine.UI
         public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => color = targetColor;
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { var c = color; c.a = alpha; color = c; }
         public virtual void SetAllDirty() { }
-        public virtual void SetVerticesDirty() { }
-        public virtual void SetLayoutDirty() { }
-        public virtual void SetMaterialDirty() { }
     }
 
     public abstract class MaskableGraphic : Graphic
@@ -36,12 +33,6 @@ namespace UnityEngine.UI
         public bool resizeTextForBestFit;
         public int resizeTextMinSize = 10, resizeTextMaxSize = 40;
         public float lineSpacing = 1f;
-        public HorizontalWrapMode horizontalOverflow;
-        public VerticalWrapMode verticalOverflow;
-        public bool alignByGeometry;
-        /// <summary>A rough width: half the font size a character.</summary>
-        public float preferredWidth => m_Text.Length * fontSize * 0.5f;
-        public float preferredHeight => fontSize * lineSpacing * (m_Text.Split('\n').Length);
     }
 
     public class Image : MaskableGraphic
@@ -58,8 +49,6 @@ namespace UnityEngine.UI
         public int fillOrigin;
         public bool fillCenter = true;
         public bool preserveAspect;
-        public float pixelsPerUnitMultiplier = 1f;
-        public void SetNativeSize() { if (sprite != null && rectTransform != null) rectTransform.sizeDelta = new Vector2(sprite.rect.width, sprite.rect.height); }
     }
 
     public class RawImage : MaskableGraphic

@@ -65,44 +65,22 @@ namespace UnityEngine.UI
         }
     }
 
-    public class ToggleGroup : UIBehaviour
-    {
-        public bool allowSwitchOff;
-        internal readonly List<Toggle> toggles = new List<Toggle>();
-        public bool AnyTogglesOn() => toggles.Exists(t => t != null && t.isOn);
-        public void SetAllTogglesOff(bool sendCallback = true) { foreach (var t in toggles.ToArray()) if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
-    }
-
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
         public class ToggleEvent : UnityEvent<bool> { }
         [SerializeField] bool m_IsOn;
-        ToggleGroup m_Group;
         public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
-        public ToggleGroup group
-        {
-            get => m_Group;
-            set { m_Group?.toggles.Remove(this); m_Group = value; m_Group?.toggles.Add(this); if (m_IsOn) TurnOffOthers(true); }
-        }
         public bool isOn { get => m_IsOn; set => Set(value, true); }
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
         void Set(bool value, bool sendCallback)
         {
             if (m_IsOn == value) return;
-            // In a group that does not allow switching off, the one toggle on stays on.
-            if (!value && m_Group != null && !m_Group.allowSwitchOff && IsActive() && !m_Group.toggles.Exists(t => t != this && t.m_IsOn)) return;
             m_IsOn = value;
-            if (value) TurnOffOthers(sendCallback);
             if (graphic != null) graphic.CrossFadeAlpha(value ? 1f : 0f, 0f, true);
             if (sendCallback) onValueChanged.Invoke(value);
-        }
-        void TurnOffOthers(bool sendCallback)
-        {
-            if (m_Group == null) return;
-            foreach (var t in m_Group.toggles.ToArray()) if (t != this && t.m_IsOn) { t.m_IsOn = false; if (sendCallback) t.onValueChanged.Invoke(false); }
         }
         void Press() { if (IsActive() && IsInteractable()) isOn = !isOn; }
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData == null || eventData.button == PointerEventData.InputButton.Left) Press(); }

@@ -58,9 +58,9 @@ namespace UnityEngine.UI
             var target = Chain(go).FirstOrDefault(c => Handlers<IPointerClickHandler>(c).Length > 0);
             if (target == null) { Out.WriteLine($"click {name}: nothing to click"); return; }
             var selectable = target.GetComponent<Selectable>();
-            if (selectable != null && !selectable.IsInteractable()) { Out.WriteLine($"click {name}: not interactable"); return; }
+            if (selectable != null && !selectable.IsInteractable()) Out.WriteLine($"click {name}: not interactable");
             var data = new PointerEventData(EventSystem.current) { pointerPress = target, pointerClick = target, pointerEnter = go, position = Input.mousePosition };
-            if (selectable != null && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(target, data);
+            if (selectable != null && selectable.IsInteractable() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(target, data);
             foreach (var h in Handlers<IPointerClickHandler>(target)) h.OnPointerClick(data);
         }
 
@@ -95,9 +95,11 @@ namespace UnityEngine.UI
             if (go == null) return;
             var ugui = go.GetComponent<Dropdown>() ?? go.GetComponentInChildren<Dropdown>();
             var tmp = go.GetComponent<TMP_Dropdown>() ?? go.GetComponentInChildren<TMP_Dropdown>();
-            if (ugui != null) ugui.value = index;
-            else if (tmp != null) tmp.value = index;
-            else Out.WriteLine($"dropdown {name}: no Dropdown");
+            Selectable found = (Selectable)ugui ?? tmp;
+            if (found == null) Out.WriteLine($"dropdown {name}: no Dropdown");
+            else if (!found.IsInteractable()) Out.WriteLine($"dropdown {name}: not interactable");
+            else if (ugui != null) ugui.value = index;
+            else tmp.value = index;
         }
 
         static string F(float f) => f.ToString("0.##", CultureInfo.InvariantCulture);
