@@ -19,6 +19,7 @@ namespace Falcon
 		private Vector2 tiling = new Vector2( 0.2f, 0.2f );
 		private Vector2 offset = new Vector2( 0.0f, 0.0f );
 		private int camoIndex = 0;
+		private bool isCamoOn;
 		public int NumberOfCamos {  get { return CamoTextures.Length; } }
 		public bool HasCamo { get { return NumberOfCamos > 0; } }
 
@@ -48,6 +49,7 @@ namespace Falcon
 
 		public void SetCamouflage( bool enabled, int index )
 		{
+			isCamoOn = enabled;
 			if ( enabled )
 			{
 				// Clamps only the upper end: index 7 with 3 textures uses texture 2. Needs at
@@ -79,7 +81,7 @@ namespace Falcon
 			this.tiling = tiling;
 			this.offset = offset;
 
-			SetCamouflage( enabled, camoIndex );
+			SetCamouflage( isCamoOn, camoIndex );
 		}
 
 

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using Falcon.Startup;
 using UnityEngine;
 
 namespace Falcon
@@ -10,10 +12,26 @@ namespace Falcon
     /// </summary>
     public static class Program
     {
+        /// <summary>
+        /// Arguments: [MODE [OPTIONS.json]], MODE one of Modes.Names; without a mode FlightGame
+        /// waits in the free camera.
+        /// </summary>
         public static int Main(string[] args)
         {
-            string mode = args.Length > 0 ? args[0] : "freeflight";
-            Debug.Log($"Starting {Application.productName} {Application.version}, mode {mode}");
+            string mode = args.Length > 0 ? args[0].ToLowerInvariant() : null;
+            if (args.Length > 1 && !File.Exists(args[1]))
+            {
+                Console.Error.WriteLine($"No such options file: {args[1]}");
+                return 1;
+            }
+
+            Debug.Log($"Starting {Application.productName} {Application.version}, mode {mode ?? "none"}");
+            Essentials essentials = SceneBuilder.BuildEssentials();
+            if (mode != null)
+            {
+                Modes.Start(essentials, mode, args.Length > 1 ? File.ReadAllText(args[1]) : null);
+            }
+
             PlayerLoopHost.Run(Console.In);
             return 0;
         }

@@ -32,7 +32,6 @@ namespace Falcon.Audio
 
 
         Rigidbody rigidBody;
-        Rigidbody lastCameraRigidbody;
 
 
         /// <summary>
@@ -79,7 +78,7 @@ namespace Falcon.Audio
                 // Seeds the stored position so the first velocity estimate is not measured from
                 // zero.
                 Position = VirtualCamera.transform.position;
-                lastCameraRigidbody = VirtualCameraRigidbody;
+                rigidBody = VirtualCameraRigidbody;
             }
 
             Falcon.World.FloatingOrigin.OnOriginShiftFinished += ShiftListenerInstantly;
@@ -107,7 +106,7 @@ namespace Falcon.Audio
         /// </summary>
         void ShiftListenerInstantly(Vector3 offset)
         {
-            Position -= offset;
+            Position += offset;
         }
 
 

@@ -587,7 +587,7 @@ namespace Falcon.Game2
                 SpawnDogfightWing(blueAnchor, path, new Vector3(-200f, 0f, 200f), dogfightOptions.AlliedWing1, blueFaction);
                 SpawnDogfightWing(blueAnchor, path, new Vector3(-1000f, 0f, 200f), dogfightOptions.AlliedWing2, blueFaction);
                 SpawnDogfightWing(blueAnchor, path, new Vector3(800f, 0f, 200f), dogfightOptions.AlliedWing3, blueFaction);
-                SpawnDogfightWing(blueAnchor, path, new Vector3(1800f, 0f, 600f), dogfightOptions.AlliedWing4, blueFaction);
+                SpawnDogfightWing(blueAnchor, path, new Vector3(1800f, 0f, 200f), dogfightOptions.AlliedWing4, blueFaction);
                 SpawnDogfightWing(redAnchor, path, new Vector3(-200f, 0f, 200f), dogfightOptions.EnemyWing1, redFaction);
                 SpawnDogfightWing(redAnchor, path, new Vector3(-1000f, 0f, 200f), dogfightOptions.EnemyWing2, redFaction);
                 SpawnDogfightWing(redAnchor, path, new Vector3(800f, 0f, 200f), dogfightOptions.EnemyWing3, redFaction);

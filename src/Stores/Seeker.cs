@@ -55,7 +55,8 @@ namespace Falcon.Stores
 
         /// <summary>
         /// Checks the track: the target must stay visible, and each new decoy of the matching kind in
-        /// view adds 1 / CountermeasureResistance to the decoy pressure; at 1 the seeker is decoyed.
+        /// view adds 0.35 / CountermeasureResistance to the decoy pressure, which fades by 0.5 a
+        /// second; at 1 the seeker is decoyed (three flares in quick succession at resistance 1).
         /// </summary>
         public void Update()
         {
@@ -72,6 +73,7 @@ namespace Falcon.Stores
 
             CountermeasureDecoy.DecoyType decoyType = GuidanceProperties.GuideType == GuidanceType.Infrared ?
                 CountermeasureDecoy.DecoyType.Flare : CountermeasureDecoy.DecoyType.Chaff;
+            decoyPressure = Mathf.Max(0f, decoyPressure - 0.5f * Time.fixedDeltaTime);
             if (GuidanceProperties.GuideType == GuidanceType.Laser)
             {
                 return;
@@ -85,7 +87,7 @@ namespace Falcon.Stores
                 }
 
                 seenDecoys.Add(decoy);
-                decoyPressure += 1f / Mathf.Max(0.01f, GuidanceProperties.CountermeasureResistance);
+                decoyPressure += 0.35f / Mathf.Max(0.01f, GuidanceProperties.CountermeasureResistance);
                 if (decoyPressure >= 1f)
                 {
                     IsDecoyed = true;

@@ -64,9 +64,10 @@ namespace Falcon.UI
 
         public void ResetToDefaults()
         {
-            // Replaces the whole audio settings object with a fresh default one. The sliders are
-            // then refreshed from it.
+            // Replaces the whole audio settings object with a fresh default one, applies it, and
+            // refreshes the sliders from it.
             Game2.GameSettings.Audio = new();
+            Game2.GameSettings.ApplyAudioSettings();
             this.SyncVisualsWithSettings();
         }
 

@@ -41,6 +41,10 @@ namespace Falcon.UI
 			{
 				steamText.text = "Standalone";
 			}
+
+			wasInitialized = isInitialized;
+			wasOnline = isOnline;
+			hasFirstUpdateRan = true;
 		}
 	}
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Falcon.Controls;
 using Falcon.Stores;
 using Falcon.Targeting;
@@ -11,16 +12,20 @@ namespace Falcon.UniversalAircraft
     /// Flies an aircraft that is not the player's: the lead flies its flight's mission and the others
     /// hold an echelon on it; when the radar finds an enemy its rules of engagement allow, the
     /// aircraft pursues it, fires missiles from the launchers and the gun in range, and drops bombs
-    /// on ground targets. It pulls up near the ground and releases flares against missiles.
+    /// on ground targets. It pulls up near the ground and answers a missile inside 3 km with a
+    /// burst of chaff and flares, longer for better pilots.
     /// </summary>
     public class UniAIController : MonoBehaviour
     {
         private const float MinimumHeight = 250f;
+        private const float VisualRange = 5000f;
         private UniAircraft aircraft;
         private Target target;
         private float decisionCountdown;
         private float launchCooldown;
         private float throttle = 0.8f;
+        private float countermeasureTime;
+        private Munition answeredMissile;
 
         private void Start()
         {
@@ -74,7 +79,8 @@ namespace Falcon.UniversalAircraft
                 speed = lead.Rigidbody.velocity.magnitude + Mathf.Clamp(Vector3.Dot(slot - transform.position, lead.transform.forward) * 0.1f, -30f, 30f);
             }
 
-            weapons.IsFlareFiring = weapons.IsChaffFiring = IsMissileIncoming();
+            countermeasureTime -= dt;
+            weapons.IsFlareFiring = weapons.IsChaffFiring = countermeasureTime > 0f || IsMissileIncoming();
             aircraft.WeaponControls = weapons;
             aircraft.FlightControls = Fly(steer, speed, dt);
         }
@@ -85,7 +91,17 @@ namespace Falcon.UniversalAircraft
             float range = flight.ROE.EngageRange * (flight.Stance == Stance.Defensive ? 0.4f : 1f);
             target = null;
             float best = range;
-            foreach (Target candidate in aircraft.Radar.DetectedTargets)
+            // The radar finds targets ahead; the pilot's eyes find aircraft within 5 km all round.
+            List<Target> candidates = new List<Target>(aircraft.Radar.DetectedTargets);
+            foreach (UniAircraft other in FindObjectsOfType<UniAircraft>())
+            {
+                if (other != aircraft && Vector3.Distance(other.transform.position, transform.position) < VisualRange)
+                {
+                    candidates.Add(other.Target);
+                }
+            }
+
+            foreach (Target candidate in candidates)
             {
                 bool isAir = Target.IsAirTarget(candidate.TargetType);
                 bool isAllowed = isAir ? flight.ROE.EngageAircraft : flight.ROE.EngageGround;
@@ -165,9 +181,11 @@ namespace Falcon.UniversalAircraft
         {
             foreach (Munition missile in Munition.LaunchedMissiles)
             {
-                if (missile != null && missile.Target == aircraft.Target
-                    && Vector3.Distance(missile.transform.position, transform.position) < 4000f)
+                if (missile != null && missile != answeredMissile && missile.Target == aircraft.Target
+                    && Vector3.Distance(missile.transform.position, transform.position) < 3000f)
                 {
+                    answeredMissile = missile;
+                    countermeasureTime = Countermeasures.ReleaseInterval * (1 + (int)aircraft.Skill);
                     return true;
                 }
             }
@@ -197,7 +215,7 @@ namespace Falcon.UniversalAircraft
                 ? Mathf.Asin(Mathf.Clamp(transform.right.y, -1f, 1f)) * Mathf.Rad2Deg
                 : Mathf.Atan2(local.x, local.y) * Mathf.Rad2Deg;
             input.Roll = Mathf.Clamp(rollError / 30f, -1f, 1f);
-            float pull = local.z < 0f ? 1f : Mathf.Clamp(local.y * 6f, -1f, 1f);
+            float pull = local.z < 0f ? 1f : Mathf.Clamp(local.y * 3f, -0.3f, 1f);
             input.Pitch = -pull * (Mathf.Abs(rollError) < 60f || offAngle < 10f ? 1f : 0.3f);
             input.Yaw = Mathf.Clamp(local.x * 3f, -1f, 1f);
 

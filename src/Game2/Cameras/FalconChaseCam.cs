@@ -180,7 +180,7 @@ namespace Falcon.Game2.Cameras
             // 0 at speeds up to 25, 1 from 75. At 50 the look direction is halfway between the
             // nose and the velocity; at low speed the nose is used.
             float interpolator = Mathf.InverseLerp(25f, 75f, ChaseTarget.Velocity.magnitude);
-            Vector3 motionVector = Vector3.Lerp(ChaseTarget.Forward, ChaseTarget.Velocity, interpolator);
+            Vector3 motionVector = Vector3.Lerp(ChaseTarget.Forward, ChaseTarget.Velocity.normalized, interpolator);
             Vector3 lookVector = IsRelative ? motionVector: Vector3.forward;
             lookRotation = SmoothDamp.Rotate(lookRotation, Quaternion.LookRotation(lookVector, upVector), 2.5f, deltaTime);
 

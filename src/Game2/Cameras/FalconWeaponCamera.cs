@@ -87,13 +87,13 @@ namespace Falcon.Game2.Cameras
             switch (State)
             {
                 case WeaponCameraState.Mounted:
-                    // Check if player switched weapons while we're mounted on a store
+                    // Check if the munition's aircraft switched weapons while we're mounted on a store
                     if (ViewedMunition != null && !ViewedMunition.IsLaunched)
                     {
-                        var playerAircraft = UniAircraft.Player;
-                        if (playerAircraft != null)
+                        var ownAircraft = ViewedMunition.GetComponentInParent<UniAircraft>();
+                        if (ownAircraft != null)
                         {
-                            Munition activeWeapon = playerAircraft.FireControl.GetActiveWeapon();
+                            Munition activeWeapon = ownAircraft.FireControl.GetActiveWeapon();
                             if (activeWeapon != ViewedMunition)
                             {
                                 SetMunitionToLookAt(activeWeapon);

@@ -83,7 +83,7 @@ namespace Falcon.Game2.InstantAction
         /// <summary>
         /// The red fighter of the aircraft data.
         /// </summary>
-        public const string RedFighter = "MiG29";
+        public const string RedFighter = "MIG21";
     }
 
     /// <summary>
@@ -94,7 +94,10 @@ namespace Falcon.Game2.InstantAction
     {
         public string BlueFaction = "USA";
         public string RedFaction = "Russia";
-        public QuickMissionTarget Target = new QuickMissionTarget();
+        /// <summary>
+        /// The strategic target to destroy; by default the red "Factory" of ActionIsland.
+        /// </summary>
+        public QuickMissionTarget Target = new QuickMissionTarget { Name = "Factory" };
         /// <summary>
         /// Distance between the two sides' anchors in nautical miles.
         /// </summary>

@@ -279,7 +279,7 @@ namespace Falcon.Game2.UI
             targetPosition.y += (Mathf.PerlinNoise(100, Time.time * 60) - 0.5f) * shakeAmount;
             targetPosition.z += (Mathf.PerlinNoise(200, Time.time * 60) - 0.5f) * shakeAmount;
 
-            seekerWorldPosition = SmoothDamp.Move(seekerWorldPosition, targetPosition, 20.0f, Time.fixedDeltaTime);
+            seekerWorldPosition = SmoothDamp.Move(seekerWorldPosition, targetPosition, 20.0f, Time.deltaTime);
 
         }
 
@@ -946,6 +946,7 @@ namespace Falcon.Game2.UI
             Draw.ApplyMatrix(matrix);
             {
                 var size = isExpanded ? 12 : 9;
+                color = isFlashing && Mathf.Sin(Time.time * 30) > 0.5f ? Color.black : color;
 
                 // Outline
                 workingPath.Clear();

@@ -88,7 +88,7 @@ namespace Falcon.Game2.UI
             PrefabTools.SetField(menu, nameof(settingsButton), PrefabTools.Button("Settings", panel, "Settings"));
             Button finish = PrefabTools.Button("FinishMission", panel, "End Sortie");
             PrefabTools.SetField(menu, nameof(finishMissionButton), finish);
-            PrefabTools.SetField(menu, nameof(finishMissionText), finish.GetComponentInChildren<TextMeshProUGUI>());
+            PrefabTools.SetField(menu, nameof(finishMissionText), finish.GetComponentInChildren<TextMeshProUGUI>(true));
             root.SetActive(true);
             return menu;
         }
