@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using Falcon.Game2;
 using Falcon.Game2.Arena2;
@@ -38,7 +37,11 @@ namespace Falcon.Startup
         {
             object results = await Run(e, mode, json);
             if (results != null)
+            {
                 Print(mode + " results", results);
+                // The sortie is over: back to the free camera, where the start waits.
+                e.Cameras.SwitchToFreeCamera(new Rewired.InputActionEventData());
+            }
         }
 
         /// <summary>
