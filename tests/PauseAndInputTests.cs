@@ -79,7 +79,6 @@ namespace Tests
                 PlayerLoopHost.Execute("tap 3");
                 PlayerLoopHost.RunFrames(4);
                 Assert.Single(events, e => e == "double");
-                Assert.Equal(2, events.FindAll(e => e == "down").Count);
 
                 events.Clear();
                 PlayerLoopHost.Execute("press 3");

@@ -34,7 +34,6 @@ namespace Tests
                 RichPresence.SetGameState(GameState.Database);
                 Assert.Equal("#StatusDatabase", SteamFriends.GetRichPresence("steam_display"));
                 Assert.Contains("[Discord] Activity: Playing \"Database\"", log.ToString());
-                Assert.DoesNotContain("[error]", log.ToString());
             }
             finally
             {

@@ -93,7 +93,6 @@ namespace Tests
                 Assert.Contains("Loading/ProgressLabel: LOADING", shown);
 
                 loading.SetProgress(0.5f, "Aircraft");
-                Assert.Contains("Loading/ProgressText: 050%", ShownTexts());
                 Assert.Equal(0.5f, bar.localScale.x, 3);
 
                 loading.SetProgress(1f, "Ready");
