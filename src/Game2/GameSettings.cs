@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.IO;
 using Falcon.Constants;
+using Falcon.Game2.UI;
 using FMODUnity;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -14,6 +16,9 @@ namespace Falcon.Game2
     /// </summary>
     public static class GameSettings
     {
+        /// <summary>Seconds the saving indicator stays up after a save, so it can be seen.</summary>
+        private const float SaveIconSeconds = 1f;
+
         private static CameraSettings camera = new CameraSettings();
 
         /// <summary>Graphics and system options (System.cfg).</summary>
@@ -185,8 +190,19 @@ namespace Falcon.Game2
             }
         }
 
+        /// <summary>
+        /// Writes the settings as JSON, with the saving indicator shown meanwhile and for
+        /// SaveIconSeconds after.
+        /// </summary>
         private static void Write(string path, object settings)
         {
+            GameSavingIndicator indicator = GameSavingIndicator.Instance;
+            if (indicator != null && indicator.isActiveAndEnabled)
+            {
+                indicator.ShowSaveIcon();
+                indicator.StartCoroutine(HideSaveIconLater(indicator));
+            }
+
             try
             {
                 Directories.VerifyDirectory(Path.GetDirectoryName(path));
@@ -196,6 +212,12 @@ namespace Falcon.Game2
             {
                 Debug.LogError($"Could not save settings {path}: {e.Message}");
             }
+        }
+
+        private static IEnumerator HideSaveIconLater(GameSavingIndicator indicator)
+        {
+            yield return new WaitForSecondsRealtime(SaveIconSeconds);
+            indicator.HideSaveIcon();
         }
     }
 }
