@@ -42,7 +42,8 @@ namespace Falcon.Effects
         private void BillboardToCamera(ScriptableRenderContext context, Camera cam)
         {
             // Needs a MeshRenderer in the children. isVisible is true if any camera sees the mesh.
-            if (!mesh.isVisible)
+            // A billboard made during a frame is rendered before its Start finds the mesh.
+            if (mesh == null || !mesh.isVisible)
             {
                 return;
             }

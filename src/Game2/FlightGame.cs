@@ -223,11 +223,15 @@ namespace Falcon.Game2
 
             LandedAtAirfield = null;
             IsLandedNearAirfield = false;
-            IsPlayerOnGround = false;
+            // A ground start begins on its wheels, so it posts no "Touched down" on spawning.
+            IsPlayerOnGround = startLocation != StartLocation.Air;
+            // Left set by an earlier sortie otherwise.
+            IsPlayerKilled = IsFlightAborted = false;
 
             // The floating origin follows the player until EndFlight clears it.
             FloatingOrigin.ReferenceObject = PlayerAircraft.transform;
             PlayerInput.IsInputBlockedFromGame = false;
+            FindObjectOfType<World.CloudMeshes>()?.InitializeClouds();
         }
 
         private void EndFlight(bool resetOrigin)
@@ -239,6 +243,7 @@ namespace Falcon.Game2
 
             Damageable.OnAnythingDestroyed -= ShowDestroyedMessage;
             // Icons are always restored on exit, even if the player hid them during the flight.
+            IsArenaStuffVisible = true;
             SetArenaIconsVisible(true);
             FloatingOrigin.ReferenceObject = null;
 
@@ -276,9 +281,9 @@ namespace Falcon.Game2
 
         private void TogglePauseFromButton(Rewired.InputActionEventData _)
         {
-            if (IsPauseMenuOpen)
+            if (IsPauseMenuOpen || IsRearmMenuOpen)
             {
-                // Don't toggle the pause if the pause dialog is open.
+                // Don't toggle the pause if the pause dialog or the rearm dialog is open.
                 return;
             }
 
@@ -658,8 +663,8 @@ namespace Falcon.Game2
             await UniTask.WaitUntil(() => IsFlightAborted, PlayerLoopTiming.Update, this.GetCancellationTokenOnDestroy());
 
             // Unity's == treats a destroyed aircraft as null, so a null here means the aircraft
-            // was lost.
-            if (PlayerAircraft == null)
+            // was lost; a wreck not yet removed was lost too.
+            if (PlayerAircraft == null || IsPlayerKilled)
             {
                 FlightResults.IsAircraftLost = true;
                 FlightResults.IsPlayerKilled = true;

@@ -82,6 +82,7 @@ namespace Falcon.Game2
             airfieldObject.transform.SetPositionAndRotation(data.Point, data.Rotation);
             Airfield2 airfield = airfieldObject.AddComponent<Airfield2>();
             airfield.DisplayName = data.DisplayName.Length > 0 ? data.DisplayName : data.Name;
+            Effects.EffectPrefabs.AddRadarAntenna(airfieldObject.transform);
 
             foreach (MapRunwayData runwayData in data.Runways)
             {

@@ -142,6 +142,9 @@ namespace Falcon.Game2
         {
             FlightInput.Reset();
             WeaponInput.Reset();
+            // A stick let go while input was blocked (death camera, menus) sends no further event,
+            // so the next flight would keep the stale deflection.
+            rawAnalogStick = default;
         }
 
         public void Update(float deltaTime, bool isWeightOnWheels)

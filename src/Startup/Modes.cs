@@ -112,9 +112,12 @@ namespace Falcon.Startup
                     }
 
                     ArenaGame arena = e.GameLogic.ArenaGame;
-                    arena.OnSortieEnded += flight => Print("sortie results", flight);
+                    System.Action<FlightResults> print = flight => Print("sortie results", flight);
+                    arena.OnSortieEnded += print;
                     arena.StartArena(data);
-                    return await arena.RunArena(game, file.Player);
+                    ArenaFlightResults results = await arena.RunArena(game, file.Player);
+                    arena.OnSortieEnded -= print;
+                    return results;
                 }
             }
         }

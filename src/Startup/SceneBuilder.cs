@@ -1,4 +1,5 @@
 using Falcon.Audio;
+using Falcon.Effects;
 using Falcon.Factions;
 using Falcon.Game2;
 using Falcon.Game2.Cameras;
@@ -66,6 +67,7 @@ namespace Falcon.Startup
             var e = new Essentials();
             e.FloatingOrigin = new GameObject("FloatingOrigin").AddComponent<FloatingOrigin>();
             new GameObject("Environment").AddComponent<Environment>();
+            EffectPrefabs.BuildClouds();
             e.Bullets = BuildBulletManager();
             e.GameLogic = GameLogic.Build();
             e.GameLogic.LoadMap(MapLoader.Maps.ContainsKey(mapName) ? mapName : FirstMap());
@@ -117,6 +119,7 @@ namespace Falcon.Startup
             BulletLoader.LoadAllBulletsSafe();
             MapLoader.LoadMapsSafe();
             Resources.Register("GameMaterials", MaterialLibrary.CreateDefault());
+            EffectPrefabs.RegisterPrefabs();
             AircraftPrefabs.RegisterPrefabs();
             VehiclePrefabs.RegisterPrefabs();
         }
@@ -173,7 +176,7 @@ namespace Falcon.Startup
 
         /// <summary>
         /// The camera rig: the controller with its cockpit, chase, weapon, flyby and free cameras
-        /// (each a rig with a "Camera" child that shakes), the listener, cockpit audio filtering,
+        /// (each a rig with a "Camera" child that shakes and listens), cockpit audio filtering,
         /// G effects, photo mode, the event log canvas with the message feeds and the camera texts
         /// under the canvas.
         /// </summary>
@@ -181,22 +184,24 @@ namespace Falcon.Startup
         {
             var root = new GameObject("Cameras");
             root.SetActive(false);
-            FalconStudioListenerPro listener = root.AddComponent<FalconStudioListenerPro>();
             FalconCameraController rig = root.AddComponent<FalconCameraController>();
             PrefabTools.SetField(rig, "CockpitAudio", root.AddComponent<CockpitAudioFiltering>());
 
-            FalconCockpitCamera cockpit = CameraRig<FalconCockpitCamera>("Cockpit", root.transform, listener);
+            FalconCockpitCamera cockpit = CameraRig<FalconCockpitCamera>("Cockpit", root.transform);
             PrefabTools.SetField(rig, "Cockpit", cockpit);
             Camera hud = Child("HUDCamera", cockpit.Camera.transform).AddComponent<Camera>();
             hud.depth = 1f;
             Camera instruments = Child("GameInstrumentCamera", cockpit.Camera.transform).AddComponent<Camera>();
             instruments.depth = 2f;
-            PrefabTools.SetField(rig, "Chase", CameraRig<FalconChaseCam>("Chase", root.transform, listener));
-            PrefabTools.SetField(rig, "Weapon", CameraRig<FalconWeaponCamera>("Weapon", root.transform, listener));
-            FalconFlybyCamera flyby = CameraRig<FalconFlybyCamera>("Flyby", root.transform, listener);
+            FalconChaseCam chase = CameraRig<FalconChaseCam>("Chase", root.transform);
+            // The chase rig turns about its target; its camera sits behind and above it.
+            chase.Camera.transform.localPosition = new Vector3(0f, 3f, -18f);
+            PrefabTools.SetField(rig, "Chase", chase);
+            PrefabTools.SetField(rig, "Weapon", CameraRig<FalconWeaponCamera>("Weapon", root.transform));
+            FalconFlybyCamera flyby = CameraRig<FalconFlybyCamera>("Flyby", root.transform);
             flyby.Shake = flyby.Camera.GetComponent<CameraShake>();
             PrefabTools.SetField(rig, "Flyby", flyby);
-            PrefabTools.SetField(rig, "FreeCam", CameraRig<FalconFreeCamera>("FreeCam", root.transform, listener));
+            PrefabTools.SetField(rig, "FreeCam", CameraRig<FalconFreeCamera>("FreeCam", root.transform));
 
             GEffectVisual gEffect = root.AddComponent<GEffectVisual>();
             Volume volume = root.AddComponent<Volume>();
@@ -221,9 +226,10 @@ namespace Falcon.Startup
 
         /// <summary>
         /// A camera rig object (inactive until the controller picks it) with a "Camera" child
-        /// tagged MainCamera that carries the camera and its shake.
+        /// tagged MainCamera that carries the camera, its shake and its FMOD listener (the active
+        /// camera's listener is FalconStudioListenerPro.Instance).
         /// </summary>
-        private static T CameraRig<T>(string name, Transform parent, FalconStudioListenerPro listener) where T : MonoBehaviour
+        private static T CameraRig<T>(string name, Transform parent) where T : MonoBehaviour
         {
             GameObject rigObject = Child(name, parent);
             rigObject.SetActive(false);
@@ -232,7 +238,7 @@ namespace Falcon.Startup
             cameraObject.tag = "MainCamera";
             cameraObject.AddComponent<CameraShake>();
             PrefabTools.SetField(component, "Camera", cameraObject.AddComponent<Camera>());
-            PrefabTools.SetField(component, "Listener", listener);
+            PrefabTools.SetField(component, "Listener", cameraObject.AddComponent<FalconStudioListenerPro>());
             return component;
         }
 
@@ -250,12 +256,26 @@ namespace Falcon.Startup
             PhotoModeUI photo = root.AddComponent<PhotoModeUI>();
             GameObject ui = PrefabTools.Panel("PhotoModeUI", root.transform);
             PrefabTools.SetField(photo, "UI", ui);
-            PrefabTools.SetField(photo, "fullGuides", PrefabTools.Panel("Guides", ui.transform));
+            GameObject guides = PrefabTools.Panel("Guides", ui.transform);
+            PrefabTools.Label("Text", guides.transform, "thirds guides");
+            PrefabTools.SetField(photo, "fullGuides", guides);
             PrefabTools.SetField(photo, "fixedGuides", new GameObject[0]);
             foreach (string box in new[] { "R320", "R640", "R1024" })
-                PrefabTools.SetField(photo, box, PrefabTools.Panel(box, root.transform));
+            {
+                GameObject frame = PrefabTools.Panel(box, root.transform);
+                PrefabTools.Label("Text", frame.transform, box.Substring(1) + " box");
+                frame.SetActive(false);
+                PrefabTools.SetField(photo, box, frame);
+            }
             PrefabTools.SetField(photo, "shutter", PrefabTools.Panel("Shutter", root.transform).AddComponent<Image>());
             PrefabTools.SetField(photo, "statsText", UText("Stats", ui.transform, ""));
+            // The photo-mode buttons: guides, UI, resolution boxes and the shutter.
+            Transform buttons = PrefabTools.Panel("Buttons", root.transform).transform;
+            PrefabTools.Button("ToggleGuides", buttons, "Guides", photo.ToggleGuides);
+            PrefabTools.Button("ToggleUI", buttons, "UI", photo.ToggleUIVisibilty);
+            foreach (PhotoModeUI.TinyRes res in System.Enum.GetValues(typeof(PhotoModeUI.TinyRes)))
+                PrefabTools.Button(res.ToString(), buttons, res.ToString(), () => photo.ShowFixedBox(res));
+            PrefabTools.Button("TakePhoto", buttons, "Photo", photo.CloseShutter);
             return photo;
         }
 
@@ -372,14 +392,13 @@ namespace Falcon.Startup
         }
 
         /// <summary>
-        /// The test bed: FlightGame set aside (the tester flies its own input), the free camera,
-        /// and UniTesterController with its spawn points 6 km apart at 2000 m and an orbit for
-        /// FlyPath missions.
+        /// The test bed: FlightGame set aside (the tester flies its own input), the player's
+        /// aircraft "Testbed" in the cockpit view, and UniTesterController with its spawn points
+        /// 6 km apart at 2000 m and an orbit for FlyPath missions.
         /// </summary>
         public static UniTesterController BuildTestbed(Essentials e)
         {
             e.FlightGame.enabled = false;
-            e.Cameras.SwitchToFreeCamera(new Rewired.InputActionEventData());
             var root = new GameObject("TestBed");
             root.SetActive(false);
             UniTesterController tester = root.AddComponent<UniTesterController>();
@@ -403,6 +422,11 @@ namespace Falcon.Startup
                 FormationSize = 2,
                 Mission = MissionType.FlyPath
             };
+            // The inspector's aircraft, flown at the start and again after key O.
+            tester.Player = UniAircraftLoader.SpawnAircraft("Testbed", "AV8B", FactionLoader.GetFactionByName("USA"), PilotSkill.Ace, new Vector3(-500f, 2000f, -3000f), Quaternion.identity, true);
+            UniAircraft.Player = tester.Player;
+            e.Cameras.SetNewOwnship(tester.Player);
+            e.FloatingOrigin.ReferenceObject = tester.Player.transform;
             root.SetActive(true);
             return tester;
         }

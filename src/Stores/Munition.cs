@@ -147,8 +147,8 @@ namespace Falcon.Stores
             // The static buffer holds at most eight hits, and any beyond that are dropped.
             int hitCount = Physics.RaycastNonAlloc(origin, direction, raycastHits, distance, raycastLayerMask);
 
-            // Only the first buffer entry is examined.
-            bool hitSomething = hitCount > 0 && IsValidHit(raycastHits[0]);
+            // The nearest valid hit is moved to the first buffer entry.
+            bool hitSomething = SelectNearestValidHit(hitCount);
 
             // When nothing is hit, the returned RaycastHit is whatever the shared buffer last
             // held, so callers must check the bool first.
@@ -237,19 +237,17 @@ namespace Falcon.Stores
                            Vector3.Dot(unguidedForwardVector, unguidedVelocity); // preserve velocity magnitude
                 position += velocity * Time.fixedDeltaTime;
 
-                // Rotation per step is capped by the lower of the configured turn rate and the G
-                // limit at the current speed.
+                // Rotation is capped by the lower of the configured turn rate and the G limit at
+                // the current speed, both in degrees per second.
                 float turnRate = GetMaxTurnRateAtSpeed(unguidedVelocity.magnitude, StoreData.Guidance.MaxTurnRate,
                     StoreData.Guidance.MaxG);
 
-                Quaternion maxRotationRate =
-                    Quaternion.RotateTowards(rotation, calculatedSeekerRotation, turnRate);
-
                 Quaternion unguidedBlendedRotation =
-                    Quaternion.Slerp(lookRotation, maxRotationRate, unguidedLerp);
+                    Quaternion.Slerp(lookRotation, calculatedSeekerRotation, unguidedLerp);
 
-                rotation = SmoothDamp.Rotate(rotation, unguidedBlendedRotation,
-                    StoreData.Guidance.Responsiveness, Time.fixedDeltaTime);
+                // Responsiveness eases the nose toward the guidance; the turn rate caps each step.
+                rotation = Quaternion.RotateTowards(rotation, SmoothDamp.Rotate(rotation, unguidedBlendedRotation,
+                    StoreData.Guidance.Responsiveness, Time.fixedDeltaTime), turnRate * Time.fixedDeltaTime);
             }
             else
             {
@@ -280,7 +278,7 @@ namespace Falcon.Stores
             int CollisionLayerMask = LayerIDs.Aircraft.Mask | LayerIDs.Hitbox.Mask | LayerIDs.Terrain.Mask |
                                      LayerIDs.Building.Mask;
 
-            if (!HasExploded && StoreData.Warhead.Fuze == FuzeType.Proximity &&
+            if (!HasExploded && StoreData.HasWarhead && StoreData.Warhead.Fuze == FuzeType.Proximity &&
                 SecondsSinceLaunch >= StoreData.Warhead.ArmTime)
             {
                 Vector3 point = transform.position; // should be unity space
@@ -303,7 +301,7 @@ namespace Falcon.Stores
             int hitCount = Physics.RaycastNonAlloc(rayOrigin, rayDirection, raycastHits, rayDistance,
                 CollisionLayerMask);
 
-            bool hitSomething = hitCount > 0 && IsValidHit(raycastHits[0]);
+            bool hitSomething = !HasExploded && SelectNearestValidHit(hitCount);
 
             if (hitSomething)
             {
@@ -314,7 +312,7 @@ namespace Falcon.Stores
 
                 Damageable damageScript = raycastHits[0].collider.GetComponentInParent<Damageable>();
 
-                if (damageScript != null)
+                if (damageScript != null && StoreData.HasWarhead)
                 {
                     DamageSource damage = new DamageSource(StoreData.Warhead.ImpactDamage,
                         StoreData.Warhead.ImpactPenetration, 0, 0, Ownship,
@@ -542,10 +540,11 @@ namespace Falcon.Stores
 
             if (StoreData.Warhead.IsClusterMunition)
             {
-                // A cluster airburst hides the model and sets HasExploded without destroying the
-                // object. A later Explode call then only destroys it.
+                // A cluster airburst hides the model, releases the bomblets and removes the empty
+                // body, which must not act any further.
                 ExplodeFakeToHideModel(transform.position);
                 LaunchBomblets();
+                Destroy(gameObject);
             }
             else
             {
@@ -625,7 +624,7 @@ namespace Falcon.Stores
                 }
             }
 
-            if (inflictDamage)
+            if (inflictDamage && StoreData.HasWarhead)
             {
                 Explosion explosion = new Explosion(impactPoint, StoreData.Warhead.Force,
                     StoreData.Warhead.BlastRadius);
@@ -687,6 +686,29 @@ namespace Falcon.Stores
             // Hits without a rigidbody always count. Hits on the launching aircraft's own
             // rigidbody are ignored, and with no ownship every hit counts.
             return hit.rigidbody == null || Ownship == null || (Ownship != null && hit.rigidbody != Ownship.Rigidbody);
+        }
+
+        /// <summary>
+        /// Moves the nearest of the first hitCount hits that IsValidHit accepts to the first buffer
+        /// entry; false when none is valid.
+        /// </summary>
+        private bool SelectNearestValidHit(int hitCount)
+        {
+            int nearest = -1;
+            for (int i = 0; i < hitCount; i++)
+            {
+                if (IsValidHit(raycastHits[i]) && (nearest < 0 || raycastHits[i].distance < raycastHits[nearest].distance))
+                {
+                    nearest = i;
+                }
+            }
+
+            if (nearest > 0)
+            {
+                (raycastHits[0], raycastHits[nearest]) = (raycastHits[nearest], raycastHits[0]);
+            }
+
+            return nearest >= 0;
         }
 
         private void SpawnBomblets()

@@ -38,12 +38,13 @@ namespace Falcon.Stores
 
         /// <summary>
         /// Assigns a target (null clears it). Tracking starts at once. Assigning the same target again
-        /// after a decoy has taken the seeker does not bring it back.
+        /// keeps the decoy pressure, and after a decoy has taken the seeker does not bring it back.
         /// </summary>
         public void AssignTarget(Target target)
         {
-            if (IsDecoyed && target == Target)
+            if (target == Target)
             {
+                IsTracking |= target != null && !IsDecoyed;
                 return;
             }
 
@@ -55,8 +56,8 @@ namespace Falcon.Stores
 
         /// <summary>
         /// Checks the track: the target must stay visible, and each new decoy of the matching kind in
-        /// view adds 0.35 / CountermeasureResistance to the decoy pressure, which fades by 0.5 a
-        /// second; at 1 the seeker is decoyed (three flares in quick succession at resistance 1).
+        /// view adds 0.25 / CountermeasureResistance to the decoy pressure, which fades by 0.25 a
+        /// second; at 1 the seeker is decoyed (about five flares in quick succession at resistance 1).
         /// </summary>
         public void Update()
         {
@@ -73,7 +74,7 @@ namespace Falcon.Stores
 
             CountermeasureDecoy.DecoyType decoyType = GuidanceProperties.GuideType == GuidanceType.Infrared ?
                 CountermeasureDecoy.DecoyType.Flare : CountermeasureDecoy.DecoyType.Chaff;
-            decoyPressure = Mathf.Max(0f, decoyPressure - 0.5f * Time.fixedDeltaTime);
+            decoyPressure = Mathf.Max(0f, decoyPressure - 0.25f * Time.fixedDeltaTime);
             if (GuidanceProperties.GuideType == GuidanceType.Laser)
             {
                 return;
@@ -87,7 +88,7 @@ namespace Falcon.Stores
                 }
 
                 seenDecoys.Add(decoy);
-                decoyPressure += 0.35f / Mathf.Max(0.01f, GuidanceProperties.CountermeasureResistance);
+                decoyPressure += 0.25f / Mathf.Max(0.01f, GuidanceProperties.CountermeasureResistance);
                 if (decoyPressure >= 1f)
                 {
                     IsDecoyed = true;

@@ -40,7 +40,8 @@ namespace Falcon.Stores
         // weapon stats
         public List<MotorStageProperties> MotorStages = new List<MotorStageProperties>();
         public WarheadProperties Warhead;
-        public WeaponEffectProperties Effects;
+        // Stores without an Effects section get the default effects.
+        public WeaponEffectProperties Effects = new WeaponEffectProperties();
         public FinDeployProperties FinDeploy;
 
         // building blocks

@@ -13,18 +13,20 @@ namespace Falcon.UniversalAircraft
     /// hold an echelon on it; when the radar finds an enemy its rules of engagement allow, the
     /// aircraft pursues it, fires missiles from the launchers and the gun in range, and drops bombs
     /// on ground targets. It pulls up near the ground and answers a missile inside 3 km with a
-    /// burst of chaff and flares, longer for better pilots.
+    /// burst of chaff and flares, one pair per skill level above Rookie.
     /// </summary>
     public class UniAIController : MonoBehaviour
     {
         private const float MinimumHeight = 250f;
         private const float VisualRange = 5000f;
+        private const float BulletSpeed = 900f;
         private UniAircraft aircraft;
         private Target target;
         private float decisionCountdown;
         private float launchCooldown;
         private float throttle = 0.8f;
         private float countermeasureTime;
+        private float offNoseTime;
         private Munition answeredMissile;
 
         private void Start()
@@ -57,9 +59,26 @@ namespace Falcon.UniversalAircraft
             float speed = aircraft.Data.Control.ReferenceSpeed * 1.8f;
             if (target != null)
             {
-                float time = Mathf.Min(Vector3.Distance(target.Position, transform.position) / 600f, 3f);
-                steer = target.Position + target.Velocity * time;
-                if (!Target.IsAirTarget(target.TargetType))
+                // Lead pursuit: aim where a bullet would meet the target; full power to close from afar.
+                Vector3 toTarget = target.Position - transform.position;
+                float distance = toTarget.magnitude;
+                bool isAir = Target.IsAirTarget(target.TargetType);
+                steer = target.Position + target.Velocity * Mathf.Min(distance / BulletSpeed, 3f);
+                // An air fight circling with the target 45° or more off the nose for 20 s breaks
+                // off: 10 s straight ahead, then back in.
+                offNoseTime = isAir && Vector3.Angle(transform.forward, toTarget) > 45f ? offNoseTime + dt : 0f;
+                speed *= distance > 3000f || offNoseTime > 20f ? 2f : 1f;
+                if (offNoseTime > 20f)
+                {
+                    steer = transform.position + transform.forward * 3000f;
+                    offNoseTime = offNoseTime > 30f ? 0f : offNoseTime;
+                }
+                else if (isAir && distance < 400f && Vector3.Dot(target.Velocity - aircraft.Rigidbody.velocity, toTarget) < -150f * distance)
+                {
+                    // Closing head-on: pass to the right rather than collide.
+                    steer += transform.right * 200f;
+                }
+                else if (!isAir)
                 {
                     steer.y = Mathf.Max(steer.y + 1200f, TerrainTools.GetTerrainHeightAtPosition(steer) + 1200f);
                 }
@@ -80,7 +99,8 @@ namespace Falcon.UniversalAircraft
             }
 
             countermeasureTime -= dt;
-            weapons.IsFlareFiring = weapons.IsChaffFiring = countermeasureTime > 0f || IsMissileIncoming();
+            // A new burst at most every three seconds, however many missiles come.
+            weapons.IsFlareFiring = weapons.IsChaffFiring = countermeasureTime > 0f || (countermeasureTime < -3f && IsMissileIncoming());
             aircraft.WeaponControls = weapons;
             aircraft.FlightControls = Fly(steer, speed, dt);
         }
@@ -128,7 +148,8 @@ namespace Falcon.UniversalAircraft
         {
             Vector3 toTarget = target.Position - transform.position;
             float distance = toTarget.magnitude;
-            float angle = Vector3.Angle(transform.forward, toTarget);
+            // The gun fires when the nose is on the lead point (the gun's aim assist does the rest).
+            float angle = Vector3.Angle(transform.forward, toTarget + target.Velocity * (distance / BulletSpeed));
             bool isAir = Target.IsAirTarget(target.TargetType);
             // Better pilots open fire from further out.
             float gunRange = 600f + 200f * (int)aircraft.Skill;
@@ -185,7 +206,7 @@ namespace Falcon.UniversalAircraft
                     && Vector3.Distance(missile.transform.position, transform.position) < 3000f)
                 {
                     answeredMissile = missile;
-                    countermeasureTime = Countermeasures.ReleaseInterval * (1 + (int)aircraft.Skill);
+                    countermeasureTime = Countermeasures.ReleaseInterval * (int)aircraft.Skill;
                     return true;
                 }
             }
@@ -202,7 +223,9 @@ namespace Falcon.UniversalAircraft
             float floor = TerrainTools.GetTerrainHeightAtPosition(transform.position) + MinimumHeight;
             point.y = Mathf.Max(point.y, floor);
             Vector3 local = transform.InverseTransformDirection((point - transform.position).normalized);
-            bool isTooLow = transform.position.y < floor && aircraft.Rigidbody.velocity.y < 0f;
+            // Recover when the ground is closer than six seconds of the current sink rate.
+            float sinkRate = Mathf.Max(0f, -aircraft.Rigidbody.velocity.y);
+            bool isTooLow = aircraft.FlightStats.AltitudeAGL < MinimumHeight + sinkRate * 6f && sinkRate > 0f;
             if (isTooLow)
             {
                 local = transform.InverseTransformDirection(Vector3.up + transform.forward);

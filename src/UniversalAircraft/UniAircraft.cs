@@ -317,12 +317,15 @@ namespace Falcon.UniversalAircraft
             }
             else if (dynamicPressure > 0f)
             {
-                // Weathervane toward the angle of attack that carries the weight in level flight.
+                // Weathervane toward the angle of attack that carries the weight in level flight,
+                // fading out as the stick moves so that full stick reaches the G limit.
                 float trim = Mathf.Clamp(Rigidbody.mass * Mathf.Abs(Physics.gravity.y) * Mathf.Max(0f, transform.up.y)
                     / Mathf.Max(dynamicPressure * Data.Aero.WingArea * Data.Aero.LiftSlope, 1f), 0f, Data.Aero.StallAngle * 0.7f * Mathf.Deg2Rad);
-                command.x += control.Stability * (AngleOfAttack * Mathf.Deg2Rad - trim) * aeroAuthority;
-                command.y += control.Stability * sideslip * aeroAuthority;
+                command.x += control.Stability * (AngleOfAttack * Mathf.Deg2Rad - trim) * aeroAuthority * (1f - Mathf.Abs(input.PitchSafe));
+                command.y += control.Stability * sideslip * aeroAuthority * (1f - Mathf.Abs(input.YawSafe));
                 command.z += (rightWing - leftWing) * 2f * aeroAuthority;
+                // The angle-of-attack limiter stops the pull at the stall and lowers the nose past it.
+                command.x = Mathf.Max(command.x, (AngleOfAttack - Data.Aero.StallAngle) * Mathf.Deg2Rad * 3f * aeroAuthority);
             }
 
             Vector3 omega = transform.InverseTransformDirection(Rigidbody.angularVelocity);
@@ -370,8 +373,11 @@ namespace Falcon.UniversalAircraft
         {
             PlayerSelectableTargets.Clear();
             PlayerNextSelectableTarget = null;
-            Camera camera = FlightGame.Instance != null && FlightGame.Instance.Cameras != null ? FlightGame.Instance.Cameras.ActiveCamera : null;
-            Vector3 look = camera != null ? camera.transform.forward : transform.forward;
+            // The player looks through the active camera when it is on or near the aircraft,
+            // otherwise (and any other aircraft) along the nose.
+            Camera camera = Player == this && FlightGame.Instance != null && FlightGame.Instance.Cameras != null ? FlightGame.Instance.Cameras.ActiveCamera : null;
+            bool isCameraNear = camera != null && Vector3.Distance(camera.transform.position, transform.position) < 500f;
+            Vector3 look = isCameraNear ? camera.transform.forward : transform.forward;
             float best = float.MaxValue;
             foreach (Target target in Radar.DetectedTargets)
             {
@@ -407,6 +413,7 @@ namespace Falcon.UniversalAircraft
         private void OnDestroyedByDamage(DestroyedEvent destroyedEvent)
         {
             Radar.SetActive(false);
+            Target.IsDestroyed = true;
             WeaponControls = new WeaponInput();
             Instantiate(Resources.Load("Effects/Explosion/ExplosionAirMedium"), transform.position, Quaternion.identity);
             if (pilot != null && FlightStats.AltitudeAGL > 30f)

@@ -132,6 +132,7 @@ namespace Falcon.UniversalAircraft
             Damageable damage = go.AddComponent<Damageable>();
             damage.MaxHitpoints = data.HitPoints;
             damage.Armor = data.Armor;
+            EffectPrefabs.AddAircraftEffects(go, damage, span);
             Viewable viewable = go.AddComponent<Viewable>();
             viewable.AutoPopulateStats = true;
             viewable.MinimumDistance = length;
@@ -160,6 +161,7 @@ namespace Falcon.UniversalAircraft
             {
                 FreeWheel wheel = AircraftPrefabs.Create(wheelData.Name, go.transform, wheelData.Position).AddComponent<FreeWheel>();
                 wheel.transform.localPosition += Vector3.up * wheel.Travel;
+                EffectPrefabs.AddGearTouchdown(wheel);
                 gear.Wheels.Add(wheel);
             }
 
@@ -211,6 +213,7 @@ namespace Falcon.UniversalAircraft
                 wingDamage.PhysicsCollider = collider;
                 wingDamage.Mass = 300f;
                 wingDamage.OnWingDestroyed = new UnityEvent();
+                wingDamage.OnWingDestroyed.AddListener(aircraft.GetComponent<GenericLoopingAudio>().StartSound);
                 wingDamage.PhysicsDamages.Add(new UniPhysicsPartDamageProperties
                 {
                     Control = UniControlSurface.Roll,

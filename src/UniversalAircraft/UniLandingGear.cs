@@ -32,11 +32,13 @@ namespace Falcon.UniversalAircraft
             IsGearLowered = isLowered;
         }
 
-        /// <summary>Puts the gear up or down at once, e.g. for an air start.</summary>
+        /// <summary>Puts the gear up or down at once, e.g. for an air start (up) or a ground start (down, on its wheels).</summary>
         public void SetGearImmediately(bool isLowered)
         {
             IsGearLowered = isLowered;
             GearPosition = isLowered ? 1f : 0f;
+            // A ground start sits on its wheels from the first frame, before the first physics step.
+            IsWeightOnWheels = isLowered;
         }
 
         /// <summary>

@@ -130,7 +130,8 @@ namespace Falcon.UniversalAircraft
 				// input, including just after a switch.
 				Player.FlightControls = playerInput.FlightInput;
 				Player.WeaponControls = playerInput.WeaponInput;
-				Player.FireControl.Gun.UseAimAssist = false;
+				if (Player.FireControl.HasGun)
+					Player.FireControl.Gun.UseAimAssist = false;
 			}
 		}
 

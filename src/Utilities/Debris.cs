@@ -75,7 +75,7 @@ namespace Falcon.Utilities
 
             if (obj.GetComponent<DebrisPart>() == null)
             {
-                obj.AddComponent<DebrisPart>();
+                obj.AddComponent<DebrisPart>().Trail = obj.GetComponentInChildren<FalconTrail>();
             }
         }
     }

@@ -103,7 +103,7 @@ namespace Falcon.Vehicles
 						break;
 
 					case GuidanceType.Laser:
-						bool isIlluminated = TerrainTools.HasLineOfSight(OwnRadar.Transform.position, OwnRadar.LockedTarget.Position, OwnRadar.Data.MaxRange);
+						bool isIlluminated = OwnRadar.LockedTarget != null && TerrainTools.HasLineOfSight(OwnRadar.Transform.position, OwnRadar.LockedTarget.Position, OwnRadar.Data.MaxRange);
 						weapon.SetTarget(isIlluminated ? OwnRadar.LockedTarget : null);
 						break;
 				}

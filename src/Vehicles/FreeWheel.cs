@@ -47,6 +47,7 @@ namespace Falcon.Vehicles
         {
             Vector3 up = body.transform.up;
             point = transform.position - up * Travel;
+            bool wasGrounded = IsGrounded;
             IsGrounded = Physics.Raycast(transform.position, -up, out RaycastHit hit, Travel, groundMask);
             if (!IsGrounded)
             {
@@ -59,7 +60,8 @@ namespace Falcon.Vehicles
             point = hit.point;
             GroundedMaterial = hit.collider.sharedMaterial;
             float compression = Travel - hit.distance;
-            float compressionSpeed = (compression - Compression) / deltaTime;
+            // On the first step of a contact the leg closes at the contact point's speed along the leg.
+            float compressionSpeed = wasGrounded ? (compression - Compression) / deltaTime : -Vector3.Dot(body.GetPointVelocity(hit.point), up);
             Compression = compression;
             float load = Mathf.Max(0f, springRate * compression + damping * compressionSpeed);
 
@@ -68,7 +70,8 @@ namespace Falcon.Vehicles
             Vector3 side = Vector3.Cross(hit.normal, forward);
             float rolling = Vector3.Dot(WheelVelocity, forward);
             float sliding = Vector3.Dot(WheelVelocity, side);
-            RPM = rolling / (2f * Mathf.PI * Radius) * 60f;
+            // The tyre spins up in the step after it touches down.
+            RPM = wasGrounded ? rolling / (2f * Mathf.PI * Radius) * 60f : RPM;
 
             float stopLimit = sharedMass / deltaTime;
             float rollForce = Mathf.Min((RollingFriction + BrakeFriction * Mathf.Clamp01(brake)) * load, stopLimit * Mathf.Abs(rolling));

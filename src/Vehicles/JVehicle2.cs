@@ -421,8 +421,11 @@ namespace Falcon.Vehicles
 			List<JVehicle2> spawnedVehiclesTotal = new List<JVehicle2>();
 
 			// The first element's leader anchors the formation; every other group is placed
-			// relative to its transform. `elements` must not be empty.
+			// relative to its transform. `elements` must not be empty. Groups with no navmesh at
+			// their spot are left out; without the first, nothing spawns.
 			JVehicle2 leader = SpawnGroup(position, rotation, name, elements[0].Unit, elements[0].Count, faction, mission);
+			if (leader == null)
+				return spawnedVehiclesTotal;
 			spawnedVehiclesTotal.Add(leader);
 			float maxGroupWidth = GetMaxGroupWidth(elements);
 
@@ -430,7 +433,8 @@ namespace Falcon.Vehicles
 			{
 				Vector3 localGroupOffset = FormationBuilder.GetOffset3WideBox(i, maxGroupWidth);
 				JVehicle2 groupLead = SpawnGroup(leader.transform.TransformPoint(localGroupOffset), rotation, "", elements[i].Unit, elements[i].Count, faction, mission);
-				spawnedVehiclesTotal.Add(groupLead);
+				if (groupLead != null)
+					spawnedVehiclesTotal.Add(groupLead);
 			}
 
 			return spawnedVehiclesTotal;
@@ -739,7 +743,7 @@ namespace Falcon.Vehicles
 				// 2000 gives 1000.
 				directionFromTarget *= Turrets[0].GetMaxGunRange() * 0.5f;
 				Vector3 combatMoveTarget = Turrets[0].Targeting.GetTarget().Position + directionFromTarget;
-				MoveWorldTargetCombat = combatMoveTarget;
+				MoveWorldTargetCombat = combatMoveTarget.ToWorldSpace();
 			}
 
 			if (IsInCombat)
@@ -763,8 +767,10 @@ namespace Falcon.Vehicles
 
 				// Guards 2 radii out toward a random enemy-linked objective, jittered by up to
 				// half a radius; radius 100 gives 200 out and ±50. Otherwise it guards 1.1 radii
-				// out on the vehicle's own side, jittered by ±25.
-				if (useLinkForPositioning && StrategicTarget.GetEnemyLinks(ref WorkingStrategicTargets) > 0)
+				// out on the vehicle's own side, jittered by ±25. With no objective left, it holds.
+				if (StrategicTarget == null)
+					MoveWorldTarget = transform.position.ToWorldSpace();
+				else if (useLinkForPositioning && StrategicTarget.GetEnemyLinks(ref WorkingStrategicTargets) > 0)
 				{
 					int randomLinkIndex = UnityEngine.Random.Range(0, WorkingStrategicTargets.Count);
 					Vector3 directionToTarget = (WorkingStrategicTargets[randomLinkIndex].transform.position - StrategicTarget.transform.position).normalized;
@@ -910,7 +916,7 @@ namespace Falcon.Vehicles
 			if (Visual != null)
 				Destroy(Visual.gameObject);
 
-			if (Data.Effects.HasCriticalEffect)
+			if (Data.Effects.Disabled.Length > 0)
 			{
 				Instantiate(Resources.Load(Data.Effects.Disabled), transform.position, transform.rotation);
 			}
@@ -976,7 +982,7 @@ namespace Falcon.Vehicles
 				wreckScaling.ActiveMethod = smartScaling.ActiveMethod;
 			}
 
-			Wreck wreck = wreckObj.AddComponent<Wreck>();
+			Wreck wreck = wreckObj.GetComponent<Wreck>();
 			wreck.TimeToLive = Data.Wreck.TimeToLive;
 
 			Color wreckColor = new Color(0.5f, 0.5f, 0.5f, 1f);

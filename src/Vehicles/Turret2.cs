@@ -154,7 +154,7 @@ namespace Falcon.Vehicles
                 // -90.
                 float destinationAzimuth = Vector3.SignedAngle(Parent.forward, azimuthDircVector, startForward);
                 destinationAzimuth = Mathf.Clamp(destinationAzimuth, -Data.Motion.LeftLimit, Data.Motion.RightLimit);
-                Azimuth = Mathf.MoveTowards(Azimuth, destinationAzimuth, Data.Motion.TraverseSpeed * Time.deltaTime);
+                Azimuth = Mathf.MoveTowards(Azimuth, destinationAzimuth, Data.Motion.TraverseSpeed * deltaTime);
                 RotatorAzimuth.localRotation = Quaternion.AngleAxis(Azimuth, Vector3.up);
             }
             else
@@ -174,7 +174,7 @@ namespace Falcon.Vehicles
 
             // Depression and Elevation are both positive limits, below and above the horizontal.
             destinationElevation = Mathf.Clamp(destinationElevation, -Data.Motion.Depression, Data.Motion.Elevation);
-            Elevation = Mathf.MoveTowards(Elevation, destinationElevation, Data.Motion.ElevationSpeed * Time.deltaTime);
+            Elevation = Mathf.MoveTowards(Elevation, destinationElevation, Data.Motion.ElevationSpeed * deltaTime);
 
             // Negated because a positive rotation about the right axis pitches the barrel down.
             RotatorElevation.localRotation = Quaternion.AngleAxis(-Elevation, Vector3.right);
@@ -213,8 +213,8 @@ namespace Falcon.Vehicles
 
         public float GetMaxGunRange()
         {
-            // Requires a gun, since Gun is null for non-gun turrets.
-            return Mathf.Min(Gun.GetMaxRange(), Data.Targeting.MaxRange);
+            // Non-gun turrets (Gun null) reach as far as their targeting.
+            return Gun != null ? Mathf.Min(Gun.GetMaxRange(), Data.Targeting.MaxRange) : Data.Targeting.MaxRange;
         }
 
         private Vector3 CalculateBallisticAimPoint(Vector3 aimTarget, Vector3 aimVelocity, bool preferHighAngle)

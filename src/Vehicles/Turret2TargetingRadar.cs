@@ -61,7 +61,7 @@ public class Turret2TargetingRadar : Turret2Targeting
 
 	/// <summary>
 	/// Drops and unlocks the target once the radar no longer detects it. While the held target is
-	/// non-priority, any detected enemy of the priority type replaces it and is locked.
+	/// non-priority, any detected, targetable enemy of the priority type replaces it and is locked.
 	/// </summary>
 	protected override Target FindNewTargetPassive()
 	{
@@ -79,7 +79,7 @@ public class Turret2TargetingRadar : Turret2Targeting
 		{
 			foreach (Target detectedTarget in Radar.DetectedTargets)
 			{
-				if (IsEnemyCoalition(detectedTarget.Coalition) && detectedTarget.TargetType == Data.PriorityType)
+				if (IsEnemyCoalition(detectedTarget.Coalition) && detectedTarget.TargetType == Data.PriorityType && IsTargetable(detectedTarget))
 				{
 					PriorityTargets.Add(detectedTarget);
 				}

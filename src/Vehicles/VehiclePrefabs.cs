@@ -56,6 +56,7 @@ namespace Falcon.Vehicles
 
             JVehicle2 vehicle = root.AddComponent<JVehicle2>();
             vehicle.Damage = root.AddComponent<Damageable>();
+            Effects.EffectPrefabs.AddDamageEffects(root, vehicle.Damage);
             vehicle.Target = root.AddComponent<Target>();
             vehicle.Viewable = viewable;
             vehicle.HitBox = root.AddComponent<BoxCollider>();
@@ -97,6 +98,7 @@ namespace Falcon.Vehicles
             var model = new GameObject(Path.GetFileName(data.ModelPath));
             model.SetActive(false);
             Part(model.transform, model.transform, "Hull").gameObject.AddComponent<MeshRenderer>();
+            Effects.EffectPrefabs.AddVehicleModelEffects(model, data.Size.Width, data.Size.Length);
 
             foreach (VehicleTurretData turret in data.Turrets)
             {

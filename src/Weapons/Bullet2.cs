@@ -266,7 +266,7 @@ namespace Falcon.Weapons
 		{
 			foreach (T data in Data)
 			{
-				Object.Destroy(data);
+				Object.Destroy(data is Component component ? component.gameObject : data);
 			}
 			for (int i = 0; i < Data.Length; i++)
 			{
@@ -340,7 +340,7 @@ namespace Falcon.Weapons
 		{
 			foreach (T data in Data)
 			{
-				Object.Destroy(data);
+				Object.Destroy(data is Component component ? component.gameObject : data);
 			}
 			for (int i = 0; i < Data.Length; i++)
 			{

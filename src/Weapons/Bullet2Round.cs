@@ -63,6 +63,7 @@ namespace Falcon.Weapons
             GunName = gunName;
             data = bulletData;
             Velocity = velocity;
+            GetComponent<Rigidbody>().velocity = velocity;
             timeAlive = 0f;
             isActive = true;
             gameObject.SetActive(true);
@@ -144,6 +145,7 @@ namespace Falcon.Weapons
         {
             var bulletObject = new GameObject("Bullet");
             bulletObject.SetActive(false);
+            Effects.EffectPrefabs.AddBulletFlyby(bulletObject);
             return bulletObject.AddComponent<Bullet2>();
         }
     }

@@ -45,7 +45,8 @@ namespace Falcon.Weapons
             }
 
             StudioEventEmitter emitter = gameObject.AddComponent<StudioEventEmitter>();
-            emitter.Event = data.Audio.Sound;
+            // A looping gun sound is played by GunAudioLooping instead, over the whole trigger pull.
+            emitter.Event = data.Audio.IsLoopingAudio ? "" : data.Audio.Sound;
             Barrel2 barrel = new Barrel2(FirePoint, FirePoint, Resources.Load<ParticleSystem>(data.MuzzleFlash), 0f, 1f,
                 emitter, data.Audio.IsLoopingAudio);
             gun = new Gun2(data, bullet, new List<Barrel2> { barrel }, GetComponentInParent<Target>());
@@ -86,7 +87,6 @@ namespace Falcon.Weapons
             }
 
             gun.Update(Time.timeAsDouble);
-            gun.Barrels.ForEach(b => b.Update(Time.fixedDeltaTime));
         }
 
         private void OnDestroy()

@@ -69,8 +69,8 @@ namespace Falcon.Weapons
                 else
                 {
                     // Every barrel fires on each shot, and each bullet spends one ammo, so a
-                    // four-barrel volley uses four rounds.
-                    for (int i = 0; i < Barrels.Count; i++)
+                    // four-barrel volley uses four rounds, as far as the ammunition lasts.
+                    for (int i = 0; i < Barrels.Count && (!UseAmmo || Ammo > 0); i++)
                     {
                         FireBullet(Barrels[i].FirePoint.position, Barrels[i].FirePoint.forward);
                         Barrels[i].FireBarrel();
@@ -86,11 +86,22 @@ namespace Falcon.Weapons
                 }
             }
 
-            // Releasing the trigger keeps BurstCount, so the rest of an interrupted burst fires
-            // once IsFiring is true again.
-            if (!IsFiring)
+            // Releasing the trigger or running dry ends the burst and its loop sound, so the next
+            // burst starts the sound again after BurstDelay.
+            if (!IsFiring || (UseAmmo && Ammo <= 0))
             {
+                if (BurstCount > 0)
+                {
+                    BurstCount = 0;
+                    LastBurstTime = currentTime;
+                }
+
                 Barrels[0].StopLoopingFireSound();
+            }
+
+            foreach (Barrel2 barrel in Barrels)
+            {
+                barrel.Update(Time.deltaTime);
             }
         }
         

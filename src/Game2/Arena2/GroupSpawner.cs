@@ -158,6 +158,9 @@ namespace Falcon.Game2.Arena2
             spawnPostition += Target.transform.position;
 
             var group = JVehicle2.SpawnGroup(spawnPostition, Target.transform.rotation, Data.Name, Data.VehicleType, Data.GroupSize, Target.Faction, Data.Mission);
+            // No navmesh at the spot: no group, and the build's supply is spent.
+            if (group == null)
+                return;
             SpawnedVehicles.Add(group);
             group.OnThisVehicleDestroyed += RemoveVehicle;
             group.OnThisVehicleGameObjectDestroyed += RemoveVehicle;

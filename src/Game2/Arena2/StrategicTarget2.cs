@@ -238,6 +238,8 @@ namespace Falcon.Game2.Arena2
 
             foreach (var group in Groups)
                 group.DespawnAllUnits();
+            // A restarted arena replaces the spawners rather than adding to them.
+            Groups.Clear();
 
             // Create the spawners from the target data, they spawn units all by themselves
             foreach (var spawn in Data.Groups)

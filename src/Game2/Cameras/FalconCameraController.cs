@@ -116,7 +116,7 @@ namespace Falcon.Game2.Cameras
             // The cooldown counts down in unscaled time, so a time scale of zero does not freeze
             // the readouts. MoveTowards stops at zero. With StatsUpdateDelay at 0.1, the padlock
             // and stats refresh about ten times a second.
-            textUpdateCooldown = Mathf.MoveTowards(textUpdateCooldown, 0, Time.fixedUnscaledDeltaTime);
+            textUpdateCooldown = Mathf.MoveTowards(textUpdateCooldown, 0, Time.unscaledDeltaTime);
             if (textUpdateCooldown > 0.0f)
             {
                 return;

@@ -82,7 +82,8 @@ namespace Falcon.Game2.Cameras
             speedRawBuffer = 0f;
 
             // Re-read every frame, so a settings change applies live.
-            PlayerInput.IsInputBlockedFromCamera = GameSettings.Camera.BlockInputFreeCam == BlockInputFreeCam.Enabled;
+            if (FlightGame.Instance != null)
+                PlayerInput.IsInputBlockedFromCamera = GameSettings.Camera.BlockInputFreeCam == BlockInputFreeCam.Enabled;
         }
 
         private void FixedUpdate()
@@ -127,7 +128,7 @@ namespace Falcon.Game2.Cameras
             Velocity = Vector3.zero;
             transform.position = Position;
             transform.rotation = rotation;
-            pitch = zeroPitch ? 0 : Mathf.Rad2Deg * -Mathf.Sin(transform.forward.y);
+            pitch = zeroPitch ? 0 : Mathf.Rad2Deg * -Mathf.Asin(transform.forward.y);
             yaw = rotation.eulerAngles.y;
         }
 

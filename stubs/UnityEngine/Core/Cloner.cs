@@ -99,6 +99,7 @@ namespace UnityEngine
             {
                 case null: return null;
                 case Object o: return map.TryGetValue(o, out var mapped) ? mapped : o;
+                case Events.UnityEventBase e: return CopyEvent(e, map);
                 case string s: return s;
                 case Array a:
                     var arr = (Array)a.Clone();
@@ -117,6 +118,19 @@ namespace UnityEngine
             for (var t = type; t != null && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(Fields))
                     if (!f.IsInitOnly && IsSerialized(f)) f.SetValue(copy, CopyValue(f.GetValue(value), map, false, depth + 1));
+            return copy;
+        }
+
+        /// <summary>A serialized UnityEvent: a new event with the listeners, those on objects of the clone re-bound to them.</summary>
+        static object CopyEvent(Events.UnityEventBase e, Dictionary<Object, Object> map)
+        {
+            var copy = Activator.CreateInstance(e.GetType(), true);
+            var type = e.GetType();
+            while (type.GetField("listeners", Fields) == null) type = type.BaseType;
+            var field = type.GetField("listeners", Fields);
+            var to = (IList)field.GetValue(copy);
+            foreach (Delegate d in (IList)field.GetValue(e))
+                to.Add(d.Target is Object o && map.TryGetValue(o, out var m) ? Delegate.CreateDelegate(d.GetType(), m, d.Method) : d);
             return copy;
         }
 
