@@ -284,7 +284,8 @@ namespace Falcon.UniversalAircraft
 
             // Linear lift up to the stall, then flat-plate lift; flaps add lift before the stall.
             float lift = isStalled ? 0.9f * Mathf.Sin(2f * alpha) : Mathf.Clamp(aero.LiftSlope * alpha, -aero.MaxLift, aero.MaxLift) + FlapsPosition * aero.FlapsLift;
-            float drag = aero.ZeroLiftDrag + aero.InducedDrag * lift * lift + FlapsPosition * aero.FlapsDrag
+            float waveMach = Mathf.Max(0f, speed / Atmosphere.kSpeedOfSound - aero.CriticalMach);
+            float drag = aero.ZeroLiftDrag + aero.WaveDrag * waveMach * waveMach + aero.InducedDrag * lift * lift + FlapsPosition * aero.FlapsDrag
                 + LandingGear.GearPosition * aero.GearDrag + (LandingGear.IsWeightOnWheels ? 0f : input.Brakes * aero.AirbrakeDrag)
                 + (isStalled ? 1.2f * Mathf.Sin(alpha) * Mathf.Sin(alpha) : 0f);
             float wingShare = (leftWing + rightWing) * 0.5f * (IsDestroyed ? 0.2f : 1f);

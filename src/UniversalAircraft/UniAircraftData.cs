@@ -70,6 +70,9 @@ namespace Falcon.UniversalAircraft
         public float FlapsDrag = 0.03f;
         public float GearDrag = 0.02f;
         public float AirbrakeDrag = 0.06f;
+        /// <summary>Transonic drag rise: WaveDrag x (Mach - CriticalMach)^2 above CriticalMach.</summary>
+        public float CriticalMach = 0.8f;
+        public float WaveDrag = 9f;
     }
 
     /// <summary>Control section: full-stick rates at ReferenceSpeed, the G limit and the response.</summary>
