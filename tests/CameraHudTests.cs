@@ -92,7 +92,7 @@ namespace Tests
             UniAircraft enemy = UniAircraftLoader.SpawnAircraft("Bandit 9", "MIG21", FactionLoader.GetFactionByName("Russia"), PilotSkill.Average, player.TransformPoint(0f, 0f, 3000f), player.rotation, true);
             try
             {
-                PlayerLoopHost.RunFrames(30);
+                PlayerLoopHost.RunFrames(70); // the first radar scan can come up to 1 s after spawning
                 Assert.Contains(e.Hud.RadarTracks, t => t.IsEnemy && t.TrackType == GameRadarTrackType.Aircraft);
                 string shown = Shown();
                 Assert.Contains("GameHud/Radar/Mode: SCAN", shown);
