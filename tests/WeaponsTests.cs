@@ -11,6 +11,14 @@ namespace Tests
 {
     public class WeaponsTests
     {
+        /// <summary>An aircraft in the air at the position, with the ground and data loaded.</summary>
+        private static UniAircraft Spawn(string name, Vector3 position, Quaternion rotation, string aircraft = "AV8B", string faction = "USA")
+        {
+            SceneBuilder.LoadData();
+            SceneBuilder.BuildGround();
+            return UniAircraftLoader.SpawnAircraft(name, aircraft, Falcon.Factions.FactionLoader.GetFactionByName(faction), PilotSkill.Ace, position, rotation, true);
+        }
+
         private static (UniAircraft shooter, UniAircraft target) Duel(float x, float distance, string loadout)
         {
             if (Bullet2Manager.Instance == null)
@@ -21,8 +29,8 @@ namespace Tests
             // Another test may have deleted the pools; this rebuilds them (and does nothing otherwise).
             Bullet2Manager.Instance.InitializeBullets();
 
-            UniAircraft shooter = AircraftTests.Spawn("Shooter", new Vector3(x, 1500f, 0f), Quaternion.identity, true);
-            UniAircraft target = AircraftTests.Spawn("Bandit", new Vector3(x, 1500f, distance), Quaternion.identity, true, "MIG21", "Russia");
+            UniAircraft shooter = Spawn("Shooter", new Vector3(x, 1500f, 0f), Quaternion.identity);
+            UniAircraft target = Spawn("Bandit", new Vector3(x, 1500f, distance), Quaternion.identity, "MIG21", "Russia");
             shooter.Stores.LoadLoadout(loadout);
             shooter.FlightControls = target.FlightControls = new FlightInput(true) { Throttle = 0.8f };
             PlayerLoopHost.RunFrames(60);
@@ -39,7 +47,7 @@ namespace Tests
         [Fact]
         public void StrikeLoadoutFillsTheStationsAndABombLeavesACrater()
         {
-            UniAircraft aircraft = AircraftTests.Spawn("Bomber", new Vector3(0f, 800f, -60000f), Quaternion.identity, true);
+            UniAircraft aircraft = Spawn("Bomber", new Vector3(0f, 800f, -60000f), Quaternion.identity);
             aircraft.Stores.LoadLoadout("Strike");
             aircraft.FlightControls = new FlightInput(true) { Throttle = 0.8f };
             PlayerLoopHost.RunFrames(10);
