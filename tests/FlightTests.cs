@@ -160,6 +160,35 @@ namespace Tests
         }
 
         [Fact]
+        public void J13_KillsAreLoggedByCulpritAndThePlayersDeathShowsTheDeathCamera()
+        {
+            UniAircraft player = Start(Air);
+            Vector3 ahead = player.transform.TransformPoint(0f, 0f, 2000f);
+            var russia = Falcon.Factions.FactionLoader.GetFactionByName("Russia");
+            UniAircraft bandit = UniAircraftLoader.SpawnAircraft("Bandit 7", "MIG21", russia, PilotSkill.Average, ahead, player.transform.rotation, true);
+            UniAircraft wreck = UniAircraftLoader.SpawnAircraft("Bandit 8", "MIG21", russia, PilotSkill.Average, ahead + Vector3.right * 500f, player.transform.rotation, true);
+
+            bandit.Damage.ApplyDamageFromImpact(new Falcon.Damage.DamageSource(1000, 1000, 0, 0, player.Target, null, bandit.transform.position, false, "GAU-12"));
+            wreck.Damage.InstantlyDestroy();
+            player.Damage.ApplyDamageFromImpact(new Falcon.Damage.DamageSource(1000, 1000, 0, 0, bandit.Target, null, player.transform.position, false, "R-60M"));
+            PlayerLoopHost.RunFrames(2);
+
+            string shown = Screen();
+            Assert.Contains("<color=#4A90FF>Viper 1", shown);
+            Assert.Contains("[GAU-12] <color=#", shown);
+            Assert.Contains("Bandit 8</color> crashed.", shown);
+            Assert.Contains("[R-60M]", shown);
+            Assert.Equal(Falcon.Game2.Cameras.FalconCameraController.CameraType.Free, e.Cameras.ActiveType);
+            InstantActionResults results = EndSortie();
+            Assert.Single(results.Flight.DestroyedTargets, t => t.Owner == FlightResults.KillLogOwner.Player && t.Name == "Bandit 7");
+            Assert.Single(results.Flight.DestroyedTargets, t => t.Owner == FlightResults.KillLogOwner.Enemy);
+            Assert.DoesNotContain(results.Flight.DestroyedTargets, t => t.Name == "Bandit 8");
+            Assert.True(results.Flight.IsPlayerKilled);
+            foreach (UniAircraft a in new[] { bandit, wreck })
+                if (a != null) UnityEngine.Object.DestroyImmediate(a.gameObject);
+        }
+
+        [Fact]
         public void J25_FloatingOriginKeepsWorldPositionsOnALongFlight()
         {
             Transform airfield = UnityEngine.Object.FindObjectOfType<Airfield2>().transform;
