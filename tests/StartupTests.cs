@@ -15,6 +15,22 @@ namespace Tests
         const string Dialogs = "StartupTestUI/StartupDialogs/", Parts = "ScreenPartsTestUI/ScreenParts/";
 
         [Fact]
+        public void TheStartLoadsTheDataAndBuildsTheGameOnTheMap()
+        {
+            Essentials e = SceneBuilder.BuildEssentials();
+            PlayerLoopHost.RunFrames(1);
+            Assert.Same(e.FlightGame, FlightGame.Instance);
+            Assert.Equal("ActionIsland", e.GameLogic.LoadedMap.MapName);
+            Assert.NotEmpty(e.GameLogic.LoadedMap.Airfields);
+            Assert.True(Falcon.Factions.FactionLoader.HasFaction("USA"));
+            Assert.NotNull(Falcon.UniversalAircraft.UniAircraftLoader.GetAircraftData("AV8B"));
+            Assert.True(Falcon.Vehicles.VehicleLoader.Vehicles.ContainsKey("M60A1"));
+            Assert.Contains("AIM-9M", Falcon.Stores.StoresLoader.Stores.Keys);
+            Assert.True(SteamStuff.IsInitialized);
+            Assert.Matches("camera: Cameras/", Shown());
+        }
+
+        [Fact]
         public void NewVersionDialogStoresTheVersionThenHeadTrackingAnswerIsSaved()
         {
             ResetSettings();
