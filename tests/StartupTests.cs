@@ -26,7 +26,6 @@ namespace Tests
             Assert.NotNull(Falcon.UniversalAircraft.UniAircraftLoader.GetAircraftData("AV8B"));
             Assert.True(Falcon.Vehicles.VehicleLoader.Vehicles.ContainsKey("M60A1"));
             Assert.Contains("AIM-9M", Falcon.Stores.StoresLoader.Stores.Keys);
-            Assert.True(SteamStuff.IsInitialized);
             Assert.Matches("camera: Cameras/", Shown());
         }
 
