@@ -87,25 +87,20 @@ namespace UnityEngine.UI
         public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 
-    public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
+    /// <summary>What UI's Dropdown and TextMeshPro's TMP_Dropdown share: options, the value and its event.</summary>
+    public abstract class DropdownBase : Selectable
     {
         public class OptionData
         {
             public string text;
-            public Sprite image;
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
         }
         public class DropdownEvent : UnityEvent<int> { }
 
         [SerializeField] int m_Value;
         public List<OptionData> options = new List<OptionData>();
-        public Text captionText, itemText;
-        public Image captionImage;
         public DropdownEvent onValueChanged = new DropdownEvent();
-        public bool IsExpanded { get; private set; }
 
         public int value { get => m_Value; set => Set(value, true); }
         public void SetValueWithoutNotify(int input) => Set(input, false);
@@ -118,19 +113,16 @@ namespace UnityEngine.UI
             if (sendCallback) onValueChanged.Invoke(m_Value);
         }
         /// <summary>Shows the chosen option's text in the caption.</summary>
-        public void RefreshShownValue()
-        {
-            var data = options.Count > 0 && m_Value < options.Count ? options[m_Value] : null;
-            if (captionText != null) captionText.text = data != null ? data.text ?? "" : "";
-            if (captionImage != null) { captionImage.sprite = data?.image; captionImage.enabled = data?.image != null; }
-        }
+        public void RefreshShownValue() => SetCaption(options.Count > 0 && m_Value < options.Count ? options[m_Value].text ?? "" : "");
+        protected abstract void SetCaption(string text);
         public void AddOptions(List<OptionData> list) { options.AddRange(list); RefreshShownValue(); }
         public void AddOptions(List<string> list) { foreach (var s in list) options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void AddOptions(List<Sprite> list) { foreach (var s in list) options.Add(new OptionData(s)); RefreshShownValue(); }
         public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
-        public void Show() { if (IsActive() && IsInteractable()) IsExpanded = true; }
-        public void Hide() => IsExpanded = false;
-        public virtual void OnPointerClick(PointerEventData eventData) => Show();
-        public virtual void OnSubmit(BaseEventData eventData) => Show();
+    }
+
+    public class Dropdown : DropdownBase
+    {
+        public Text captionText;
+        protected override void SetCaption(string text) { if (captionText != null) captionText.text = text; }
     }
 }

@@ -91,15 +91,12 @@ namespace UnityEngine.UI
 
         static void SetDropdown(string name, int index)
         {
-            var go = Find(name, g => g.GetComponent<Dropdown>() != null || g.GetComponent<TMP_Dropdown>() != null);
+            var go = Find(name, g => g.GetComponent<DropdownBase>() != null);
             if (go == null) return;
-            var ugui = go.GetComponent<Dropdown>() ?? go.GetComponentInChildren<Dropdown>();
-            var tmp = go.GetComponent<TMP_Dropdown>() ?? go.GetComponentInChildren<TMP_Dropdown>();
-            Selectable found = (Selectable)ugui ?? tmp;
+            var found = go.GetComponent<DropdownBase>() ?? go.GetComponentInChildren<DropdownBase>();
             if (found == null) Out.WriteLine($"dropdown {name}: no Dropdown");
             else if (!found.IsInteractable()) Out.WriteLine($"dropdown {name}: not interactable");
-            else if (ugui != null) ugui.value = index;
-            else tmp.value = index;
+            else found.value = index;
         }
 
         static string F(float f) => f.ToString("0.##", CultureInfo.InvariantCulture);
