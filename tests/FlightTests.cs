@@ -14,7 +14,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Free flight (J7, J14, J15, J16, J25) through the start's objects and mode, driven by host commands.
+    /// Free flight (J7, J14, J15, J16, J25) and player profiles through the start's objects and mode, driven by host commands.
     /// </summary>
     public class FlightTests : IDisposable
     {
@@ -186,6 +186,28 @@ namespace Tests
             Assert.True(results.Flight.IsPlayerKilled);
             foreach (UniAircraft a in new[] { bandit, wreck })
                 if (a != null) UnityEngine.Object.DestroyImmediate(a.gameObject);
+        }
+
+        [Fact]
+        public void SortiesWithAProfileAddUpInItsFile()
+        {
+            const string json = "{\"Profile\":\"Tester\",\"Player\":{\"PlayerAircraftName\":\"MIG21\"},\"Options\":{\"StartLocation\":\"Air\"}}";
+            UniAircraft player = Start(json);
+            var russia = Falcon.Factions.FactionLoader.GetFactionByName("Russia");
+            UniAircraft bandit = UniAircraftLoader.SpawnAircraft("Bandit 9", "MIG21", russia, PilotSkill.Average, player.transform.TransformPoint(0f, 0f, 2000f), player.transform.rotation, true);
+            bandit.Damage.ApplyDamageFromImpact(new Falcon.Damage.DamageSource(1000, 1000, 0, 0, player.Target, null, bandit.transform.position, false, "GSh-23"));
+            Do("seconds 2");
+            int seconds = Mathf.RoundToInt(EndSortie().Flight.SecondsElapsed);
+            Start(json);
+            Do("seconds 2");
+            seconds += Mathf.RoundToInt(EndSortie().Flight.SecondsElapsed);
+
+            var profile = Newtonsoft.Json.JsonConvert.DeserializeObject<PlayerProfile>(File.ReadAllText(Path.Combine(Falcon.Constants.Directories.ProfilesPath, "Tester.prf")));
+            Assert.Equal(seconds, profile.FlightTimeSeconds);
+            Assert.True(seconds >= 4);
+            Assert.Equal("MIG21", profile.LastSelectedAircraft);
+            Assert.Equal(1, profile.KillLog.TotalKills);
+            if (bandit != null) UnityEngine.Object.DestroyImmediate(bandit.gameObject);
         }
 
         [Fact]

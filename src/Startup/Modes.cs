@@ -10,10 +10,11 @@ using UnityEngine;
 namespace Falcon.Startup
 {
     /// <summary>
-    /// A mode's parameters as read from its JSON file: the player's spawn and the mode's options.
+    /// A mode's parameters as read from its JSON file: the player's profile, spawn and the mode's options.
     /// </summary>
     public class MissionFile<T> where T : class
     {
+        public string Profile;
         public PlayerSpawnParams Player = new PlayerSpawnParams();
         public T Options;
     }
@@ -41,6 +42,7 @@ namespace Falcon.Startup
                 Print(mode + " results", results);
                 // The sortie is over: back to the free camera, where the start waits.
                 e.Cameras.SwitchToFreeCamera(new Rewired.InputActionEventData());
+                RichPresence.SetGameState(GameState.MainMenu);
             }
         }
 
@@ -73,10 +75,8 @@ namespace Falcon.Startup
                 return null;
             }
 
+            // The file is read before the loading screen opens, so that a malformed one leaves no screen behind.
             MapData map = SingletonMonobehaviour<GameLogic>.Instance.LoadedMap.Data;
-            LoadingScreen loading = e.LoadingScreen != null ? e.LoadingScreen : SceneBuilder.BuildLoadingScreen(e.Canvas.transform);
-            loading.gameObject.SetActive(true);
-            await loading.Open("INIT");
             switch (mode)
             {
                 case "freeflight":
@@ -84,13 +84,13 @@ namespace Falcon.Startup
                     var file = Read<FreeFlightOptions>(json);
                     if (file.Options.Airfield.Length == 0)
                         file.Options.Airfield = FindTarget(map, map.BlueFaction, true).Airfield;
-                    return await game.RunFreeFlight(file.Player, file.Options, loading);
+                    return Record(file, await game.RunFreeFlight(file.Player, file.Options, await OpenLoadingScreen(e)));
                 }
                 case "dogfight":
                 {
                     var file = Read<DogfightOptions>(json);
                     file.Player.StartLocation = StartLocation.Air;
-                    return await game.RunDogfight(file.Player, file.Options, loading);
+                    return Record(file, await game.RunDogfight(file.Player, file.Options, await OpenLoadingScreen(e)));
                 }
                 case "strike":
                 {
@@ -98,13 +98,13 @@ namespace Falcon.Startup
                     file.Player.StartLocation = StartLocation.Air;
                     if (file.Options.Target.Name.Length == 0)
                         file.Options.Target.Name = FindTarget(map, file.Options.RedFaction, false).Name;
-                    return await game.RunStrike(file.Player, file.Options, loading);
+                    return Record(file, await game.RunStrike(file.Player, file.Options, await OpenLoadingScreen(e)));
                 }
                 default:
                 {
                     var file = Read<ArenaData>(json);
                     ArenaData data = file.Options ?? ArenaData.Load(map.MapName);
-                    await loading.Close(true);
+                    await (await OpenLoadingScreen(e)).Close(true);
                     if (data == null)
                     {
                         Debug.LogError("No arena for the map " + map.MapName);
@@ -112,7 +112,11 @@ namespace Falcon.Startup
                     }
 
                     ArenaGame arena = e.GameLogic.ArenaGame;
-                    System.Action<FlightResults> print = flight => Print("sortie results", flight);
+                    System.Action<FlightResults> print = flight =>
+                    {
+                        Print("sortie results", flight);
+                        Record(file, flight);
+                    };
                     arena.OnSortieEnded += print;
                     arena.StartArena(data);
                     ArenaFlightResults results = await arena.RunArena(game, file.Player);
@@ -120,6 +124,41 @@ namespace Falcon.Startup
                     return results;
                 }
             }
+        }
+
+        private static async UniTask<LoadingScreen> OpenLoadingScreen(Essentials e)
+        {
+            LoadingScreen loading = e.LoadingScreen != null ? e.LoadingScreen : SceneBuilder.BuildLoadingScreen(e.Canvas.transform);
+            loading.gameObject.SetActive(true);
+            await loading.Open("INIT");
+            return loading;
+        }
+
+        private static InstantActionResults Record<T>(MissionFile<T> file, InstantActionResults results) where T : class
+        {
+            Record(file, results.Flight);
+            return results;
+        }
+
+        /// <summary>
+        /// Adds the sortie to the profile that the file names: its time, the aircraft flown and the
+        /// player's kills; then saves the profiles. Without a name nothing is saved.
+        /// </summary>
+        private static void Record<T>(MissionFile<T> file, FlightResults flight) where T : class
+        {
+            if (string.IsNullOrEmpty(file.Profile))
+                return;
+
+            PlayerProfile profile = PlayerProfileLoader.Selected;
+            profile.FlightTimeSeconds += Mathf.RoundToInt(flight.SecondsElapsed);
+            profile.LastSelectedAircraft = file.Player.PlayerAircraftName;
+            foreach (FlightResults.DestroyedTarget target in flight.DestroyedTargets)
+            {
+                if (target.Owner == FlightResults.KillLogOwner.Player)
+                    profile.KillLog.AddKill(target.Type);
+            }
+
+            PlayerProfileLoader.SaveAllProfiles();
         }
 
         /// <summary>
@@ -132,8 +171,9 @@ namespace Falcon.Startup
         }
 
         /// <summary>
-        /// Reads {"Player": PlayerSpawnParams, "Options": T}; missing parts keep their defaults.
-        /// ArenaData options stay null when absent (the map's arena is used).
+        /// Reads {"Profile": name, "Player": PlayerSpawnParams, "Options": T}; missing parts keep their defaults.
+        /// ArenaData options stay null when absent (the map's arena is used). The named profile is
+        /// selected, created first when not yet known; without a name the default one stays.
         /// </summary>
         public static MissionFile<T> Read<T>(string json) where T : class, new()
         {
@@ -142,6 +182,11 @@ namespace Falcon.Startup
                 file.Player = new PlayerSpawnParams();
             if (file.Options == null && typeof(T) != typeof(ArenaData))
                 file.Options = new T();
+            if (!string.IsNullOrEmpty(file.Profile) && !PlayerProfileLoader.SelectPlayerProfile(file.Profile))
+            {
+                PlayerProfileLoader.CreateNewProfile(file.Profile);
+                PlayerProfileLoader.SelectPlayerProfile(file.Profile);
+            }
             return file;
         }
 

@@ -98,7 +98,7 @@ namespace Falcon.Startup
         }
 
         /// <summary>
-        /// Loads settings, factions, aircraft, vehicles, stores, guns, bullets and maps, and
+        /// Loads settings, player profiles, factions, aircraft, vehicles, stores, guns, bullets and maps, and
         /// registers the prefabs and the material library the code loads from Resources. Once.
         /// </summary>
         public static void LoadData()
@@ -110,6 +110,7 @@ namespace Falcon.Startup
 
             isDataLoaded = true;
             GameSettings.LoadAllSettings();
+            PlayerProfileLoader.LoadAllProfiles();
             FactionLoader.LoadFactionsSafe();
             UniAircraftLoader.LoadAllAircraftSafe();
             VehicleLoader.LoadAllVehiclesSafe();
