@@ -1,6 +1,8 @@
-// Stand-in for the Shapes vector drawing library: draw calls and state are accepted and counted, nothing is drawn.
+// Stand-in for the Shapes vector drawing library: draw calls are counted and kept per camera for its last frame (shown by `screen`), nothing is drawn.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
@@ -43,10 +45,13 @@ namespace Shapes
         public void Dispose() => points.Clear();
     }
 
-    /// <summary>Immediate-mode drawing state and calls; ShapeCount and CommandCount count what was asked.</summary>
+    /// <summary>Immediate-mode drawing state and calls; ShapeCount and CommandCount count what was asked.
+    /// Each shape drawn in a Draw.Command(cam) scope is kept for that camera until the camera renders again.</summary>
     public static class Draw
     {
         static readonly Stack<Matrix4x4> matrices = new Stack<Matrix4x4>();
+        static readonly Dictionary<Camera, List<string>> drawn = new Dictionary<Camera, List<string>>();
+        static List<string> target;
         public static int ShapeCount { get; private set; }
         public static int CommandCount { get; private set; }
         /// <summary>Shapes drawn outside a Draw.Command scope (Shapes would drop them).</summary>
@@ -67,6 +72,12 @@ namespace Shapes
         public static DashStyle DashStyle = DashStyle.defaultDashStyle;
         public static float RingThickness = 0.05f, DiscRadius = 1f;
 
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Init() => RenderPipelineManager.beginCameraRendering += (ctx, cam) => drawn[cam] = new List<string>();
+
+        /// <summary>What the camera drew in its last frame, one line a shape: kind, points after Draw.Matrix, size, colour.</summary>
+        internal static IReadOnlyList<string> DrawnBy(Camera cam) => drawn.TryGetValue(cam, out var list) ? list : Array.Empty<string>();
+
         public static void ResetAllDrawStates()
         {
             Color = Color.white; Thickness = 0.05f; ThicknessSpace = ThicknessSpace.Meters; BlendMode = ShapesBlendMode.Transparent;
@@ -82,7 +93,9 @@ namespace Shapes
         {
             CommandCount++;
             openCommands++;
-            return new Scope(() => openCommands--);
+            var outer = target;
+            if (!drawn.TryGetValue(cam, out target)) drawn[cam] = target = new List<string>();
+            return new Scope(() => { openCommands--; target = outer; });
         }
         public static IDisposable DashedScope() => DashedScope(DashStyle);
         public static IDisposable DashedScope(DashStyle style)
@@ -92,25 +105,31 @@ namespace Shapes
             return new Scope(() => { UseDashes = oldUse; DashStyle = oldStyle; });
         }
 
-        static void Shape() { ShapeCount++; if (openCommands == 0) ShapesOutsideCommand++; }
+        static void Shape(string kind, string size, Color color, params Vector3[] points)
+        {
+            ShapeCount++;
+            if (openCommands == 0) ShapesOutsideCommand++;
+            else target.Add($"{kind} {string.Join(" ", points.Select(p => Matrix.MultiplyPoint3x4(p).ToString("0.##")))}{size} {color}");
+        }
+        static string F(float f) => f.ToString(CultureInfo.InvariantCulture);
 
-        public static void Line(Vector3 start, Vector3 end) => Shape();
-        public static void Line(Vector3 start, Vector3 end, float thickness) => Shape();
-        public static void Line(Vector3 start, Vector3 end, Color color) => Shape();
-        public static void Line(Vector3 start, Vector3 end, float thickness, Color color) => Shape();
-        public static void Line(Vector3 start, Vector3 end, Color colorStart, Color colorEnd) => Shape();
-        public static void Ring(Vector3 pos, float radius) => Shape();
-        public static void Ring(Vector3 pos, float radius, float thickness) => Shape();
-        public static void Ring(Vector3 pos, float radius, float thickness, Color color) => Shape();
-        public static void Ring(Vector3 pos, Quaternion rot, float radius, float thickness, Color color) => Shape();
-        public static void Disc(Vector3 pos, float radius) => Shape();
-        public static void Disc(Vector3 pos, float radius, Color color) => Shape();
-        public static void Disc(Vector3 pos, Quaternion rot, float radius, Color color) => Shape();
-        public static void Rectangle(Vector3 pos, Vector2 size) => Shape();
-        public static void Rectangle(Vector3 pos, Vector2 size, Color color) => Shape();
-        public static void Polygon(PolygonPath path) => Shape();
-        public static void Polygon(PolygonPath path, Color color) => Shape();
-        public static void Polygon(PolygonPath path, PolygonTriangulation triangulation, Color color) => Shape();
+        public static void Line(Vector3 start, Vector3 end) => Line(start, end, Thickness, Color);
+        public static void Line(Vector3 start, Vector3 end, float thickness) => Line(start, end, thickness, Color);
+        public static void Line(Vector3 start, Vector3 end, Color color) => Line(start, end, Thickness, color);
+        public static void Line(Vector3 start, Vector3 end, float thickness, Color color) => Shape("line", " thickness " + F(thickness), color, start, end);
+        public static void Line(Vector3 start, Vector3 end, Color colorStart, Color colorEnd) => Line(start, end, Thickness, colorStart);
+        public static void Ring(Vector3 pos, float radius) => Ring(pos, radius, RingThickness);
+        public static void Ring(Vector3 pos, float radius, float thickness) => Ring(pos, radius, thickness, Color);
+        public static void Ring(Vector3 pos, float radius, float thickness, Color color) => Ring(pos, Quaternion.identity, radius, thickness, color);
+        public static void Ring(Vector3 pos, Quaternion rot, float radius, float thickness, Color color) => Shape("ring", " radius " + F(radius), color, pos);
+        public static void Disc(Vector3 pos, float radius) => Disc(pos, radius, Color);
+        public static void Disc(Vector3 pos, float radius, Color color) => Disc(pos, Quaternion.identity, radius, color);
+        public static void Disc(Vector3 pos, Quaternion rot, float radius, Color color) => Shape("disc", " radius " + F(radius), color, pos);
+        public static void Rectangle(Vector3 pos, Vector2 size) => Rectangle(pos, size, Color);
+        public static void Rectangle(Vector3 pos, Vector2 size, Color color) => Shape("rectangle", " size " + size.ToString("0.##"), color, pos);
+        public static void Polygon(PolygonPath path) => Polygon(path, Color);
+        public static void Polygon(PolygonPath path, Color color) => Polygon(path, PolygonTriangulation.FastConvexOnly, color);
+        public static void Polygon(PolygonPath path, PolygonTriangulation triangulation, Color color) => Shape("polygon", "", color, path.points.Select(p => (Vector3)p).ToArray());
 
         sealed class Scope : IDisposable
         {

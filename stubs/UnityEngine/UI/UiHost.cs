@@ -102,7 +102,8 @@ namespace UnityEngine.UI
         static string F(float f) => f.ToString("0.##", CultureInfo.InvariantCulture);
         static string V(Vector3 v) => $"({F(v.x)}, {F(v.y)}, {F(v.z)})";
 
-        /// <summary>The active camera, then each visible text as "path: text" (newlines shown as " | ").</summary>
+        /// <summary>The active camera, then each visible text as "path: text" (newlines shown as " | "),
+        /// then under each camera the shapes it drew in its last frame.</summary>
         static void PrintScreen()
         {
             var cam = Camera.main ?? Camera.allCameras.OrderByDescending(c => c.depth).FirstOrDefault();
@@ -117,6 +118,12 @@ namespace UnityEngine.UI
                     if (string.IsNullOrEmpty(text) || !g.isActiveAndEnabled || !Canvas.Shows(g)) continue;
                     Out.WriteLine($"{go.transform.GetPath()}: {text.Replace("\r\n", "\n").Replace("\n", " | ")}");
                 }
+            }
+            foreach (var c in Camera.allCameras.OrderBy(c => c.depth))
+            {
+                var shapes = Shapes.Draw.DrawnBy(c);
+                if (shapes.Count > 0) Out.WriteLine($"shapes drawn by {c.transform.GetPath()}:");
+                foreach (var s in shapes) Out.WriteLine("  " + s);
             }
         }
     }
