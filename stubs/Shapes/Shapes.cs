@@ -25,11 +25,10 @@ namespace Shapes
         public DashSpace space;
         public float size, spacing, offset;
         public static DashStyle defaultDashStyle => new DashStyle { size = 4f, spacing = 4f };
-        /// <summary>A dash pattern of count dashes over the line; also becomes Draw.DashStyle.</summary>
+        /// <summary>A dash pattern of count dashes over the line.</summary>
         public static DashStyle FixedDashCount(DashType type, float count, float offset = 0f)
         {
             var s = new DashStyle { type = type, space = DashSpace.FixedCount, size = count, spacing = count, offset = offset };
-            Draw.DashStyle = s;
             return s;
         }
     }
