@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Cysharp.Threading.Tasks;
 using Falcon.Factions;
 using Falcon.Game2.UI;
@@ -41,6 +42,8 @@ namespace Tests
             PlayerLoopHost.RunFrames(frames);
         }
 
+        static string SetSpeed() => Regex.Match(Shown(), @"Set Speed: \d+").Value;
+
         [Fact]
         public void J21CameraKeysSwitchTheViewAndShowItsTexts()
         {
@@ -73,6 +76,16 @@ namespace Tests
                 Assert.Contains("camera: Cameras/FreeCam/Camera", shown);
                 Assert.Contains("CameraInfo/Camera: Free Camera", shown);
                 Assert.Contains("StatsAirspeed: Set Speed: ", shown);
+                // The speed axis (97) changes the set speed, which holds once the axis returns to 0.
+                string speed = SetSpeed();
+                PlayerLoopHost.Execute("axis 97 0.5");
+                PlayerLoopHost.RunFrames(30);
+                PlayerLoopHost.Execute("axis 97 0");
+                PlayerLoopHost.RunFrames(10); // the stats text refreshes ten times a second
+                Assert.NotEqual(speed, SetSpeed());
+                speed = SetSpeed();
+                PlayerLoopHost.RunFrames(60);
+                Assert.Equal(speed, SetSpeed());
 
                 Tap("12");
                 Assert.Equal(CameraType.Cockpit, e.Cameras.ActiveType);

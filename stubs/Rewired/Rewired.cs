@@ -86,7 +86,7 @@ namespace Rewired
         public IList<InputActionSourceData> GetCurrentInputSources()
         {
             var list = new List<InputActionSourceData>();
-            if (tracker != null && tracker.Value != 0f)
+            if (tracker != null && (tracker.Value != 0f || tracker.Previous != 0f))
                 list.Add(new InputActionSourceData { controllerType = tracker.Source, controller = RewiredHost.ControllerOf(tracker.Source) });
             return list;
         }
@@ -108,7 +108,7 @@ namespace Rewired
         {
             Previous = Value;
             Value = value;
-            Source = source;
+            if (value != 0f || Previous == 0f) Source = source;
             JustPressed = Down && Previous == 0f;
             JustReleased = !Down && Previous != 0f;
             DoubleDown = false;
