@@ -156,8 +156,8 @@ namespace FMOD
                 else if (d.State == PLAYBACK_STATE.STOPPING) d.State = PLAYBACK_STATE.STOPPED;
                 if (d.IsAttached)
                 {
-                    // An event attached to a destroyed object stops with it.
-                    if (d.Attached == null) { d.IsAttached = false; d.State = PLAYBACK_STATE.STOPPED; }
+                    // FMOD lets go of a destroyed object; the event plays on where the object was.
+                    if (d.Attached == null) d.IsAttached = false;
                     else d.Attributes = FMODUnity.RuntimeUtils.To3DAttributes(d.Attached, d.Body);
                 }
                 if (d.Released && d.State == PLAYBACK_STATE.STOPPED) instances.Remove(d.Id);
