@@ -72,6 +72,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AMk82ReleasedOverATankDestroysIt()
+        {
+            UniAircraft aircraft = Spawn("Bomber", new Vector3(5000f, 800f, -60000f), Quaternion.identity);
+            // The bomb falls about 1.9 km ahead of where it is released, on the tank.
+            JVehicle2 tank = JVehicle2.SpawnVehicle("M60A1", Falcon.Factions.FactionLoader.GetFactionByName("Russia"), new Vector3(5000f, 0f, -58125f), Quaternion.identity);
+            aircraft.Stores.LoadLoadout("Strike");
+            aircraft.FlightControls = new FlightInput(true) { Throttle = 0.8f };
+            PlayerLoopHost.RunFrames(10);
+            aircraft.FireControl.SelectNextWeapon();
+            aircraft.FireControl.ReleaseWeapon();
+            PlayerLoopHost.RunFrames(60 * 15);
+            Assert.True(tank.Damage.IsDestroyed);
+            Assert.Equal("Mk-82", tank.Damage.MostRecentDamage.Weapon);
+            Object.DestroyImmediate(tank.gameObject);
+            Object.Destroy(aircraft.gameObject);
+        }
+
+        [Fact]
         public void AnInfraredMissileGuidesToItsTargetAndFlaresMakeItLoseIt()
         {
             var (shooter, target) = Duel(80000f, 2500f, "Dogfight");
