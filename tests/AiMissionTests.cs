@@ -124,9 +124,13 @@ namespace Tests
                     red.Damage.InstantlyDestroy();
                 PlayerLoopHost.RunFrames(5);
                 Assert.Contains("MISSION COMPLETE!", Shown());
+                // Killed after the win: the death counts in the results.
+                UniAircraft.Player.Damage.InstantlyDestroy();
+                PlayerLoopHost.RunFrames(5);
 
                 InstantActionResults results = Finish<InstantActionResults>(e, sortie);
-                Assert.True(results.Dogfight.IsSuccess);
+                Assert.False(results.Dogfight.IsSuccess);
+                Assert.True(results.Flight.IsPlayerKilled && results.Flight.IsAircraftLost);
                 Assert.Equal(2, results.Dogfight.EnemyFlights);
                 Assert.Equal(2, results.Dogfight.EnemyFlightsDestroyed);
             }

@@ -526,6 +526,7 @@ namespace Falcon.Game2
                 {
                     if (PlayerAircraft != null)
                         FlightResults.IsAircraftDamaged = PlayerAircraft.Damage.HitPointsNormalized < 0.95f;
+                    FlightResults.IsPlayerKilled = FlightResults.IsAircraftLost = IsPlayerKilled;
                     DespawnPlayer();
                     break;
                 }
@@ -827,6 +828,7 @@ namespace Falcon.Game2
                 {
                     if (PlayerAircraft != null)
                         FlightResults.IsAircraftDamaged = PlayerAircraft.Damage.HitPointsNormalized < 0.95f;
+                    FlightResults.IsPlayerKilled = FlightResults.IsAircraftLost = IsPlayerKilled;
                     DespawnPlayer();
                     break;
                 }
