@@ -165,9 +165,12 @@ namespace Tests
                 Assert.Equal(UniTaskStatus.Pending, run.Status);
                 Assert.True(UniAircraft.Player != null && UniAircraft.Player != first && !UniAircraft.Player.IsDestroyed);
 
+                // A target the arena leaves out does not count.
+                StrategicTarget2.AllLoadedTargetsByMapName["Harbor"].IsTargetArenaActive = false;
                 EndSortie();
                 var results = (ArenaFlightResults)await run;
                 Assert.Equal(pilots - 1, results.PilotsRemaining);
+                Assert.Equal((1, 2), (results.BlueTargets, results.RedTargets));
             }
             finally
             {

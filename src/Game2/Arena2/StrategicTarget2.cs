@@ -189,9 +189,9 @@ namespace Falcon.Game2.Arena2
             workingList.Clear();
             foreach (var target in AllLoadedTarget)
             {
-                // This also counts inactive targets, and it reads Faction directly, so every
-                // loaded target needs a faction set.
-                if (target.Faction.Coalition == coalition)
+                // Only targets active in the arena count. It reads Faction directly, so every
+                // active target needs a faction set.
+                if (target.IsTargetArenaActive && target.Faction.Coalition == coalition)
                 {
                     workingList.Add(target);
                 }
