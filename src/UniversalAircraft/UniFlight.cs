@@ -164,10 +164,11 @@ namespace Falcon.UniversalAircraft
             Mission = mission;
         }
 
-        /// <summary>The next blue callsign, in turn.</summary>
+        /// <summary>The next blue callsign, in turn, passing over the player's wing name.</summary>
         public static string GetGenericBlueName()
         {
-            return BlueNames[blueIndex++ % BlueNames.Length];
+            string name = BlueNames[blueIndex++ % BlueNames.Length];
+            return name == Falcon.Game2.GameSettings.Player.WingName ? GetGenericBlueName() : name;
         }
 
         /// <summary>The next red callsign, in turn.</summary>
