@@ -112,6 +112,8 @@ namespace Tests
             float altitude = aircraft.FlightStats.Altitude;
             Do("axis 0 -0.5", "seconds 3");
             Assert.True(aircraft.FlightStats.Altitude > altitude + 50f);
+            // The pull holds the nose above the flight path: a positive angle of attack.
+            Assert.True(aircraft.FlightStats.AngleOfAttack > 0f, "angle of attack " + aircraft.FlightStats.AngleOfAttack);
             Do("axis 0 0", "tap 106", "seconds 1");
             Assert.Equal(0f, aircraft.Thrust);
         }

@@ -101,11 +101,12 @@ public class FlightStats
 		LocalAngularVelocityDegrees = LocalAngularVelocity * 57.29578f;
 		// Both terms are in knots, so the speed-of-sound helper must return knots.
 		Mach = TrueAirspeedKnots / Constants.Atmosphere.SpeedOfSoundKtAtAltitudeMeters(Altitude);
-		// Removing the sideways part measures angle of attack in the pitch plane only. The sign
-		// follows the local vertical component, and zero counts as positive.
+		// Removing the sideways part measures angle of attack in the pitch plane only. It is
+		// positive with the nose above the flight path, where the airflow has a negative local
+		// vertical component, and zero counts as positive.
 		Vector3 localVelocityRelativeToWind = LocalVelocityRelativeToWind;
 		localVelocityRelativeToWind.x = 0f;
-		AngleOfAttack = Vector3.Angle(Vector3.forward, localVelocityRelativeToWind) * Mathf.Sign(localVelocityRelativeToWind.y);
+		AngleOfAttack = Vector3.Angle(Vector3.forward, localVelocityRelativeToWind) * Mathf.Sign(-localVelocityRelativeToWind.y);
 		PitchG = FlightCalculator.CalculatePitchG(transform, rigidbody);
 		// The smoothed value carries over between calls and starts from zero.
 		PitchGSmooth = SmoothDamp.Move(PitchGSmooth, PitchG, 10f, deltaTime);
