@@ -227,13 +227,19 @@ namespace Tests
             try
             {
                 JVehicle2 sam = JVehicle2.SpawnVehicle("SA-8", Usa, site, Quaternion.identity);
-                Aircraft("Bandit", site + new Vector3(0f, 1000f, 1000f));
+                Target bandit = Aircraft("Bandit", site + new Vector3(1000f, 1000f, 0f));
                 Turret2 launcher = sam.Turrets[0];
 
-                // One update of 3 s: 30°/s of elevation reaches the aircraft 45° up.
+                // One update of 3 s: 30°/s of elevation reaches the aircraft 45° up, 90° to the right.
                 launcher.Update(3f);
                 Vector3 forward = launcher.RotatorElevation.forward;
                 Assert.InRange(Vector3.Angle(Vector3.ProjectOnPlane(forward, Vector3.up), forward), 44f, 46f);
+                Assert.InRange(Vector3.Angle(Vector3.forward, launcher.RotatorAzimuth.forward), 89f, 91f);
+
+                // With the aircraft gone, 0.5 s at 60°/s turns it 30° back toward the front.
+                Object.DestroyImmediate(bandit.gameObject);
+                launcher.Update(0.5f);
+                Assert.InRange(Vector3.Angle(Vector3.forward, launcher.RotatorAzimuth.forward), 59f, 61f);
             }
             finally
             {

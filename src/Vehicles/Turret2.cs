@@ -32,8 +32,8 @@ namespace Falcon.Vehicles
         public bool PreferHighAngle;
 
         /// <summary>
-        /// Azimuth is updated only in the idle and limited-traverse paths, because unlimited
-        /// traverse sets the azimuth transform's rotation directly.
+        /// Unlimited traverse sets the azimuth transform's rotation directly and reads Azimuth back
+        /// from it, so the idle path eases back from where the turret points.
         /// </summary>
         private float Azimuth;
 
@@ -163,6 +163,7 @@ namespace Falcon.Vehicles
                 // as the up axis.
                 RotatorAzimuth.rotation = Quaternion.RotateTowards(Quaternion.LookRotation(RotatorAzimuth.forward, startForward),
                     Quaternion.LookRotation(azimuthDircVector, startForward), Data.Motion.TraverseSpeed * deltaTime);
+                Azimuth = RotatorAzimuth.localEulerAngles.y;
             }
 
             // Elevation Orientation
