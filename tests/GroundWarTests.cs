@@ -167,7 +167,9 @@ namespace Tests
                 Assert.Empty(zsu.Turrets);
                 Assert.Contains(Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "WreckFire(Clone)" && p.isPlaying);
 
-                // It burns 3 x 150 hit points less the overkill at 10 a second, then leaves its wreck.
+                // It burns 3 x 150 hit points less the overkill at 10 a second, then leaves its wreck,
+                // bare when its data gives every wreck effect a chance of 0.
+                zsu.Data.Wreck.Effects.Add(new WreckEffectChance { Chance = 0 });
                 Run(60f, () => zsu == null);
                 Assert.True(zsu == null);
                 GameObject wreck = GameObject.Find("ZSU-23-4Wreck");
@@ -179,6 +181,7 @@ namespace Tests
             }
             finally
             {
+                VehicleLoader.Vehicles["ZSU-23-4"].Wreck.Effects.Clear();
                 RemoveNewObjectsAround(before, site);
             }
         }

@@ -996,7 +996,7 @@ namespace Falcon.Vehicles
 				child.material.SetColor("_Color", wreckColor);
 			}			
 
-			if (Data.Wreck.Effects.Count > 0)
+			if (Data.Wreck.Effects.Exists(effect => effect.Chance > 0))
 			{
 				ParticleSystem wreckFire = (Instantiate(Resources.Load(Data.Wreck.ChooseRandomEffect()), wreckObj.transform, false) as GameObject).GetComponent<ParticleSystem>();
 				wreckFire.Play();
