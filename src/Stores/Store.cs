@@ -37,13 +37,13 @@ namespace Falcon.Stores
 
             if (attachPoint != null)
             {
-                // This places the store so that its attach point sits on the parent's origin. For
-                // example, an attach point at local (0, 0.3, 0) with no rotation puts the store at
-                // (0, -0.3, 0).
+                // This places the store so that its attach point sits on the parent's origin, with
+                // the parent's orientation. For example, an attach point at local (0, 0.3, 0) with no
+                // rotation puts the store at (0, -0.3, 0).
                 Matrix4x4 inverse = Matrix4x4.TRS(attachPoint.localPosition, attachPoint.localRotation, Vector3.one)
                     .inverse;
                 transform.localPosition = inverse.MultiplyPoint(Vector3.zero);
-                transform.localRotation = attachPoint.localRotation;
+                transform.localRotation = Quaternion.Inverse(attachPoint.localRotation);
             }
         }
 
@@ -57,7 +57,7 @@ namespace Falcon.Stores
                 Matrix4x4 inverse = Matrix4x4.TRS(hardpointAttachPoint.localPosition,
                     hardpointAttachPoint.localRotation, Vector3.one).inverse;
                 transform.localPosition = inverse.MultiplyPoint(Vector3.zero);
-                transform.localRotation = hardpointAttachPoint.localRotation;
+                transform.localRotation = Quaternion.Inverse(hardpointAttachPoint.localRotation);
             }
         }
 
