@@ -134,7 +134,7 @@ namespace Falcon.Vehicles
                     aimPoint = AimTarget;
                     break;
                 case AimingMode.GunAim:
-                    aimPoint = CalculateBallisticAimPoint(AimTarget, AimVelocity, false);
+                    aimPoint = CalculateBallisticAimPoint(AimTarget, AimVelocity, PreferHighAngle);
                     break;
                 default:
                     aimPoint = AimTarget;
