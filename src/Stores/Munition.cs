@@ -78,8 +78,8 @@ namespace Falcon.Stores
             fireEmitter = gameObject.AddComponent<StudioEventEmitter>();
             fireEmitter.StopEvent = EmitterGameEvent.ObjectDestroy;
             windEmitter = gameObject.AddComponent<StudioEventEmitter>();
-            windSpeedId = windEmitter.GetParameterIdByName("Speed");
             windEmitter.Event = "event:/Effects/WindMotion";
+            windSpeedId = windEmitter.GetParameterIdByName("Speed");
             windEmitter.StopEvent = EmitterGameEvent.ObjectDestroy;
         }
 
