@@ -258,10 +258,11 @@ namespace Falcon.Stores
             }
 
             // detonation logic, if applicable
-            if (StoreData.HasWarhead && SecondsSinceLaunch > StoreData.Warhead.SelfDestruct)
+            if (!HasExploded && StoreData.HasWarhead && SecondsSinceLaunch > StoreData.Warhead.SelfDestruct)
             {
-                // Destroy is deferred to the end of the frame, so the rest of this step still runs
-                // after a self-destruct.
+                // Destroy is deferred to the end of the frame, so the rest of this step, and any
+                // further step in this frame, still runs after a self-destruct; HasExploded keeps
+                // it from exploding again.
                 SelfDestruct();
             }
 
@@ -562,6 +563,7 @@ namespace Falcon.Stores
                 motor.Destroy();
             }
 
+            HasExploded = true;
             Destroy(gameObject);
         }
 
