@@ -295,6 +295,8 @@ namespace Tests
                 MapName = "Harbor", DisplayName = "Harbor", Faction = "USA", Strength = 10, MaxStrength = 10, Supply = 10, MaxSupply = 20,
                 Groups = { new StrategicGroupSpawn { Name = "Harbor Guard", Faction = "Russia", VehicleType = "M60A1", GroupSize = 1, GroupCount = 1, BuildTime = 2, Cost = 5, Mission = StrategicMission.Defend } },
             });
+            // A target with no faction is neutral; its overlay and the links to it draw without faults.
+            data.Targets.Add(new ArenaStrategicTarget { MapName = "Factory", DisplayName = "Factory" });
             try
             {
                 arena.StartArena(data);
@@ -336,6 +338,7 @@ namespace Tests
                 harbor.RestoreOwnedBuildings();
                 harbor.SetFaction("USA");
                 harbor.Strength = harbor.StrengthMax = 100;
+                StrategicTarget2.AllLoadedTargetsByMapName["Factory"].SetFaction("Russia");
                 RemoveNewObjectsAround(before, site);
             }
         }

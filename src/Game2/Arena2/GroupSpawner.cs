@@ -38,7 +38,7 @@ namespace Falcon.Game2.Arena2
 
         public void UpdateFactionState()
         {
-            IsCorrectFaction = Target.Faction.Name == Data.Faction;
+            IsCorrectFaction = Target.Faction != null && Target.Faction.Name == Data.Faction;
         }
 
         public bool GetIsCorrectFaction()

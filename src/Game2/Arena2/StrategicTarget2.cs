@@ -72,7 +72,10 @@ namespace Falcon.Game2.Arena2
         public Action<StrategicTarget2> OnAllCriticalBuildingsDestroyed;
 
         public JFaction Faction { get; private set; }
-        public Coalition Coalition => Faction.Coalition;
+        /// <summary>
+        /// Neutral while the target has no faction.
+        /// </summary>
+        public Coalition Coalition => Faction != null ? Faction.Coalition : Coalition.Neutral;
 
         public bool HasAirfield => Airfield != null;
 
@@ -189,9 +192,8 @@ namespace Falcon.Game2.Arena2
             workingList.Clear();
             foreach (var target in AllLoadedTarget)
             {
-                // Only targets active in the arena count. It reads Faction directly, so every
-                // active target needs a faction set.
-                if (target.IsTargetArenaActive && target.Faction.Coalition == coalition)
+                // Only targets active in the arena count. A target with no faction is Neutral.
+                if (target.IsTargetArenaActive && target.Coalition == coalition)
                 {
                     workingList.Add(target);
                 }
@@ -341,8 +343,8 @@ namespace Falcon.Game2.Arena2
             int count = 0;
             foreach (var link in Links)
             {
-                // Every linked target needs a faction, since its coalition is read directly.
-                if (link.Faction.Coalition == Faction.Coalition)
+                // A linked target with no faction is Neutral, so it does not count as friendly.
+                if (link.Coalition == Coalition)
                     count++;
             }
             return count;
@@ -353,7 +355,7 @@ namespace Falcon.Game2.Arena2
             int count = 0;
             foreach (var link in Links)
             {
-                if (link.Faction.Coalition != Faction.Coalition)
+                if (link.Coalition != Coalition)
                     count++;
             }
             return count;
@@ -368,7 +370,7 @@ namespace Falcon.Game2.Arena2
             links.Clear();
             foreach (var link in Links)
             {
-                if (link.Faction.Coalition == Faction.Coalition)
+                if (link.Coalition == Coalition)
                     links.Add(link);
             }
             return links.Count;
@@ -379,7 +381,7 @@ namespace Falcon.Game2.Arena2
             links.Clear();
             foreach (var link in Links)
             {
-                if (link.Faction.Coalition != Faction.Coalition)
+                if (link.Coalition != Coalition)
                     links.Add(link);
             }
             return links.Count;
@@ -429,7 +431,7 @@ namespace Falcon.Game2.Arena2
 
                 if (IsTargetArenaActive)
                 {
-                    string targetColor = ColorUtility.ToHtmlStringRGB(Faction.Color);
+                    string targetColor = ColorUtility.ToHtmlStringRGB(Faction != null ? Faction.Color : Color.white);
                     FlightMessages2.AddMessage("<color=#" + targetColor + ">" + DisplayName + "</color>" + " has been disabled.", FlightMessageType.Mission, 5.0f);
                 }
 

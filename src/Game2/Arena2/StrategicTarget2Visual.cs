@@ -182,7 +182,7 @@ namespace Falcon.Game2.Arena2
                         var linkDirection = (link.transform.position - transform.position).normalized;
                         var distance = Vector3.Distance(link.transform.position, transform.position);
                         Vector3 perimeterStart = transform.position + linkDirection * Target.Radius;
-                        if (link.Faction.Coalition == Target.Faction.Coalition) // friendly link
+                        if (link.Coalition == Target.Coalition) // friendly link
                         {
                             // Each linked target draws its own half, so a friendly link meets at
                             // the midpoint.
