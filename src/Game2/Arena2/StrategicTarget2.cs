@@ -256,7 +256,7 @@ namespace Falcon.Game2.Arena2
 
             if (Airfield != null)
             {
-                Airfield.DisplayName = Data.DisplayName;
+                Airfield.DisplayName = DisplayName;
             }
         }
 
