@@ -48,6 +48,7 @@ namespace Tests
         public void J21CameraKeysSwitchTheViewAndShowItsTexts()
         {
             Essentials e = Fly(out UniTask<object> sortie);
+            GameObject neutral = null;
             try
             {
                 Assert.Equal(CameraType.Cockpit, e.Cameras.ActiveType);
@@ -90,9 +91,18 @@ namespace Tests
                 Tap("12");
                 Assert.Equal(CameraType.Cockpit, e.Cameras.ActiveType);
                 Assert.DoesNotContain("CameraInfo/Camera:", Shown());
+
+                // Padlock on a locked target of no faction names it in white.
+                neutral = new GameObject("Balloon 1");
+                neutral.transform.position = UniAircraft.Player.transform.TransformPoint(0f, 0f, 2000f);
+                neutral.AddComponent<Falcon.Targeting.Target>().TargetType = Falcon.Targeting.TargetType.Attacker;
+                Tap("100");
+                Tap("103");
+                Assert.Contains("CameraInfo/Camera: Padlock: <color=#FFFFFF>[] Balloon 1</color>", Shown());
             }
             finally
             {
+                Object.DestroyImmediate(neutral);
                 Land(e, sortie);
             }
         }

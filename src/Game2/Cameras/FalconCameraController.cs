@@ -756,8 +756,9 @@ namespace Falcon.Game2.Cameras
                 Targeting.Target padlockViewTarget = Cockpit.PadlockTarget;
                 string faction = padlockViewTarget.Faction;
                 // ToHtmlStringRGB gives a six-digit hex string without '#'. For example, pure red
-                // becomes "FF0000" and the tag becomes <color=#FF0000>.
-                string factionColorCode = ColorUtility.ToHtmlStringRGB(FactionLoader.FactionsByName[faction].Color);
+                // becomes "FF0000" and the tag becomes <color=#FF0000>. A faction not found by
+                // FactionLoader is shown in white.
+                string factionColorCode = ColorUtility.ToHtmlStringRGB(FactionLoader.HasFaction(faction) ? FactionLoader.FactionsByName[faction].Color : Color.white);
                 CameraText.text = $"Padlock: <color=#{factionColorCode}>[{faction}] {padlockViewTarget.name}</color>";
             }
             else
