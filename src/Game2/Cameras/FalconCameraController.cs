@@ -968,7 +968,7 @@ namespace Falcon.Game2.Cameras
                     case CameraType.Weapon:
                         break;
                     case CameraType.Free:
-                        FreeCam.ZoomDelta -= 15;
+                        FreeCam.ZoomDelta -= CameraZoomSpeed;
                         break;
                     case CameraType.Flyby:
                     default:
