@@ -259,10 +259,11 @@ namespace Falcon.Game2.Cameras
 
         private void ApplyCameraMovement()
         {
-            // Outside padlock mode this reads activeCockpit, so a cockpit must exist. The
-            // pitch-down offset is dropped in padlock mode so the view centres on the target.
-            Quaternion targetPitchOffset = UsePadlockMode ? Quaternion.identity : Quaternion.AngleAxis(Motion.PitchDownOffset, activeCockpit.transform.right);
-            lookDownOffset = SmoothDamp.Rotate(lookDownOffset, targetPitchOffset, 5f, Time.deltaTime);
+            // The pitch-down offset is dropped in padlock mode so the view centres on the target,
+            // and without a cockpit, whose axis it turns about. While paused it eases on unscaled
+            // time, as the rest of the paused motion does.
+            Quaternion targetPitchOffset = UsePadlockMode || !HasValidCockpit ? Quaternion.identity : Quaternion.AngleAxis(Motion.PitchDownOffset, activeCockpit.transform.right);
+            lookDownOffset = SmoothDamp.Rotate(lookDownOffset, targetPitchOffset, 5f, GamePause.IsPaused ? Time.unscaledDeltaTime : Time.deltaTime);
             transform.rotation = azimuthRotation * elevationRotation * lookDownOffset * cockpitRotation;
 
             if (HasValidCockpit)
