@@ -19,6 +19,11 @@ namespace Tests
 
             PlayerProfileLoader.LoadAllProfiles();
             Assert.Equal(42, PlayerProfileLoader.Profiles["Ace"].FlightTimeSeconds);
+            // The selected profile stays the one that is saved after a reload.
+            PlayerProfileLoader.Selected.FlightTimeSeconds += 8;
+            PlayerProfileLoader.SaveAllProfiles();
+            PlayerProfileLoader.LoadAllProfiles();
+            Assert.Equal(50, PlayerProfileLoader.Profiles["Ace"].FlightTimeSeconds);
 
             PlayerProfileLoader.DeletePlayerProfile("Ace");
             PlayerProfileLoader.SaveAllProfiles();

@@ -66,6 +66,12 @@ namespace Falcon.Game2
         {
             if (Profiles.ContainsKey(profileName))
             {
+                // Deleting the selected profile falls back to the default one.
+                if (Selected == Profiles[profileName])
+                {
+                    Selected = new("DefaultPlayer");
+                }
+
                 Profiles.Remove(profileName);
                 deletedProfilesSinceLastSave.Add(profileName);
             }
@@ -115,13 +121,16 @@ namespace Falcon.Game2
 
         public static void LoadAllProfiles()
         {
-            // Unsaved changes are discarded, but pending deletions are kept.
+            // Unsaved changes are discarded, but pending deletions are kept: a deleted profile's
+            // file is not read back. A selected profile is selected again from its reloaded copy.
+            bool isSelectedListed = Profiles.ContainsValue(Selected);
             Profiles.Clear();
             Directories.VerifyDirectory(Directories.ProfilesPath);
 
             foreach (string directory in Directory.GetFiles(Directories.ProfilesPath))
             {
-                if (!File.Exists(directory) || Path.GetExtension(directory) != ProfileExtension)
+                if (!File.Exists(directory) || Path.GetExtension(directory) != ProfileExtension ||
+                    deletedProfilesSinceLastSave.Contains(Path.GetFileNameWithoutExtension(directory)))
                 {
                     continue;
                 }
@@ -131,6 +140,11 @@ namespace Falcon.Game2
                 // A Name repeated across files throws on Add. The key comes from the JSON, not
                 // from the file name.
                 Profiles.Add(profile.Name, profile);
+            }
+
+            if (isSelectedListed)
+            {
+                SelectPlayerProfile(Selected.Name);
             }
         }
     }
