@@ -150,13 +150,16 @@ namespace Falcon.Game2
         public void Update(float deltaTime, bool isWeightOnWheels)
         {
             // While blocked, the callbacks also ignore input, so a release during the block would
-            // be lost. Held weapon and ramp states are cleared here so nothing keeps firing or
-            // moving. The stick axes keep their last values.
+            // be lost. Held weapon, ramp and button-hold states are cleared here so nothing keeps
+            // firing or moving, and no hold fires unlock or nav afterwards. The stick axes keep
+            // their last values.
             if (IsAnyInputBlocked)
             {
                 WeaponInput.IsFiring = false;
                 WeaponInput.IsChaffFiring = false;
                 WeaponInput.IsFlareFiring = false;
+                isLockHeld = false;
+                isNextWeaponHeld = false;
 
                 relativeNozzleInput = 0f;
                 throttleDelta = 0f;
