@@ -785,8 +785,8 @@ namespace Falcon.Game2.UI
                 var effectiveRangeLimit = Maths.Remap(0, 1, -radarNormalizedRadius, radarNormalizedRadius, Player.Radar.Data.EffectiveRange / RadarRangeMeters);
                 if (effectiveRangeLimit < radarNormalizedRadius)
                 {
-                    DashStyle.FixedDashCount(DashType.Basic, 6, 0.5f);
-                    using (Draw.DashedScope())
+                    var dashStyle = DashStyle.FixedDashCount(DashType.Basic, 6, 0.5f);
+                    using (Draw.DashedScope(dashStyle))
                     {
                         Draw.Line(new Vector3(-radarNormalizedRadius, effectiveRangeLimit), new Vector3(radarNormalizedRadius, effectiveRangeLimit), 0.5f);
                     }
