@@ -800,7 +800,8 @@ namespace Falcon.Game2
                 IsPlayerKilled = true;
             });
 
-            missionTarget.OnAllCriticalBuildingsDestroyed += _ =>
+            // Removed from the target after the run loop, so handlers do not pile up across strikes.
+            System.Action<StrategicTarget2> onTargetDestroyed = _ =>
             {
                 // Destruction counts only while the mission is running, so it is ignored after the
                 // player has been shot down.
@@ -809,6 +810,7 @@ namespace Falcon.Game2
                     isMissionTargetDestroyed = true;
                 }
             };
+            missionTarget.OnAllCriticalBuildingsDestroyed += onTargetDestroyed;
 
             // Start.
             StartFlight(FlightType.Strike, playerSpawn.StartLocation);
@@ -842,6 +844,7 @@ namespace Falcon.Game2
                 await UniTask.WaitForEndOfFrame(this.GetCancellationTokenOnDestroy());
             }
 
+            missionTarget.OnAllCriticalBuildingsDestroyed -= onTargetDestroyed;
             // Returns the target to inactive so it does not stay in play after the strike.
             missionTarget.SetCriticalBuildingsTargetable(false);
             missionTarget.IsTargetArenaActive = false;
