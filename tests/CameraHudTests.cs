@@ -87,6 +87,10 @@ namespace Tests
                 speed = SetSpeed();
                 PlayerLoopHost.RunFrames(60);
                 Assert.Equal(speed, SetSpeed());
+                // A tilted pose given to the free camera (as the death camera does) is kept.
+                e.Cameras.SetFreeCameraPosition(e.Cameras.ActiveCamera.transform.position, Quaternion.Euler(-40f, 30f, 0f));
+                PlayerLoopHost.RunFrames(30);
+                Assert.InRange(e.Cameras.ActiveCamera.transform.eulerAngles.x, 319.5f, 320.5f);
 
                 Tap("12");
                 Assert.Equal(CameraType.Cockpit, e.Cameras.ActiveType);

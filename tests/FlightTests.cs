@@ -80,6 +80,8 @@ namespace Tests
         [Fact]
         public void J7_RunwayStartTakesOffAndEndSortieReturnsResults()
         {
+            // As an earlier sortie ended by a death and End Sortie leaves them.
+            e.FlightGame.IsPlayerKilled = e.FlightGame.IsFlightAborted = true;
             UniAircraft aircraft = Start();
             Assert.True(aircraft.LandingGear.IsWeightOnWheels);
             Assert.DoesNotContain("Touched down", Screen());
