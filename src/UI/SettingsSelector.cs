@@ -141,6 +141,7 @@ namespace Falcon.UI
             {
                 OnValueSelectedIndex?.Invoke(index);
                 OnValueSelectedString?.Invoke(valueName);
+                OnValueChanged?.Invoke();
             }
         }
 
