@@ -115,7 +115,9 @@ namespace Falcon.Effects
 			foreach (ParticleSystem spawned in SpawnedEffects)
 			{
 				spawned.Stop();
+				Destroy(spawned.gameObject);
 			}
+			SpawnedEffects.Clear();
 			
 			foreach (DamageEffect effect in Effects)
 			{
