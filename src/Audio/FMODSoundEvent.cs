@@ -158,15 +158,23 @@ namespace Falcon.Audio
         }
 
         /// <summary>
-        /// The first lookup per name reads the event description; later ones come from the cache.
+        /// The first successful lookup per name reads the event description; later ones come from
+        /// the cache.
         /// </summary>
         public PARAMETER_ID GetParameterID(string parameterName)
         {
             if (nameToParamID.ContainsKey(parameterName))
                 return nameToParamID[parameterName];
 
-            eventDescription.getParameterDescriptionByName(parameterName,
-                                                           out PARAMETER_DESCRIPTION paramDescription);
+            FMOD.RESULT result = eventDescription.getParameterDescriptionByName(parameterName,
+                                                                                out PARAMETER_DESCRIPTION paramDescription);
+
+            // A failed lookup returns a default id and is not cached, as FMODGlobalParameters does.
+            if (result != FMOD.RESULT.OK)
+            {
+                Debug.LogError($"Could not get parameter {parameterName} of {EventName}.\n{result}");
+                return new PARAMETER_ID();
+            }
 
             PARAMETER_ID newID = paramDescription.id;
 
