@@ -169,14 +169,14 @@ namespace Falcon.UI
         /// </summary>
         public void ShowFixedBox(TinyRes resolution)
         {
-            // fullGuides reappears for Full only if guides are switched on.
+            // fullGuides reappears for Full only if guides are switched on and the UI is shown.
             if(resolution != TinyRes.Full)
             {
                 this.fullGuides.SetActive(false);
             }
             else
             {
-                this.fullGuides.SetActive(this.showGuides);
+                this.fullGuides.SetActive(this.showGuides && this.UI.activeSelf);
             }
 
             foreach(var item in this.resToDisplayBox)
