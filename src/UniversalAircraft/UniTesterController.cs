@@ -81,6 +81,7 @@ namespace Falcon.UniversalAircraft
 
 			playerInput.OnGearToggled -= OnGearToggled;
 			playerInput.WeaponInput.OnLockFront -= LockFront;
+			playerInput.WeaponInput.OnUnlock -= Unlock;
 			playerInput.WeaponInput.OnSelectNextWeapon -= SelectNextWeapon;
 			playerInput.WeaponInput.OnWeaponReleased -= ReleaseWeapon;
 		}
