@@ -185,7 +185,9 @@ namespace Falcon
             if ( hasRigidbody ) return; // it's ok, we moved with the floating origin
             if ( !AutoPopulateStats ) return;
 
-            // Recaches positions after the shift so cameras don't read pre-shift coordinates.
+            // Recaches positions after the shift so cameras don't read pre-shift coordinates, and
+            // moves lastPosition with them so the shift is not taken for movement.
+            lastPosition += offset;
             UpdatePositionAuto( transform.position );
         }
 
