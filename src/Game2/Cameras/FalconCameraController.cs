@@ -758,7 +758,7 @@ namespace Falcon.Game2.Cameras
                 // ToHtmlStringRGB gives a six-digit hex string without '#'. For example, pure red
                 // becomes "FF0000" and the tag becomes <color=#FF0000>. A faction not found by
                 // FactionLoader is shown in white.
-                string factionColorCode = ColorUtility.ToHtmlStringRGB(FactionLoader.HasFaction(faction) ? FactionLoader.FactionsByName[faction].Color : Color.white);
+                string factionColorCode = FactionLoader.GetFactionColorString(faction);
                 CameraText.text = $"Padlock: <color=#{factionColorCode}>[{faction}] {padlockViewTarget.name}</color>";
             }
             else
