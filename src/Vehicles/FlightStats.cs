@@ -72,9 +72,9 @@ public class FlightStats
 		Position = transform.position;
 		// Adds the floating-origin offset so altitude stays absolute after the origin shifts.
 		Altitude = Position.y + FloatingOrigin.TotalOffset.y;
-		AltitudeFeet = Altitude * 3.28084f;
+		AltitudeFeet = Altitude * Constants.Units.MetersToFeet;
 		AltitudeAGL = TerrainTools.GetHeightAboveTerrainAtPosition(Position);
-		AltitudeFeetAGL = AltitudeAGL * 3.28084f;
+		AltitudeFeetAGL = AltitudeAGL * Constants.Units.MetersToFeet;
 		Forward = transform.forward;
 		Up = transform.up;
 		Right = transform.right;
@@ -86,19 +86,19 @@ public class FlightStats
 		// does not add to it, and moving backwards makes it negative.
 		Vector3 vector = transform.InverseTransformDirection(Velocity - windVelocityMS);
 		TrueAirspeed = vector.z;
-		TrueAirspeedKnots = TrueAirspeed * 1.94384f;
+		TrueAirspeedKnots = TrueAirspeed * Constants.Units.MetersPerSecondToKnots;
 		IndicatedAirspeed = TrueAirspeed * Constants.Atmosphere.TASToIASAtAltitudeMeters(Altitude);
-		IndicatedAirspeedKnots = IndicatedAirspeed * 1.94384f;
+		IndicatedAirspeedKnots = IndicatedAirspeed * Constants.Units.MetersPerSecondToKnots;
 		VelocityRelativeToWind = Velocity - windVelocityMS;
 		LocalVelocity = transform.InverseTransformDirection(Velocity);
 		LocalVelocityRelativeToWind = transform.InverseTransformDirection(VelocityRelativeToWind);
 		// Vertical motion is dropped: 100 m/s in a 30-degree climb gives about 86.6 m/s.
 		GroundSpeed = new Vector3(Velocity.x, 0f, Velocity.z).magnitude;
-		GroundSpeedKnots = GroundSpeed * 1.94384f;
+		GroundSpeedKnots = GroundSpeed * Constants.Units.MetersPerSecondToKnots;
 		AngularVelocity = rigidbody.angularVelocity;
-		AngularVelocityDegrees = AngularVelocity * 57.29578f;
+		AngularVelocityDegrees = AngularVelocity * Mathf.Rad2Deg;
 		LocalAngularVelocity = transform.InverseTransformDirection(AngularVelocity);
-		LocalAngularVelocityDegrees = LocalAngularVelocity * 57.29578f;
+		LocalAngularVelocityDegrees = LocalAngularVelocity * Mathf.Rad2Deg;
 		// Both terms are in knots, so the speed-of-sound helper must return knots.
 		Mach = TrueAirspeedKnots / Constants.Atmosphere.SpeedOfSoundKtAtAltitudeMeters(Altitude);
 		// Removing the sideways part measures angle of attack in the pitch plane only. It is
