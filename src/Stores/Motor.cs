@@ -1,4 +1,5 @@
 using Falcon.Audio;
+using Falcon.Constants;
 using Falcon.Effects;
 using Falcon.Utilities;
 using UnityEngine;
@@ -63,7 +64,7 @@ namespace Falcon.Stores
                 }
             }
 
-            Thrust = IsBurning ? stage.Thrust * 1000f : 0f;
+            Thrust = IsBurning ? stage.Thrust * Units.KiloNewtonsToNewtons : 0f;
         }
 
         /// <summary>Stops the stage for good, e.g. when the munition explodes.</summary>

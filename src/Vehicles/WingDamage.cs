@@ -65,7 +65,7 @@ public class WingDamage : MonoBehaviour, IAutoReferenceAssignable
 		rigid = GetComponentInParent<Rigidbody>();
 		// A random first delay staggers the damage ticks so wings don't all apply damage in the
 		// same step.
-		applyDamageCountdown = UnityEngine.Random.Range(0f, 0.5f);
+		applyDamageCountdown = UnityEngine.Random.Range(0f, ApplyDamageDelay);
 	}
 
 	/// <summary>
@@ -94,7 +94,7 @@ public class WingDamage : MonoBehaviour, IAutoReferenceAssignable
 				Debug.Log($"{ownShip.name}:{base.name}: DAMAGE OVER TIME FOR {damageCounter}");
 				damageCounter = 0f;
 			}
-			applyDamageCountdown = 0.5f;
+			applyDamageCountdown = ApplyDamageDelay;
 		}
 		// Cleared every step and set again by stay events, so it is true only while contact
 		// continues.
@@ -160,7 +160,7 @@ public class WingDamage : MonoBehaviour, IAutoReferenceAssignable
 		float magnitude = collision.impulse.magnitude;
 		// BreakImpulse is scaled by 1000, so the default of 150 breaks the wing above an impulse
 		// of 150000.
-		if (magnitude > BreakImpulse * 1000f)
+		if (magnitude > BreakImpulse * Units.KiloNewtonsToNewtons)
 		{
 			DestroyWing();
 			// Applies ten times the collision impulse, reversed, to the aircraft body at the first
@@ -170,9 +170,9 @@ public class WingDamage : MonoBehaviour, IAutoReferenceAssignable
 		}
 		// Impacts above a tenth of the break threshold deal half the impulse in thousands, rounded
 		// up: 20000 deals 10. A breaking impact also deals this damage.
-		if (magnitude > BreakImpulse * 1000f * 0.1f)
+		if (magnitude > BreakImpulse * Units.KiloNewtonsToNewtons * 0.1f)
 		{
-			int num = Mathf.CeilToInt(magnitude * 0.5f * 0.001f);
+			int num = Mathf.CeilToInt(magnitude * 0.5f * Units.NewtonsToKiloNewtons);
 			DamageSource damageSource = new DamageSource(num, int.MaxValue, 0, 0, null, Hitbox, collision.contacts[0].point, isHorizontalAttack: false, "World");
 			damage.ApplyDamageFromImpact(damageSource);
 		}
