@@ -35,8 +35,8 @@ public class WingCollisionHandler : MonoBehaviour
 	/// </summary>
 	private void OnCollisionEnter(Collision collision)
 	{
-		int num = collision.GetContacts(contacts);
-		for (int i = 0; i < num; i++)
+		int contactCount = collision.GetContacts(contacts);
+		for (int i = 0; i < contactCount; i++)
 		{
 			HandleCollision(contacts[i].thisCollider, collision);
 		}
@@ -44,8 +44,8 @@ public class WingCollisionHandler : MonoBehaviour
 
 	private void OnCollisionStay(Collision collision)
 	{
-		int num = collision.GetContacts(contacts);
-		for (int i = 0; i < num; i++)
+		int contactCount = collision.GetContacts(contacts);
+		for (int i = 0; i < contactCount; i++)
 		{
 			if (colliderToWing.ContainsKey(contacts[i].thisCollider))
 			{
@@ -59,10 +59,9 @@ public class WingCollisionHandler : MonoBehaviour
 	/// </summary>
 	public void Initialize()
 	{
-		WingDamage[] componentsInChildren = GetComponentsInChildren<WingDamage>();
-		colliderToWing = new Dictionary<Collider, WingDamage>(componentsInChildren.Length);
-		WingDamage[] array = componentsInChildren;
-		foreach (WingDamage wingDamage in array)
+		WingDamage[] wings = GetComponentsInChildren<WingDamage>();
+		colliderToWing = new Dictionary<Collider, WingDamage>(wings.Length);
+		foreach (WingDamage wingDamage in wings)
 		{
 			if (wingDamage.PhysicsCollider != null)
 			{

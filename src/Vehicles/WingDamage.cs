@@ -88,8 +88,8 @@ public class WingDamage : MonoBehaviour, IAutoReferenceAssignable
 		{
 			if (damageCounter > 0f)
 			{
-				int num = Mathf.CeilToInt(damageCounter);
-				DamageSource damageSource = new DamageSource(num, int.MaxValue, 0, 0, null, Hitbox, base.transform.position, isHorizontalAttack: false, "World");
+				int damageAmount = Mathf.CeilToInt(damageCounter);
+				DamageSource damageSource = new DamageSource(damageAmount, int.MaxValue, 0, 0, null, Hitbox, base.transform.position, isHorizontalAttack: false, "World");
 				damage.ApplyDamageFromImpact(damageSource);
 				Debug.Log($"{ownShip.name}:{base.name}: DAMAGE OVER TIME FOR {damageCounter}");
 				damageCounter = 0f;
@@ -156,7 +156,7 @@ public class WingDamage : MonoBehaviour, IAutoReferenceAssignable
 		{
 			return false;
 		}
-		bool result = false;
+		bool isBroken = false;
 		float magnitude = collision.impulse.magnitude;
 		// BreakImpulse is scaled by 1000, so the default of 150 breaks the wing above an impulse
 		// of 150000.
@@ -166,17 +166,17 @@ public class WingDamage : MonoBehaviour, IAutoReferenceAssignable
 			// Applies ten times the collision impulse, reversed, to the aircraft body at the first
 			// contact.
 			rigid.AddForceAtPosition(-collision.impulse * 10f, collision.GetContact(0).point);
-			result = true;
+			isBroken = true;
 		}
 		// Impacts above a tenth of the break threshold deal half the impulse in thousands, rounded
 		// up: 20000 deals 10. A breaking impact also deals this damage.
 		if (magnitude > BreakImpulse * Units.KiloNewtonsToNewtons * 0.1f)
 		{
-			int num = Mathf.CeilToInt(magnitude * 0.5f * Units.NewtonsToKiloNewtons);
-			DamageSource damageSource = new DamageSource(num, int.MaxValue, 0, 0, null, Hitbox, collision.contacts[0].point, isHorizontalAttack: false, "World");
+			int damageAmount = Mathf.CeilToInt(magnitude * 0.5f * Units.NewtonsToKiloNewtons);
+			DamageSource damageSource = new DamageSource(damageAmount, int.MaxValue, 0, 0, null, Hitbox, collision.contacts[0].point, isHorizontalAttack: false, "World");
 			damage.ApplyDamageFromImpact(damageSource);
 		}
-		return result;
+		return isBroken;
 	}
 
 	public void HandleCollisionConstant()
@@ -202,8 +202,7 @@ public class WingDamage : MonoBehaviour, IAutoReferenceAssignable
 		}
 		if (PhysicsCollider == null)
 		{
-			Collider[] componentsInChildren = GetComponentsInChildren<Collider>();
-			foreach (Collider collider in componentsInChildren)
+			foreach (Collider collider in GetComponentsInChildren<Collider>())
 			{
 				if (collider.gameObject.layer == LayerIDs.Physics.ID)
 				{
