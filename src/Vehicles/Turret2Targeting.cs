@@ -144,7 +144,7 @@ namespace Falcon.Vehicles
             }
 
             // Rejects disallowed types, the ownship, the ownship's own coalition and neutrals.
-            return CanTargetType(target.TargetType) && !IsSelf(target) && target.Coalition != Ownship.Coalition && !(target.Coalition == Coalition.Neutral);
+            return CanTargetType(target.TargetType) && !IsSelf(target) && target.Coalition != Ownship.Coalition && target.Coalition != Coalition.Neutral;
         }
 
         protected bool IsSelf(Target target) => target == Ownship;

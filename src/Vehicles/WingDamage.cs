@@ -119,14 +119,14 @@ public class WingDamage : MonoBehaviour, IAutoReferenceAssignable
 	/// </summary>
 	public void DestroyWing()
 	{
-		if (!(WingModel == null))
+		if (WingModel != null)
 		{
 			WingModel.transform.SetParent(null);
 			WingModel.layer = LayerIDs.Debris.ID;
 			Debris.SeparateAndPhysicalize(WingModel, rigid, Debris.Effect.Fire, 0.1f);
 			foreach (GameObject collateralObject in CollateralObjects)
 			{
-				if (!(collateralObject == null))
+				if (collateralObject != null)
 				{
 					Debris.SeparateAndPhysicalize(collateralObject, rigid, Debris.Effect.Smoke, UnityEngine.Random.Range(0.1f, 0.3f));
 				}
