@@ -84,8 +84,8 @@ public class FlightStats
 		Vector3 windVelocityMS = ((environment != null) ? environment.WindVelocityMS : Vector3.zero);
 		// True airspeed is only the forward (local z) part of the wind-relative velocity. Sideslip
 		// does not add to it, and moving backwards makes it negative.
-		Vector3 vector = transform.InverseTransformDirection(Velocity - windVelocityMS);
-		TrueAirspeed = vector.z;
+		Vector3 localAirVelocity = transform.InverseTransformDirection(Velocity - windVelocityMS);
+		TrueAirspeed = localAirVelocity.z;
 		TrueAirspeedKnots = TrueAirspeed * Constants.Units.MetersPerSecondToKnots;
 		IndicatedAirspeed = TrueAirspeed * Constants.Atmosphere.TASToIASAtAltitudeMeters(Altitude);
 		IndicatedAirspeedKnots = IndicatedAirspeed * Constants.Units.MetersPerSecondToKnots;

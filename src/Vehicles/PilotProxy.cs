@@ -115,10 +115,10 @@ public class PilotProxy : MonoBehaviour
 	{
 		if (EjectState == EjectionState.Powered)
 		{
-			float num = 12f * Mathf.Abs(Physics.gravity.y);
-			rigid.AddRelativeForce(Vector3.up * num, ForceMode.Acceleration);
-			Vector3 vector = Vector3.ProjectOnPlane(base.transform.forward, Vector3.up);
-			Quaternion target = Quaternion.LookRotation(vector, Vector3.up);
+			float thrustAcceleration = 12f * Mathf.Abs(Physics.gravity.y);
+			rigid.AddRelativeForce(Vector3.up * thrustAcceleration, ForceMode.Acceleration);
+			Vector3 levelForward = Vector3.ProjectOnPlane(base.transform.forward, Vector3.up);
+			Quaternion target = Quaternion.LookRotation(levelForward, Vector3.up);
 			rigid.rotation = SmoothDamp.Rotate(rigid.rotation, target, 0.2f, Time.fixedDeltaTime);
 		}
 		if (EjectState == EjectionState.FreeFalling)
