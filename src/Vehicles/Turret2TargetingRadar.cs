@@ -40,11 +40,11 @@ public class Turret2TargetingRadar : Turret2Targeting
 			}
 		}
 		PriorityTargets.Clear();
-		foreach (Target allTarget in AllTargets)
+		foreach (Target candidate in AllTargets)
 		{
-			if (allTarget.TargetType == Data.PriorityType)
+			if (candidate.TargetType == Data.PriorityType)
 			{
-				PriorityTargets.Add(allTarget);
+				PriorityTargets.Add(candidate);
 			}
 		}
 		Target target = null;

@@ -41,19 +41,19 @@ public class Turret2TargetingVisual : Turret2Targeting
 	{
 		AllTargets.Clear();
 		PriorityTargets.Clear();
-		int allCollidersInRange = GetAllCollidersInRange(ref FoundColliders);
-		for (int i = 0; i < allCollidersInRange; i++)
+		int colliderCount = GetAllCollidersInRange(ref FoundColliders);
+		for (int i = 0; i < colliderCount; i++)
 		{
-			Target componentInParent = FoundColliders[i].GetComponentInParent<Target>();
-			if (!IsTargetable(componentInParent))
+			Target candidate = FoundColliders[i].GetComponentInParent<Target>();
+			if (!IsTargetable(candidate))
 			{
 				continue;
 			}
-			if (componentInParent.TargetType == Data.PriorityType)
+			if (candidate.TargetType == Data.PriorityType)
 			{
-				PriorityTargets.Add(componentInParent);
+				PriorityTargets.Add(candidate);
 			}
-			AllTargets.Add(componentInParent);
+			AllTargets.Add(candidate);
 		}
 		Target result = null;
 		if (PriorityTargets.Count > 0)
@@ -83,13 +83,13 @@ public class Turret2TargetingVisual : Turret2Targeting
 		if (Target != null && Target.TargetType != Data.PriorityType)
 		{
 			PriorityTargets.Clear();
-			int allCollidersInRange = GetAllCollidersInRange(ref FoundColliders);
-			for (int i = 0; i < allCollidersInRange; i++)
+			int colliderCount = GetAllCollidersInRange(ref FoundColliders);
+			for (int i = 0; i < colliderCount; i++)
 			{
-				Target componentInParent = FoundColliders[i].GetComponentInParent<Target>();
-				if (IsTargetable(componentInParent) && componentInParent.TargetType == Data.PriorityType)
+				Target candidate = FoundColliders[i].GetComponentInParent<Target>();
+				if (IsTargetable(candidate) && candidate.TargetType == Data.PriorityType)
 				{
-					PriorityTargets.Add(componentInParent);
+					PriorityTargets.Add(candidate);
 				}
 			}
 			if (PriorityTargets.Count > 0)
