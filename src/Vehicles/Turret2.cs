@@ -143,16 +143,16 @@ namespace Falcon.Vehicles
 
             Vector3 gunAimPoint = aimPoint;
 
-            Vector3 startForward = Parent.up;
+            Vector3 parentUp = Parent.up;
             // Azimuth orientation
-            Vector3 azimuthDircVector = Vector3.ProjectOnPlane(gunAimPoint - RotatorElevation.position, Parent.up);
+            Vector3 azimuthDirection = Vector3.ProjectOnPlane(gunAimPoint - RotatorElevation.position, Parent.up);
 
             if (Data.Motion.IsTraverseLimited)
             {
                 // Positive is clockwise about Parent.up, so both limits are positive degrees on
                 // their own side. With LeftLimit 90 and RightLimit 45, a bearing of -120 clamps to
                 // -90.
-                float destinationAzimuth = Vector3.SignedAngle(Parent.forward, azimuthDircVector, startForward);
+                float destinationAzimuth = Vector3.SignedAngle(Parent.forward, azimuthDirection, parentUp);
                 destinationAzimuth = Mathf.Clamp(destinationAzimuth, -Data.Motion.LeftLimit, Data.Motion.RightLimit);
                 Azimuth = Mathf.MoveTowards(Azimuth, destinationAzimuth, Data.Motion.TraverseSpeed * deltaTime);
                 RotatorAzimuth.localRotation = Quaternion.AngleAxis(Azimuth, Vector3.up);
@@ -161,8 +161,8 @@ namespace Falcon.Vehicles
             {
                 // Turns at most TraverseSpeed * deltaTime degrees per update and keeps Parent.up
                 // as the up axis.
-                RotatorAzimuth.rotation = Quaternion.RotateTowards(Quaternion.LookRotation(RotatorAzimuth.forward, startForward),
-                    Quaternion.LookRotation(azimuthDircVector, startForward), Data.Motion.TraverseSpeed * deltaTime);
+                RotatorAzimuth.rotation = Quaternion.RotateTowards(Quaternion.LookRotation(RotatorAzimuth.forward, parentUp),
+                    Quaternion.LookRotation(azimuthDirection, parentUp), Data.Motion.TraverseSpeed * deltaTime);
                 Azimuth = RotatorAzimuth.localEulerAngles.y;
             }
 
@@ -228,11 +228,11 @@ namespace Falcon.Vehicles
             {
                 // This holds the fire point position, and both ballistic solutions are offsets
                 // from it.
-                Vector3 unitsToAimPoint = Gun.GetFirePoint().position;
+                Vector3 firePointPosition = Gun.GetFirePoint().position;
 
                 // Gravity is the bullet's scale times |Physics.gravity.y|, so 0.5 with the default
                 // -9.81 gives 4.905.
-                var (solCount, sol1, sol2) = GunCalculator.GetBallisticAngle(unitsToAimPoint, Gun.GunData.Gun.MuzzleVelocity, leadAimPoint, Mathf.Abs(Gun.BulletData.Gravity * Physics.gravity.y));
+                var (solCount, sol1, sol2) = GunCalculator.GetBallisticAngle(firePointPosition, Gun.GunData.Gun.MuzzleVelocity, leadAimPoint, Mathf.Abs(Gun.BulletData.Gravity * Physics.gravity.y));
                 if (solCount == 0)
                 {
                     // We'll aim directly at the point. We also cannot rightfully "kick the can" in order to wait until it has solutions; the calculations are not linear and therefore cannot be predicted.
@@ -242,10 +242,10 @@ namespace Falcon.Vehicles
                 // If they want to high-angle, give it the high-angle sol instead.
                 if (solCount > 1 & preferHighAngle)
                 {
-                    return unitsToAimPoint + sol2;
+                    return firePointPosition + sol2;
                 }
 
-                return unitsToAimPoint + sol1;
+                return firePointPosition + sol1;
             }
 
             return leadAimPoint;
