@@ -140,12 +140,11 @@ namespace Falcon.Stores
         public (bool, RaycastHit) RunHitDetectionLine(Vector3 start, Vector3 end)
         {
             int raycastLayerMask = LayerIDs.Terrain.Mask | LayerIDs.Building.Mask;
-            Vector3 origin = start;
             Vector3 direction = (end - start).normalized;
             float distance = Vector3.Distance(start, end);
 
             // The static buffer holds at most eight hits, and any beyond that are dropped.
-            int hitCount = Physics.RaycastNonAlloc(origin, direction, raycastHits, distance, raycastLayerMask);
+            int hitCount = Physics.RaycastNonAlloc(start, direction, raycastHits, distance, raycastLayerMask);
 
             // The nearest valid hit is moved to the first buffer entry.
             bool hitSomething = SelectNearestValidHit(hitCount);
@@ -284,10 +283,9 @@ namespace Falcon.Stores
             {
                 Vector3 point = transform.position; // should be unity space
                 float radius = StoreData.Warhead.ProximityDistance;
-                int layerMask = CollisionLayerMask;
 
                 // Any collider on these layers inside ProximityDistance triggers the fuze.
-                if (Physics.OverlapSphereNonAlloc(point, radius, overlapHits, layerMask) > 0)
+                if (Physics.OverlapSphereNonAlloc(point, radius, overlapHits, CollisionLayerMask) > 0)
                 {
                     ExplodeAsAirburst();
                 }

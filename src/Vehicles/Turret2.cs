@@ -141,11 +141,9 @@ namespace Falcon.Vehicles
                     break;
             }
 
-            Vector3 gunAimPoint = aimPoint;
-
             Vector3 parentUp = Parent.up;
             // Azimuth orientation
-            Vector3 azimuthDirection = Vector3.ProjectOnPlane(gunAimPoint - RotatorElevation.position, Parent.up);
+            Vector3 azimuthDirection = Vector3.ProjectOnPlane(aimPoint - RotatorElevation.position, Parent.up);
 
             if (Data.Motion.IsTraverseLimited)
             {
@@ -167,7 +165,7 @@ namespace Falcon.Vehicles
             }
 
             // Elevation Orientation
-            Vector3 localAimPoint = RotatorAzimuth.InverseTransformDirection(gunAimPoint - RotatorElevation.position);
+            Vector3 localAimPoint = RotatorAzimuth.InverseTransformDirection(aimPoint - RotatorElevation.position);
             // Pitch is measured in the azimuth rotator's frame: a local direction of (0, 1, 1)
             // gives 45 and (0, -1, 1) gives -45.
             float destinationElevation = Vector3.Angle(Vector3.ProjectOnPlane(localAimPoint, Vector3.up), localAimPoint);
@@ -183,7 +181,7 @@ namespace Falcon.Vehicles
             // Gun stuff
             if (Gun != null)
             {
-                Vector3 gunToAimPoint = gunAimPoint - Gun.GetFirePoint().position;
+                Vector3 gunToAimPoint = aimPoint - Gun.GetFirePoint().position;
 
                 // The gun fires only when the barrel is within 2.5 degrees of the aim point, the
                 // same cone given to aim assist.
@@ -191,7 +189,7 @@ namespace Falcon.Vehicles
 
                 Gun.UseAimAssist = true;
                 Gun.AimAssistAngle = 2.5f;
-                Gun.AimPosition = gunAimPoint;
+                Gun.AimPosition = aimPoint;
                 Gun.IsFiring = acquired && misalignment < 2.5f;
                 Gun.Update(Time.timeAsDouble);
             }

@@ -246,8 +246,7 @@ namespace Falcon.Weapons
 
 			for (int i = 0; i < size; i++)
 			{
-				T obj = Object.Instantiate(prefab);
-				Data[i] = obj;
+				Data[i] = Object.Instantiate(prefab);
 			}
 		}
 
@@ -290,8 +289,7 @@ namespace Falcon.Weapons
 
 			for (int i = 0; i < size; i++)
 			{
-				T obj = Object.Instantiate(Prefab);
-				Data[i] = obj;
+				Data[i] = Object.Instantiate(Prefab);
 			}
 		}
 

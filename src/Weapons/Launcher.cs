@@ -226,9 +226,7 @@ namespace Falcon.Weapons
             float currentTime = 0;
             while (currentTime < maxTime && !hitSomething)
             {
-                (Vector3 newPosition, Vector3 newVelocity) = weapon.CalculatedUnguidedMovement(position, velocity, step, 1f);
-                position = newPosition;
-                velocity = newVelocity;
+                (position, velocity) = weapon.CalculatedUnguidedMovement(position, velocity, step, 1f);
                 (hitSomething, hit) = weapon.RunHitDetectionLine(previousPosition, position);
                 previousPosition = position;
                 if (!hitSomething)
