@@ -162,8 +162,8 @@ namespace Falcon.Weapons
 		{
 			if (File.Exists(Falcon.Constants.Directories.BulletConstantsPath))
 			{
-				string text = File.ReadAllText(Falcon.Constants.Directories.BulletConstantsPath);
-				Constants = JsonConvert.DeserializeObject<BulletConstantsData>(text);
+				string json = File.ReadAllText(Falcon.Constants.Directories.BulletConstantsPath);
+				Constants = JsonConvert.DeserializeObject<BulletConstantsData>(json);
 			}
 			else
 			{
@@ -395,9 +395,9 @@ namespace Falcon.Weapons
 				}
 
 				string content = File.ReadAllText(file);
-				List<BulletData> list = JsonConvert.DeserializeObject<List<BulletData>>(content);
+				List<BulletData> bullets = JsonConvert.DeserializeObject<List<BulletData>>(content);
 
-				foreach (BulletData data in list)
+				foreach (BulletData data in bullets)
 				{
 					// Add throws on a duplicate Name, so names must be unique across all files in
 					// the folder.

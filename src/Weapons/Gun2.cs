@@ -118,10 +118,10 @@ namespace Falcon.Weapons
 
         private void FireBullet(Vector3 firePointPosition, Vector3 firePointForward)
         {
-            float maxRadians = GunData.Gun.Deviation / 2;
+            float maxDegrees = GunData.Gun.Deviation / 2;
             Quaternion deviation = Quaternion.Euler(
-                UnityEngine.Random.Range(-maxRadians, maxRadians), 
-                UnityEngine.Random.Range(-maxRadians, maxRadians), 
+                UnityEngine.Random.Range(-maxDegrees, maxDegrees), 
+                UnityEngine.Random.Range(-maxDegrees, maxDegrees), 
                 0);
 
             Vector3 direction;
