@@ -275,7 +275,7 @@ namespace Falcon.Stores
                 ExplodeAsAirburst();
             }
 
-            int CollisionLayerMask = LayerIDs.Aircraft.Mask | LayerIDs.Hitbox.Mask | LayerIDs.Terrain.Mask |
+            int collisionLayerMask = LayerIDs.Aircraft.Mask | LayerIDs.Hitbox.Mask | LayerIDs.Terrain.Mask |
                                      LayerIDs.Building.Mask;
 
             if (!HasExploded && StoreData.HasWarhead && StoreData.Warhead.Fuze == FuzeType.Proximity &&
@@ -285,7 +285,7 @@ namespace Falcon.Stores
                 float radius = StoreData.Warhead.ProximityDistance;
 
                 // Any collider on these layers inside ProximityDistance triggers the fuze.
-                if (Physics.OverlapSphereNonAlloc(point, radius, overlapHits, CollisionLayerMask) > 0)
+                if (Physics.OverlapSphereNonAlloc(point, radius, overlapHits, collisionLayerMask) > 0)
                 {
                     ExplodeAsAirburst();
                 }
@@ -298,7 +298,7 @@ namespace Falcon.Stores
 
             // overrides the above if the bomb detects a collision before then
             int hitCount = Physics.RaycastNonAlloc(rayOrigin, rayDirection, raycastHits, rayDistance,
-                CollisionLayerMask);
+                collisionLayerMask);
 
             bool hitSomething = !HasExploded && SelectNearestValidHit(hitCount);
 

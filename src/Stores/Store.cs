@@ -129,8 +129,8 @@ namespace Falcon.Stores
                 attachPoint = GetChildTransform(props.AttachName);
                 hardpointAttachPoint = GetChildTransform(props.HardpointAttachName);
 
-                ParticleSystem.MainModule particleSystem = VisibleDot.main;
-                particleSystem.startColor = props.Color;
+                ParticleSystem.MainModule dotMain = VisibleDot.main;
+                dotMain.startColor = props.Color;
 
                 Scaling = Model.AddComponent<SmartScaling>();
                 Scaling.enabled = false;
