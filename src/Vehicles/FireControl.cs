@@ -304,13 +304,13 @@ namespace Falcon.Vehicles
 
 			// Keyed by FireOrder, so two launchers with the same FireOrder make Add throw.
 			// Launchers enter each group in ascending FireOrder.
-			SortedList<int, Launcher> list = new SortedList<int, Launcher>();
+			SortedList<int, Launcher> launchersByFireOrder = new SortedList<int, Launcher>();
 			foreach (Launcher launcher in StoresManagement.StationToLaunchers.Values)
-				list.Add(launcher.FireOrder, launcher);
+				launchersByFireOrder.Add(launcher.FireOrder, launcher);
 
 			Dictionary<string, WeaponGroup> groups = new Dictionary<string, WeaponGroup>();
 
-			foreach (Launcher launcher in list.Values)
+			foreach (Launcher launcher in launchersByFireOrder.Values)
 			{
 				if (!groups.ContainsKey(launcher.LoadedWeaponName))
 				{

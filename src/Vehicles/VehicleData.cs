@@ -98,20 +98,20 @@ namespace Falcon.Vehicles
             {
                 totalChance += wr.Chance;
             }
-            // The integer Range excludes its upper bound, so result stays below totalChance.
-            int result = UnityEngine.Random.Range(0, totalChance);
+            // The integer Range excludes its upper bound, so roll stays below totalChance.
+            int roll = UnityEngine.Random.Range(0, totalChance);
 
             WreckEffectChance effect = null;
             foreach (var wr in Effects)
             {
-                if (result < wr.Chance)
+                if (roll < wr.Chance)
                 {
                     effect = wr;
                     break;
                 }
                 // Moves the roll past this entry's share. The roll never goes below zero here, so
                 // an entry with Chance 0 is never picked.
-                result -= wr.Chance;
+                roll -= wr.Chance;
             }
             return effect.FX;
         }

@@ -62,8 +62,8 @@ namespace Falcon.Vehicles
             // Adjust base visibility
             localScale *= 1f;
             //some multiple
-            var FOVRaio = cam.fieldOfView / 60;
-            localScale *= FOVRaio;
+            var fovRatio = cam.fieldOfView / 60;
+            localScale *= fovRatio;
 
             transform.localScale = Vector3.one * localScale;
             // Uses the camera's forward rather than its position, so every icon lies parallel to

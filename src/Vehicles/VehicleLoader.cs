@@ -30,8 +30,8 @@ namespace Falcon.Vehicles
         public static void LoadAllVehicles()
         {
             Vehicles.Clear();
-            var airPaths = Directory.GetFiles(Directories.VehiclesPath);
-            foreach (var item in airPaths)
+            var vehiclePaths = Directory.GetFiles(Directories.VehiclesPath);
+            foreach (var item in vehiclePaths)
             {
                 if (!File.Exists(item)) continue;
                 // The match is case-sensitive, so ".JSON" files are skipped.
