@@ -174,8 +174,8 @@ namespace Falcon.Vehicles
 
 			if (EngineSoundEmitter.Event.Length > 0 && LastSpeed != currentSpeed)
 			{
-				float value = Mathf.InverseLerp(0f, Data.Movement.MaxSpeed, NavMeshAgent.velocity.magnitude);
-				EngineSoundEmitter.SetParameter("VehicleSpeed", value);
+				float normalizedSpeed = Mathf.InverseLerp(0f, Data.Movement.MaxSpeed, NavMeshAgent.velocity.magnitude);
+				EngineSoundEmitter.SetParameter("VehicleSpeed", normalizedSpeed);
 				LastSpeed = currentSpeed;
 			}
 
@@ -364,10 +364,10 @@ namespace Falcon.Vehicles
 		/// </summary>
 		public static JVehicle2 SpawnGroup(Vector3 position, Quaternion rotation, string groupName, string vehicleType, int groupSize, JFaction faction, StrategicMission mission)
 		{
-			(bool res, Vector3 safePos) = GetNavmeshSafePoint(position);
+			(bool found, Vector3 safePos) = GetNavmeshSafePoint(position);
 
 			JVehicle2 leadVehicle = null;
-			if (res)
+			if (found)
 			{
 				List<JVehicle2> members = new List<JVehicle2>();
 				leadVehicle = SpawnVehicle(vehicleType, faction, safePos, rotation);
@@ -380,9 +380,9 @@ namespace Falcon.Vehicles
 
 				for (int i = 1; i < groupSize; i++)
 				{
-					(res, safePos) = GetNavmeshSafePoint(leadVehicle.transform.TransformPoint(FormationBuilder.GetOffsetLine(i, vehicleSeparation)));
+					(found, safePos) = GetNavmeshSafePoint(leadVehicle.transform.TransformPoint(FormationBuilder.GetOffsetLine(i, vehicleSeparation)));
 
-					if (res)
+					if (found)
 					{
 						JVehicle2 slaveVehicle = SpawnVehicle(vehicleType, faction, safePos, rotation);
 						slaveVehicle.Mission = mission;
@@ -725,10 +725,10 @@ namespace Falcon.Vehicles
 
 			if (StrategicTarget != null)
 			{
-				Vector3 directionToTarget = (transform.position - StrategicTarget.transform.position).normalized;
+				Vector3 directionFromTarget = (transform.position - StrategicTarget.transform.position).normalized;
 				// Stops 1.2 radii from the target's centre on the approach side; radius 100 gives
 				// 120.
-				Vector3 moveTarget = StrategicTarget.transform.position + directionToTarget * StrategicTarget.Radius * 1.2f;
+				Vector3 moveTarget = StrategicTarget.transform.position + directionFromTarget * StrategicTarget.Radius * 1.2f;
 				MoveWorldTarget = moveTarget.ToWorldSpace();
 			}
 
@@ -781,8 +781,8 @@ namespace Falcon.Vehicles
 				}
 				else
 				{
-					Vector3 directionToTarget = (transform.position - StrategicTarget.transform.position).normalized;
-					Vector3 targetPosition = StrategicTarget.transform.position + directionToTarget * StrategicTarget.Radius * 1.1f;
+					Vector3 directionFromTarget = (transform.position - StrategicTarget.transform.position).normalized;
+					Vector3 targetPosition = StrategicTarget.transform.position + directionFromTarget * StrategicTarget.Radius * 1.1f;
 					targetPosition.x += UnityEngine.Random.Range(-StrategicTarget.Radius / 4f, StrategicTarget.Radius / 4f);
 					targetPosition.z += UnityEngine.Random.Range(-StrategicTarget.Radius / 4f, StrategicTarget.Radius / 4f);
 					MoveWorldTarget = targetPosition.ToWorldSpace();
@@ -869,18 +869,18 @@ namespace Falcon.Vehicles
 			
 			// First looks for navmesh within 10 units, then falls back to the closest edge. On
 			// failure it returns false with a zero position.
-			bool result = NavMesh.SamplePosition(worldSpace, out NavMeshHit hit, 10f, NavMesh.AllAreas);
+			bool found = NavMesh.SamplePosition(worldSpace, out NavMeshHit hit, 10f, NavMesh.AllAreas);
 
-			if (result)
+			if (found)
 				safePosition = hit.position;
 			else
 			{
-				result = NavMesh.FindClosestEdge(worldSpace, out hit, NavMesh.AllAreas);
-				if (result)
+				found = NavMesh.FindClosestEdge(worldSpace, out hit, NavMesh.AllAreas);
+				if (found)
 					safePosition = hit.position;
 			}
 
-			return (result, safePosition.ToUnitySpace());
+			return (found, safePosition.ToUnitySpace());
 		}
 
 		/// <summary>
