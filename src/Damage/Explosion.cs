@@ -70,13 +70,13 @@ namespace Falcon.Damage
                         float distance = Vector3.Distance(closestPosition, explosion.Position);
                         // The Remap arguments pair DamageMinRadius·Radius with full damage and
                         // Radius with zero, mapped by distance.
-                        float damageMultiplier = Maths.Remap(explosion.Radius * DamageMinRadius, explosion.Radius, damageSource.Damage, 0.0f, distance);
+                        float scaledDamage = Maths.Remap(explosion.Radius * DamageMinRadius, explosion.Radius, damageSource.Damage, 0.0f, distance);
 
                         var source = new DamageSource(damageSource)
                         {
                             HitCollider = hits[i],
                             HitPosition = closestPosition,
-                            Damage = Mathf.CeilToInt(damageMultiplier)
+                            Damage = Mathf.CeilToInt(scaledDamage)
                         };
 
                         damage.ApplyDamageFromExplosion(source);
@@ -104,12 +104,12 @@ namespace Falcon.Damage
                     {
                         break;
                     }
-                    float damageMultiplier = Maths.Remap(explosion.Radius * DamageMinRadius, explosion.Radius, damageSource.Damage, 0.0f, closeHit.DistanceToExplosion);
+                    float scaledDamage = Maths.Remap(explosion.Radius * DamageMinRadius, explosion.Radius, damageSource.Damage, 0.0f, closeHit.DistanceToExplosion);
                     var source = new DamageSource(damageSource)
                     {
                         HitCollider = closeHit.Collider,
                         HitPosition = closeHit.ClosestPoint,
-                        Damage = Mathf.CeilToInt(damageMultiplier)
+                        Damage = Mathf.CeilToInt(scaledDamage)
                     };
                     closeHit.Damage.ApplyDamageFromExplosion(source);
                     counter++;
