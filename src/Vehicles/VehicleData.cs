@@ -94,24 +94,24 @@ namespace Falcon.Vehicles
         public string ChooseRandomEffect()
         {
             int totalChance = 0;
-            foreach (var wr in Effects)
+            foreach (var entry in Effects)
             {
-                totalChance += wr.Chance;
+                totalChance += entry.Chance;
             }
             // The integer Range excludes its upper bound, so roll stays below totalChance.
             int roll = UnityEngine.Random.Range(0, totalChance);
 
             WreckEffectChance effect = null;
-            foreach (var wr in Effects)
+            foreach (var entry in Effects)
             {
-                if (roll < wr.Chance)
+                if (roll < entry.Chance)
                 {
-                    effect = wr;
+                    effect = entry;
                     break;
                 }
                 // Moves the roll past this entry's share. The roll never goes below zero here, so
                 // an entry with Chance 0 is never picked.
-                roll -= wr.Chance;
+                roll -= entry.Chance;
             }
             return effect.FX;
         }

@@ -31,13 +31,13 @@ namespace Falcon.Vehicles
         {
             Vehicles.Clear();
             var vehiclePaths = Directory.GetFiles(Directories.VehiclesPath);
-            foreach (var item in vehiclePaths)
+            foreach (var file in vehiclePaths)
             {
-                if (!File.Exists(item)) continue;
+                if (!File.Exists(file)) continue;
                 // The match is case-sensitive, so ".JSON" files are skipped.
-                if (Path.GetExtension(item) != ".json") continue;
+                if (Path.GetExtension(file) != ".json") continue;
 
-                var data = JsonConvert.DeserializeObject<VehicleData>(File.ReadAllText(item));
+                var data = JsonConvert.DeserializeObject<VehicleData>(File.ReadAllText(file));
                 // A repeated Name makes Add throw, which ends the load before IsDataLoaded is set.
                 Vehicles.Add(data.Name, data);
             }

@@ -102,9 +102,9 @@ namespace Falcon.Weapons
 			SpawnedEffects = new Dictionary<string, RingBuffer<ParticleSystem>>();
 			foreach (EffectPoolsData effect in Constants.EffectPools)
 			{
-				RingBuffer<ParticleSystem> q = new RingBuffer<ParticleSystem>(Resources.Load<ParticleSystem>(effect.Path), effect.Count);
+				RingBuffer<ParticleSystem> buffer = new RingBuffer<ParticleSystem>(Resources.Load<ParticleSystem>(effect.Path), effect.Count);
 				// Add throws if two effect pools share a Name.
-				SpawnedEffects.Add(effect.Name, q);
+				SpawnedEffects.Add(effect.Name, buffer);
 			}
 
 			IsInitialized = true;
@@ -120,9 +120,9 @@ namespace Falcon.Weapons
 			TankShells.DeleteBullets();
 			AntiAir.DeleteBullets();
 
-			foreach (KeyValuePair<string, RingBuffer<ParticleSystem>> k in SpawnedEffects)
+			foreach (KeyValuePair<string, RingBuffer<ParticleSystem>> pair in SpawnedEffects)
 			{
-				k.Value.Clear();
+				pair.Value.Clear();
 			}
 			SpawnedEffects.Clear();
 
