@@ -135,7 +135,7 @@ namespace Falcon.Vehicles
 		{
 			// Leaving nav mode by selecting keeps the current group. From weapon mode the index
 			// advances and wraps, e.g. index 2 of 3 groups becomes 0.
-			bool isNavMode = IsNavMode;
+			bool wasNavMode = IsNavMode;
 
 			IsNavMode = false;
 
@@ -148,7 +148,7 @@ namespace Falcon.Vehicles
 			if (!DoAnyWeaponsStillHaveAmmo())
 				return;
 
-			if (!isNavMode)
+			if (!wasNavMode)
 			{
 				selectedGroupIndex = ++selectedGroupIndex % weaponGroups.Count;
 			}
