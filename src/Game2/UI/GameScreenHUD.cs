@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Falcon.Constants;
 using Falcon.Game2.Cameras;
 using Falcon.Stores;
 using Falcon.Targeting;
@@ -71,10 +72,10 @@ namespace Falcon.Game2.UI
         /// <summary>
         /// 1852 metres per nautical mile, so 10 NM gives 18520 m.
         /// </summary>
-        public float RadarRangeMeters => radarRangeMiles * 1852f;
+        public float RadarRangeMeters => radarRangeMiles * Units.NauticalMilesToMeters;
 
         private int rwrRangeMiles = -1;
-        public float RWRRangeMeters => rwrRangeMiles * 1852f;
+        public float RWRRangeMeters => rwrRangeMiles * Units.NauticalMilesToMeters;
 
         /// <summary>
         /// Starting at -1 makes the first comparison differ from any non-negative count. The
@@ -179,10 +180,10 @@ namespace Falcon.Game2.UI
                 RadarTracks.Add(track);
                 if (track.IsEnemy)
                 {
-                    // 0.000539957 is 1/1852, so this is ground distance in nautical miles rounded
+                    // At 1/1852 NM per metre, this is ground distance in nautical miles rounded
                     // up. For example, 5000 m gives 2.7, which becomes 3 NM and selects the 5 NM
                     // scale. Only enemies widen the scale.
-                    greatestDistance = Mathf.Max(Mathf.CeilToInt(Vector3.Distance(playerWorldPosition, trackWorldPosition) * 0.000539957f), greatestDistance);
+                    greatestDistance = Mathf.Max(Mathf.CeilToInt(Vector3.Distance(playerWorldPosition, trackWorldPosition) * Units.MetersToNauticalMiles), greatestDistance);
                 }
             }
 
@@ -226,7 +227,7 @@ namespace Falcon.Game2.UI
 
                 if (track.IsEnemy)
                 {
-                    greatestDistance = Mathf.Max(Mathf.CeilToInt(Vector3.Distance(playerWorldPosition, trackWorldPosition) * 0.000539957f), greatestDistance);
+                    greatestDistance = Mathf.Max(Mathf.CeilToInt(Vector3.Distance(playerWorldPosition, trackWorldPosition) * Units.MetersToNauticalMiles), greatestDistance);
 
                     if (track.IsLocked)
                     {
