@@ -1,5 +1,6 @@
 using Cinemachine;
 using Falcon.Audio;
+using Falcon.Constants;
 using Falcon.Factions;
 using Falcon.Game2.Settings;
 using Falcon.Game2.UI;
@@ -9,7 +10,6 @@ using Rewired;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
-using MathUtils = Falcon.Constants.Units;
 
 namespace Falcon.Game2.Cameras
 {
@@ -126,7 +126,7 @@ namespace Falcon.Game2.Cameras
             {
                 PhotoModeUI.UpdateStats(FreeCam.Camera.fieldOfView,
                     Mathf.RoundToInt(FreeCam.Speed),
-                    Mathf.RoundToInt(FreeCam.Camera.transform.position.y * MathUtils.MetersToFeet), //Height in feet
+                    Mathf.RoundToInt(FreeCam.Camera.transform.position.y * Units.MetersToFeet), //Height in feet
                     Mathf.RoundToInt(FreeCam.Camera.transform.rotation.eulerAngles.y));
                 // This returns before the cooldown is reset, so once it reaches zero the photo
                 // mode stats refresh on every frame for as long as photo mode lasts.
@@ -810,8 +810,8 @@ namespace Falcon.Game2.Cameras
                 StatsHeadingText.text = $"Heading: {FreeCam.Camera.transform.eulerAngles.y:000.}";
                 // The speed is converted from metres per second to knots and shown without
                 // decimals.
-                StatsAirspeedText.text = $"Set Speed: {FreeCam.Speed * MathUtils.MetersPerSecondToKnots:0.}";
-                StatsAltitudeText.text = $"Altitude: {FreeCam.transform.position.y * MathUtils.MetersToFeet:0.}";
+                StatsAirspeedText.text = $"Set Speed: {FreeCam.Speed * Units.MetersPerSecondToKnots:0.}";
+                StatsAltitudeText.text = $"Altitude: {FreeCam.transform.position.y * Units.MetersToFeet:0.}";
                 // The G row stays inactive until an aircraft is viewed again, because only the
                 // branch below turns it back on.
                 StatsGText.gameObject.SetActive(false);
@@ -819,9 +819,9 @@ namespace Falcon.Game2.Cameras
             else if (ViewTarget != null && (ViewTarget.ViewType == ViewType.Aircraft || ViewTarget.ViewType == ViewType.Munition))
             {
                 StatsHeadingText.text = $"Heading: {ViewTarget.Transform.eulerAngles.y:000.}";
-                StatsAirspeedText.text = $"Airspeed: {ViewTarget.Speed * MathUtils.MetersPerSecondToKnots:0.}";
+                StatsAirspeedText.text = $"Airspeed: {ViewTarget.Speed * Units.MetersPerSecondToKnots:0.}";
                 StatsGText.text = $"G: {ViewTarget.G:0.00}";
-                StatsAltitudeText.text = $"Altitude: {ViewTarget.Position.y * MathUtils.MetersToFeet:0.}";
+                StatsAltitudeText.text = $"Altitude: {ViewTarget.Position.y * Units.MetersToFeet:0.}";
                 // G is shown for aircraft only. For munitions the value is written but the row is
                 // hidden.
                 StatsGText.gameObject.SetActive(ViewTarget.ViewType == ViewType.Aircraft);
