@@ -338,7 +338,7 @@ namespace Falcon.Game2.Cameras
 
         #region Camera Switching (Keyboard)
         //Switches to cockpit (sets the ownship objects as the camtarget)
-        private void SwitchToCockpit(InputActionEventData a)
+        private void SwitchToCockpit(InputActionEventData data)
         {
             if (IsPhotoModeActive) return;
 
@@ -354,7 +354,7 @@ namespace Falcon.Game2.Cameras
             // Pressing cockpit while already in the cockpit acts as a view recenter.
             if (ActiveType == CameraType.Cockpit)
             {
-                OnCameraReset(a);
+                OnCameraReset(data);
             }
             else
             {
@@ -371,7 +371,7 @@ namespace Falcon.Game2.Cameras
             Cockpit.UsePadlockMode = false; //Don't use padlock by default
         }
 
-        private void SwitchToPadlockCockpit(InputActionEventData a)
+        private void SwitchToPadlockCockpit(InputActionEventData data)
         {
             if (IsPhotoModeActive) return;
 
@@ -384,14 +384,14 @@ namespace Falcon.Game2.Cameras
             // SwitchToCockpit, which clears the padlock.
             if (ActiveType == CameraType.Cockpit && Cockpit.UsePadlockMode)
             {
-                SwitchToCockpit(a); //Toggle off of cockpit mode. This is consisted with toggling off of padlock
+                SwitchToCockpit(data); //Toggle off of cockpit mode. This is consisted with toggling off of padlock
                 return;
             }
             else if (ActiveType != CameraType.Cockpit)
             {
                 // SwitchToCockpit resets UsePadlockMode to false, so it has to run before padlock
                 // is turned on below.
-                SwitchToCockpit(a);
+                SwitchToCockpit(data);
             }
 
             Cockpit.UsePadlockMode = true;
@@ -403,7 +403,7 @@ namespace Falcon.Game2.Cameras
             UpdateCameraTextPadlock();
         }
 
-        public void SwitchToFreeCamera(InputActionEventData a)
+        public void SwitchToFreeCamera(InputActionEventData data)
         {
             if (IsPhotoModeActive) return;
 
@@ -446,7 +446,7 @@ namespace Falcon.Game2.Cameras
             return (Vector3.up * 1000, Quaternion.identity);
         }
 
-        private void SwitchToExternal(InputActionEventData a)
+        private void SwitchToExternal(InputActionEventData data)
         {
             if (IsPhotoModeActive) return;
 
@@ -482,12 +482,12 @@ namespace Falcon.Game2.Cameras
             ShowCameraText(true);
         }
 
-        private void SwitchToFlybyStatic(InputActionEventData a)
+        private void SwitchToFlybyStatic(InputActionEventData data)
         {
             SwitchToFlyby(false);
         }
 
-        private void SwitchToFlybyFollow(InputActionEventData a)
+        private void SwitchToFlybyFollow(InputActionEventData data)
         {
             SwitchToFlyby(true);
         }
@@ -512,7 +512,7 @@ namespace Falcon.Game2.Cameras
             ShowCameraText(true);
         }
 
-        private void SwitchToChase(InputActionEventData a)
+        private void SwitchToChase(InputActionEventData data)
         {
             if (IsPhotoModeActive) return;
 
@@ -546,7 +546,7 @@ namespace Falcon.Game2.Cameras
             ShowCameraText(true);
         }
 
-        private void SwitchToWeapon(InputActionEventData a)
+        private void SwitchToWeapon(InputActionEventData data)
         {
             if (IsPhotoModeActive) return;
             if ((ViewTarget == null) || (ViewTarget.UniAircraft == null))
@@ -582,12 +582,12 @@ namespace Falcon.Game2.Cameras
             ShowCameraText(true);
         }
 
-        private void SwitchToVehicle(InputActionEventData a)
+        private void SwitchToVehicle(InputActionEventData data)
         {
             SwitchToVehicle(true);
         }
 
-        private void SwitchToVehicleBack(InputActionEventData a)
+        private void SwitchToVehicleBack(InputActionEventData data)
         {
             SwitchToVehicle(false);
         }
@@ -629,12 +629,12 @@ namespace Falcon.Game2.Cameras
             }
         }
 
-        private void SwitchToAircraft(InputActionEventData a)
+        private void SwitchToAircraft(InputActionEventData data)
         {
             SwitchToAircraft(true);
         }
 
-        private void SwitchToAircraftBack(InputActionEventData a)
+        private void SwitchToAircraftBack(InputActionEventData data)
         {
             SwitchToAircraft(false);
         }
