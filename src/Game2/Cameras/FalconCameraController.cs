@@ -784,8 +784,7 @@ namespace Falcon.Game2.Cameras
                     // Outside flyby the label is the enum name, such as "Chase" or "External".
                     extraText = ActiveType.ToString();
                 }
-                string text = $"{extraText}: <color=#{factionColorCode}>[{faction}] {ViewTarget.name}</color>";
-                CameraText.text = text;
+                CameraText.text = $"{extraText}: <color=#{factionColorCode}>[{faction}] {ViewTarget.name}</color>";
             } else if (ActiveType == CameraType.Free)
             {
                 CameraText.text = "Free Camera";
