@@ -1,19 +1,3 @@
-using UnityEngine;
-using TMPro;
-using UnityEngine.UI;
-using Falcon.Game2.Settings;
-using Falcon.Game2.InstantAction;
-using Falcon.Vehicles;
-using Falcon.Factions;
-using Force.DeepCloner;
-using Falcon.Database;
-using Falcon.Game2.Unity;
-using Falcon.Game2.Assignments;
-using FMODUnity;
-using Falcon.Cockpits;
-using Falcon.Controls;
-using Falcon.Models;
-
 namespace Falcon.Game2.UI
 {
     /// <summary>

@@ -1,12 +1,3 @@
-using Falcon.Targeting.Air;
-using UnityEngine;
-using UnityEngine.UI;
-using Falcon.Factions;
-using Falcon.Vehicles;
-using Shapes;
-using Falcon.Targeting;
-using Falcon.Database;
-
 namespace Falcon.Game2.UI
 {
     /// <summary>
