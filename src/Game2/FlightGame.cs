@@ -451,25 +451,25 @@ namespace Falcon.Game2
         {
             // An empty list counts as all destroyed. With no enemy wings, the Red check in
             // RunDogfight is true on the first frame the Blue check fails.
-            bool flag = true;
+            bool allDestroyed = true;
             foreach (UniFlight flight in flights)
-                flag &= flight.IsDestroyed;
+                allDestroyed &= flight.IsDestroyed;
             
-            return flag;
+            return allDestroyed;
         }
 
         internal static int CountDestroyedFlights(List<UniFlight> flights)
         {
-            int num = 0;
+            int destroyedCount = 0;
             foreach (UniFlight flight in flights)
             {
                 if (flight.IsDestroyed)
                 {
-                    num++;
+                    destroyedCount++;
                 }
             }
 
-            return num;
+            return destroyedCount;
         }
 
         public async UniTask<InstantActionResults> RunDogfight(PlayerSpawnParams playerSpawn, DogfightOptions dogfightOptions, LoadingScreen loadingScreen)
@@ -704,9 +704,9 @@ namespace Falcon.Game2
 
             // StartDistanceMiles is in nautical miles, converted at 1852 m each, so 10 becomes
             // 18,520 m between the anchors.
-            var dogfight = QuickMissionPlaneSpawns.GetBothDogfightAnchors(missionTarget.transform.position, missionTarget.transform.rotation, DogfightSituation.Neutral, 1000f, strikeOptions.StartDistanceMiles * 1852f);
-            var blueAnchor = dogfight.Item1;
-            var redAnchor = dogfight.Item2;
+            var anchors = QuickMissionPlaneSpawns.GetBothDogfightAnchors(missionTarget.transform.position, missionTarget.transform.rotation, DogfightSituation.Neutral, 1000f, strikeOptions.StartDistanceMiles * 1852f);
+            var blueAnchor = anchors.Item1;
+            var redAnchor = anchors.Item2;
 
             // Blue flight.
             SpawnPlayerAtPosition(playerSpawn.PlayerAircraftName,
@@ -780,9 +780,9 @@ namespace Falcon.Game2
             loadingScreen.SetProgress(1, LoadingAircraft);
             // The AI orbit is centred over the target, at the blue anchor's altitude, with a 4000
             // m radius.
-            var orbitAlt = missionTarget.transform.position;
-            orbitAlt.y = blueAnchor.MultiplyPoint(Vector3.zero).y;
-            var orbitPath = MissionFlyPath.CreateOrbitPath(orbitAlt, 4000f, "StrikeTarget").Item2;
+            var orbitCenter = missionTarget.transform.position;
+            orbitCenter.y = blueAnchor.MultiplyPoint(Vector3.zero).y;
+            var orbitPath = MissionFlyPath.CreateOrbitPath(orbitCenter, 4000f, "StrikeTarget").Item2;
 
             SpawnStrikeMissionWing(blueAnchor.MultiplyPoint(new Vector3(-200f, 0f, 200f)), blueAnchor.rotation, strikeOptions.AlliedWing1, blue, orbitPath);
             SpawnStrikeMissionWing(blueAnchor.MultiplyPoint(new Vector3(-1000f, 0f, 200f)), blueAnchor.rotation, strikeOptions.AlliedWing2, blue, orbitPath);
@@ -916,17 +916,17 @@ namespace Falcon.Game2
             }
 
             // Spawn the player.
-            UniFlight fflight = null;
+            UniFlight playerFlight = null;
             UniAircraft aircraft = null;
             if (count == 1)
             {
-                fflight = new UniFlight(GameSettings.Player.WingName, Stance.Defensive, ROEData.Attacker);
+                playerFlight = new UniFlight(GameSettings.Player.WingName, Stance.Defensive, ROEData.Attacker);
                 // The last argument is true for air starts and false for ground starts.
                 aircraft = UniAircraftLoader.SpawnAircraft(GameSettings.Player.WingName + " 1 (" + GameSettings.Player.SteamName + ")", aircraftName, faction, PilotSkill.Ace, spawnPosition, rotation, !isGrounded);
                 aircraft.Stores.LoadLoadout(loadout);
                 LastLoadout = loadout;
             }
-            fflight.AddAircraft(aircraft);
+            playerFlight.AddAircraft(aircraft);
 
             SetNewPlayerAircraft(aircraft);
             PlayerInput.FlightInput = new FlightInput(true);
@@ -941,7 +941,7 @@ namespace Falcon.Game2
                 PlayerAircraft.Rigidbody.velocity = Vector3.zero;
             }
 
-            return fflight;
+            return playerFlight;
         }
 
         public void SetNewPlayerAircraft(UniAircraft newPlayer)
