@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using Falcon.Audio;
+using Falcon.Constants;
 using Falcon.Controls;
 using Falcon.Damage;
 using Falcon.Factions;
@@ -704,7 +705,7 @@ namespace Falcon.Game2
 
             // StartDistanceMiles is in nautical miles, converted at 1852 m each, so 10 becomes
             // 18,520 m between the anchors.
-            var anchors = QuickMissionPlaneSpawns.GetBothDogfightAnchors(missionTarget.transform.position, missionTarget.transform.rotation, DogfightSituation.Neutral, 1000f, strikeOptions.StartDistanceMiles * 1852f);
+            var anchors = QuickMissionPlaneSpawns.GetBothDogfightAnchors(missionTarget.transform.position, missionTarget.transform.rotation, DogfightSituation.Neutral, 1000f, strikeOptions.StartDistanceMiles * Units.NauticalMilesToMeters);
             var blueAnchor = anchors.Item1;
             var redAnchor = anchors.Item2;
 
