@@ -234,8 +234,8 @@ namespace Falcon.Game2
                     GameSettings.Controls.HorizontalMode == MouseHorizontalMode.Continuous)
                 {
                     Vector2 rawMouse    = new Vector2(rawMouseX, rawMouseY);
-                    float   rawMouseDir = ApplyStickCurve(rawMouse.magnitude, GameSettings.Controls.MouseCurve);
-                    rawMouse = rawMouse.normalized * rawMouseDir;
+                    float   curvedMouseLength = ApplyStickCurve(rawMouse.magnitude, GameSettings.Controls.MouseCurve);
+                    rawMouse = rawMouse.normalized * curvedMouseLength;
                     mousePitch += rawMouse.y;
 
                     if (GameSettings.Controls.HorizontalAxis == MouseHorizontalAxis.Roll)
@@ -462,12 +462,12 @@ namespace Falcon.Game2
 
             // With no player aircraft the lever-down sound plays. The sound follows the gear state
             // before the toggle; the toggle itself is left to OnGearToggled.
-            bool handleWasDown = true;
+            bool isLeverGoingDown = true;
             if (UniAircraft.Player != null)
             {
-                handleWasDown = !UniAircraft.Player.LandingGear.IsGearLowered;
+                isLeverGoingDown = !UniAircraft.Player.LandingGear.IsGearLowered;
             }
-            if (handleWasDown)
+            if (isLeverGoingDown)
             {
                 SwitchAudio.Play(SwitchSounds.GearLeverDown);
             }
