@@ -478,13 +478,12 @@ namespace Falcon.Game2
             OnGearToggled?.Invoke();
         }
 
-        private void OnNozzleAngleAbsolute(InputActionEventData value)
+        private void OnNozzleAngleAbsolute(InputActionEventData data)
         {
             if (IsAnyInputBlocked || !Application.isFocused)
                 return;
 
-            float nozzleAngle = value.GetAxis();
-            FlightInput.NozzleAnalog = nozzleAngle;
+            FlightInput.NozzleAnalog = data.GetAxis();
         }
 
         private void OnNozzleRaise(InputActionEventData data)
