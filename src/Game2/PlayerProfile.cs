@@ -94,18 +94,18 @@ namespace Falcon.Game2
 
             // Deletions run before writes, so a profile deleted and then recreated under the same
             // name is written back.
-            foreach (string directory in Directory.GetFiles(Directories.ProfilesPath))
+            foreach (string filePath in Directory.GetFiles(Directories.ProfilesPath))
             {
-                if (!File.Exists(directory) || Path.GetExtension(directory) != ProfileExtension)
+                if (!File.Exists(filePath) || Path.GetExtension(filePath) != ProfileExtension)
                 {
                     continue;
                 }
 
 
-                string profileName = Path.GetFileNameWithoutExtension(directory);
+                string profileName = Path.GetFileNameWithoutExtension(filePath);
                 if (deletedProfilesSinceLastSave.Contains(profileName))
                 {
-                    File.Delete(directory);
+                    File.Delete(filePath);
                 }
             }
 
@@ -127,16 +127,16 @@ namespace Falcon.Game2
             Profiles.Clear();
             Directories.VerifyDirectory(Directories.ProfilesPath);
 
-            foreach (string directory in Directory.GetFiles(Directories.ProfilesPath))
+            foreach (string filePath in Directory.GetFiles(Directories.ProfilesPath))
             {
-                if (!File.Exists(directory) || Path.GetExtension(directory) != ProfileExtension ||
-                    deletedProfilesSinceLastSave.Contains(Path.GetFileNameWithoutExtension(directory)))
+                if (!File.Exists(filePath) || Path.GetExtension(filePath) != ProfileExtension ||
+                    deletedProfilesSinceLastSave.Contains(Path.GetFileNameWithoutExtension(filePath)))
                 {
                     continue;
                 }
 
                 PlayerProfile profile =
-                    JsonConvert.DeserializeObject<PlayerProfile>(File.ReadAllText(directory));
+                    JsonConvert.DeserializeObject<PlayerProfile>(File.ReadAllText(filePath));
                 // A Name repeated across files throws on Add. The key comes from the JSON, not
                 // from the file name.
                 Profiles.Add(profile.Name, profile);
