@@ -53,11 +53,11 @@ namespace Falcon.Game2.Arena2
 
         public bool CanProduceNewGroup()
         {
-            var hasEnoudhSupply = Target.Supply >= Data.Cost;
-            var hasMaxGroupCount = GetActiveGroupCount() < Data.GroupCount;
+            var hasEnoughSupply = Target.Supply >= Data.Cost;
+            var isBelowMaxGroupCount = GetActiveGroupCount() < Data.GroupCount;
             var isNotDestroyed = !Target.IsTargetDestroyed;
 
-            return IsProductionAllowed && !IsProductionActive && hasEnoudhSupply && hasMaxGroupCount && isNotDestroyed;
+            return IsProductionAllowed && !IsProductionActive && hasEnoughSupply && isBelowMaxGroupCount && isNotDestroyed;
         }
 
         public float GetProductionProgress()
@@ -97,8 +97,8 @@ namespace Falcon.Game2.Arena2
             {
                 // Critical-building HP scales build speed, with a floor of 10%. With BuildTime 5,
                 // full HP takes 5 s, half HP takes 10 s, and all buildings destroyed takes 50 s.
-                var hpProductionDelay = ProductionRate * Mathf.Max(Target.GetCriticalTargetHPNormalized(), 0.1f);
-                TimeInProduction += deltaTime * hpProductionDelay;
+                var hpProductionRate = ProductionRate * Mathf.Max(Target.GetCriticalTargetHPNormalized(), 0.1f);
+                TimeInProduction += deltaTime * hpProductionRate;
             }
 
             // SupplyInUse is cleared so a later CancelProduction never refunds a finished build.
@@ -151,13 +151,13 @@ namespace Falcon.Game2.Arena2
         {
             // The flattened random direction puts the group on a ring at 1.2× Radius, e.g. 600
             // units out for a 500-unit zone.
-            var spawnPostition = Random.onUnitSphere;
-            spawnPostition.y = 0;
-            spawnPostition.Normalize();
-            spawnPostition *= Target.Radius * 1.2f;
-            spawnPostition += Target.transform.position;
+            var spawnPosition = Random.onUnitSphere;
+            spawnPosition.y = 0;
+            spawnPosition.Normalize();
+            spawnPosition *= Target.Radius * 1.2f;
+            spawnPosition += Target.transform.position;
 
-            var group = JVehicle2.SpawnGroup(spawnPostition, Target.transform.rotation, Data.Name, Data.VehicleType, Data.GroupSize, Target.Faction, Data.Mission);
+            var group = JVehicle2.SpawnGroup(spawnPosition, Target.transform.rotation, Data.Name, Data.VehicleType, Data.GroupSize, Target.Faction, Data.Mission);
             // No navmesh at the spot: no group, and the build's supply is spent.
             if (group == null)
                 return;
