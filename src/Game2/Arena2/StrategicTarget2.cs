@@ -170,7 +170,7 @@ namespace Falcon.Game2.Arena2
         public static StrategicTarget2 FindClosestStrategicTargetOfCoalition(Vector3 fromPosition, Coalition coalition)
         {
             float closestDistance = float.MaxValue;
-            StrategicTarget2 strat = null;
+            StrategicTarget2 closestTarget = null;
             foreach (var target in AllLoadedTarget)
             {
                 // Returns null when no active target of that coalition exists.
@@ -179,12 +179,12 @@ namespace Falcon.Game2.Arena2
                     var distance = Vector3.Distance(fromPosition, target.transform.position);
                     if (distance < closestDistance)
                     {
-                        strat = target;
+                        closestTarget = target;
                         closestDistance = distance;
                     }
                 }
             }
-            return strat;
+            return closestTarget;
         }
 
         public static int GetCountOfTargetsWithCoalition(Coalition coalition)
