@@ -28,7 +28,7 @@ namespace Falcon.Game2.Arena2
         [SerializeField] private TextMeshPro NameText;
         [SerializeField] private TextMeshPro InfoText;
 
-        private float capturePercent;
+        private float lastStrengthNormalized;
         private bool isDisabled;
 
         private Color factionColor = Color.white;
@@ -63,25 +63,25 @@ namespace Falcon.Game2.Arena2
 
             // Update texts only when they will actually change
             if (NameText.text != Target.DisplayName ||
-                capturePercent != Target.StrengthNormalized ||
+                lastStrengthNormalized != Target.StrengthNormalized ||
                 isDisabled != Target.IsTargetDestroyed)
             {
-                // capturePercent holds normalized strength, but UpdateName receives the captured
+                // lastStrengthNormalized holds normalized strength, but UpdateName receives the captured
                 // percentage, e.g. strength 0.25 gives 75.
                 UpdateName(Target.DisplayName, Target.IsTargetDestroyed, Target.GetCriticalTargetHPNormalized(), Target.IsBeingCaptured, (1 - Target.StrengthNormalized) * 100, IsTargetFriendlyToPlayerInArena());
                 UpdateInfo();
             }
             // Stored after the check so the next frame compares against this frame's values.
-            capturePercent = Target.StrengthNormalized;
+            lastStrengthNormalized = Target.StrengthNormalized;
             isDisabled = Target.IsTargetDestroyed;
         }
 
-        public void SetNewTarget(StrategicTarget2 Target)
+        public void SetNewTarget(StrategicTarget2 target)
         {
-            this.Target = Target;
-            CaptureArc.Radius = Target.Radius;
-            CaptureFill.Radius = Target.Radius;
-            OutlineDisc.Radius = Target.Radius;
+            this.Target = target;
+            CaptureArc.Radius = target.Radius;
+            CaptureFill.Radius = target.Radius;
+            OutlineDisc.Radius = target.Radius;
         }
 
         public void ShowVisuals(bool show)
@@ -242,9 +242,9 @@ namespace Falcon.Game2.Arena2
 
         private void TransformTextForCamera(Camera cam)
         {
-            var toCameraPoint = NameText.transform.position - cam.transform.position;
-            var distanceFromCamera = toCameraPoint.magnitude;
-            NameText.transform.rotation = Quaternion.LookRotation(toCameraPoint, Vector3.up);
+            var cameraToText = NameText.transform.position - cam.transform.position;
+            var distanceFromCamera = cameraToText.magnitude;
+            NameText.transform.rotation = Quaternion.LookRotation(cameraToText, Vector3.up);
 
             // Scale grows with distance and is clamped to 1..2, then scaled by field of view. At
             // 9000 away with TextSize 1 it is 1.5, and half that at a 30° field of view.
