@@ -403,8 +403,8 @@ namespace Falcon.Game2
             FlightResults = new FlightResults();
             InstantResults.StartMission(QuickMissionType.FreeFlight);
 
-            GameMap loadedMapTemplate = SingletonMonobehaviour<GameLogic>.Instance.LoadedMap;
-            JFaction blue = MapLoader.Maps[loadedMapTemplate.MapName].GetBlueFaction();
+            GameMap loadedMap = SingletonMonobehaviour<GameLogic>.Instance.LoadedMap;
+            JFaction blue = MapLoader.Maps[loadedMap.MapName].GetBlueFaction();
 
             playerSpawn.StartLocation = freeFlightOptions.StartLocation;
             playerSpawn.Airfield = freeFlightOptions.Airfield;
@@ -693,7 +693,7 @@ namespace Falcon.Game2
             // Generate data.
             loadingScreen.SetProgress(1, LoadingFactions);
 
-            var loadedMapTemplate = SingletonMonobehaviour<GameLogic>.Instance.LoadedMap;
+            var loadedMap = SingletonMonobehaviour<GameLogic>.Instance.LoadedMap;
             var blue = strikeOptions.Blufor;
             var red = strikeOptions.Redfor;
             var missionTarget = StrategicTarget2.AllLoadedTargetsByMapName[strikeOptions.Target.Name];
