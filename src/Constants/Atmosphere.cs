@@ -126,7 +126,7 @@ namespace Falcon.Constants
 
         public static float TASToIASAtAltitudeMeters(float meters)
         {
-            return trueToIndicatedAtAltitudeCurve.Evaluate(meters * 3.28084f);
+            return trueToIndicatedAtAltitudeCurve.Evaluate(meters * Units.MetersToFeet);
         }
         public static float TASToIASAtAltitudeFeet(float feet)
         {
@@ -135,7 +135,7 @@ namespace Falcon.Constants
         public static float IASToTASAtAltitudeMeters(float meters)
         {
             // The reciprocal of the TAS curve. At 10000 ft it gives 1 / 0.8515 ≈ 1.174.
-            return 1f / trueToIndicatedAtAltitudeCurve.Evaluate(meters * 3.28084f);
+            return 1f / trueToIndicatedAtAltitudeCurve.Evaluate(meters * Units.MetersToFeet);
         }
     }
 }
