@@ -252,7 +252,7 @@ namespace Falcon.UniversalAircraft
             float power = IsEngineRunning ? 0.05f + 0.95f * Mathf.InverseLerp(idle, 1f, EnginePower) : 0f;
             float afterburner = IsEngineRunning && EnginePower > 0.95f && engine.AfterburnerThrust > engine.Thrust ? input.AfterburnerSafe : 0f;
             float density = Mathf.Pow(Atmosphere.DensityAtAltitudeMetersNormalized(FlightStats.Altitude), 0.7f);
-            Thrust = (engine.Thrust * power + (engine.AfterburnerThrust - engine.Thrust) * afterburner) * 1000f * density;
+            Thrust = (engine.Thrust * power + (engine.AfterburnerThrust - engine.Thrust) * afterburner) * Units.KiloNewtonsToNewtons * density;
             Fuel = Mathf.Max(0f, Fuel - (engine.FuelBurn * power + engine.AfterburnerFuelBurn * afterburner) * fuelUse * dt);
 
             if (Data.Nozzle != null)
@@ -304,7 +304,7 @@ namespace Falcon.UniversalAircraft
             float referencePressure = 0.5f * Atmosphere.kAirDensityAtSeaLevel * control.ReferenceSpeed * control.ReferenceSpeed;
             float aeroAuthority = Mathf.Clamp01(dynamicPressure / referencePressure);
             // Reaction controls of a vectored-thrust aircraft work at any speed once the nozzles point down.
-            float reactionAuthority = Data.Nozzle != null ? Mathf.Clamp01(NozzleAngle / 60f) * Mathf.Clamp01(Thrust / (Data.Engine.Thrust * 1000f)) : 0f;
+            float reactionAuthority = Data.Nozzle != null ? Mathf.Clamp01(NozzleAngle / 60f) * Mathf.Clamp01(Thrust / (Data.Engine.Thrust * Units.KiloNewtonsToNewtons)) : 0f;
             float authority = Mathf.Clamp01(aeroAuthority + reactionAuthority) * UniPilot.Consciousness;
 
             Vector3 command = Vector3.Scale(new Vector3(input.PitchSafe * control.PitchRate, input.YawSafe * control.YawRate,
