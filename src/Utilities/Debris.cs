@@ -25,36 +25,36 @@ namespace Falcon.Utilities
         private const float PieceMass = 50f;
 
         /// <summary>
-        /// Detaches obj (keeping its world pose), moves it to the Debris layer, gives it a
+        /// Detaches piece (keeping its world pose), moves it to the Debris layer, gives it a
         /// collider if it has none and a Rigidbody with the given linear drag, and starts it with
         /// the velocity inheritFrom has at its position. The piece gets a DebrisPart, which
-        /// removes it after its lifetime. A null obj does nothing; a null inheritFrom starts it at
+        /// removes it after its lifetime. A null piece does nothing; a null inheritFrom starts it at
         /// rest.
         /// </summary>
-        public static void SeparateAndPhysicalize(GameObject obj, Rigidbody inheritFrom, Effect effect, float drag)
+        public static void SeparateAndPhysicalize(GameObject piece, Rigidbody inheritFrom, Effect effect, float drag)
         {
-            if (obj == null)
+            if (piece == null)
             {
                 return;
             }
 
-            Vector3 velocity = inheritFrom != null ? inheritFrom.GetPointVelocity(obj.transform.position) : Vector3.zero;
+            Vector3 velocity = inheritFrom != null ? inheritFrom.GetPointVelocity(piece.transform.position) : Vector3.zero;
             Vector3 angularVelocity = inheritFrom != null ? inheritFrom.angularVelocity : Vector3.zero;
 
-            obj.transform.SetParent(null, true);
+            piece.transform.SetParent(null, true);
             if (LayerIDs.Debris.ID >= 0)
             {
-                obj.layer = LayerIDs.Debris.ID;
+                piece.layer = LayerIDs.Debris.ID;
             }
-            if (obj.GetComponentInChildren<Collider>() == null)
+            if (piece.GetComponentInChildren<Collider>() == null)
             {
-                obj.AddComponent<BoxCollider>();
+                piece.AddComponent<BoxCollider>();
             }
 
-            Rigidbody body = obj.GetComponent<Rigidbody>();
+            Rigidbody body = piece.GetComponent<Rigidbody>();
             if (body == null)
             {
-                body = obj.AddComponent<Rigidbody>();
+                body = piece.AddComponent<Rigidbody>();
                 body.mass = PieceMass;
             }
             body.isKinematic = false;
@@ -69,13 +69,13 @@ namespace Falcon.Utilities
                 GameObject prefab = Resources.Load<GameObject>(path);
                 if (prefab != null)
                 {
-                    Object.Instantiate(prefab, obj.transform, false);
+                    Object.Instantiate(prefab, piece.transform, false);
                 }
             }
 
-            if (obj.GetComponent<DebrisPart>() == null)
+            if (piece.GetComponent<DebrisPart>() == null)
             {
-                obj.AddComponent<DebrisPart>().Trail = obj.GetComponentInChildren<FalconTrail>();
+                piece.AddComponent<DebrisPart>().Trail = piece.GetComponentInChildren<FalconTrail>();
             }
         }
     }
