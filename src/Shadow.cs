@@ -37,8 +37,7 @@ namespace Falcon {
 
             // With no ground found, the shadow lies flat at height zero, facing the source's
             // heading.
-            var projectOnPlane = Vector3.ProjectOnPlane(ShadowSource.forward, Vector3.up);
-            transform.forward = projectOnPlane;
+            transform.forward = Vector3.ProjectOnPlane(ShadowSource.forward, Vector3.up);
             sourcePosition.y = 0f;
             transform.position = sourcePosition;
         }
