@@ -27,8 +27,8 @@ namespace Falcon {
             var sourcePosition = ShadowSource.position;
             // Only the height snaps to the ground; x and z follow the source, and the shadow tilts
             // to the ground normal.
-            if (TerrainTools.GetTerrainIntersectionBelow(ShadowSource.position, true, out var position, out var normal)) {
-                sourcePosition.y = position.y;
+            if (TerrainTools.GetTerrainIntersectionBelow(ShadowSource.position, true, out var groundPoint, out var normal)) {
+                sourcePosition.y = groundPoint.y;
                 transform.position = sourcePosition;
                 var forward = Vector3.ProjectOnPlane(ShadowSource.forward, normal);
                 transform.rotation = Quaternion.LookRotation(forward, normal);
