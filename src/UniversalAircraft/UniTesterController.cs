@@ -136,14 +136,14 @@ namespace Falcon.UniversalAircraft
 			}
 		}
 
-		private UniFlight SpawnNewFormation(Transform position, List<Transform> path, UniTesterSpawnData spawnData)
+		private UniFlight SpawnNewFormation(Transform spawnPoint, List<Transform> path, UniTesterSpawnData spawnData)
 		{
 			// Factions are loaded on every spawn, before the faction is looked up by name.
 			FactionLoader.LoadFactions();
 
 			// Every formation starts with MissionIdle(2000); the switch replaces it for FlyPath
 			// and CombatAirPatrol, and Idle keeps it.
-			UniFlight flight = UniAircraftLoader.SpawnFormation(new FlightSpawn(spawnData.Name, spawnData.Aircraft, spawnData.Loadout, spawnData.FormationSize, position.position, position.rotation, spawnData.Stance, spawnData.RulesOfEngagement, spawnData.Skill, new MissionIdle(2000)), FactionLoader.GetFactionByName(spawnData.Faction));
+			UniFlight flight = UniAircraftLoader.SpawnFormation(new FlightSpawn(spawnData.Name, spawnData.Aircraft, spawnData.Loadout, spawnData.FormationSize, spawnPoint.position, spawnPoint.rotation, spawnData.Stance, spawnData.RulesOfEngagement, spawnData.Skill, new MissionIdle(2000)), FactionLoader.GetFactionByName(spawnData.Faction));
 
 			switch (spawnData.Mission)
 			{
