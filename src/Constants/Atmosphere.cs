@@ -10,7 +10,7 @@ namespace Falcon.Constants
         public const float kSpeedOfSound = 343;
         public const float kSpeedOfSoundAudio = 686; //2X Actual Speed because scene scale
 
-        private static AnimationCurve machAtAltitudeCurve;
+        private static AnimationCurve speedOfSoundAtAltitudeCurve;
         private static AnimationCurve densityAtAltitude;
         public static readonly float kAirDensityAtSeaLevel;
         private static AnimationCurve trueToIndicatedAtAltitudeCurve;
@@ -19,7 +19,7 @@ namespace Falcon.Constants
         {
             // Keys are altitude in feet and values are speed of sound in knots. Sea level is 661
             // kt, so 330 kt is about Mach 0.5.
-            machAtAltitudeCurve = new AnimationCurve(new Keyframe[]{
+            speedOfSoundAtAltitudeCurve = new AnimationCurve(new Keyframe[]{
                 new Keyframe(-15000,694),
                 new Keyframe(-10000,683),
                 new Keyframe(-5000,672),
@@ -72,7 +72,7 @@ namespace Falcon.Constants
 
             // Zero-weight tangents at every key. Values at the keys are unchanged, so the
             // sea-level density is still 1.225.
-            SmoothCurve(ref machAtAltitudeCurve);
+            SmoothCurve(ref speedOfSoundAtAltitudeCurve);
             SmoothCurve(ref densityAtAltitude);
             SmoothCurve(ref trueToIndicatedAtAltitudeCurve);
             // Must come after the curves are built. The Normalized methods divide by it.
@@ -89,17 +89,17 @@ namespace Falcon.Constants
 
         public static float SpeedOfSoundKtAtAltitudeFt(float altitudeFeet)
         {
-            return machAtAltitudeCurve.Evaluate(altitudeFeet);
+            return speedOfSoundAtAltitudeCurve.Evaluate(altitudeFeet);
         }
 
         public static float SpeedOfSoundKtAtAltitudeMeters(float altitudeMeters)
         {
-            return machAtAltitudeCurve.Evaluate(altitudeMeters * Units.MetersToFeet);
+            return speedOfSoundAtAltitudeCurve.Evaluate(altitudeMeters * Units.MetersToFeet);
         }
 
         public static float GetMachAtAltitudeMeters(float speedKnots, float altitudeMeters)
         {
-            return speedKnots / machAtAltitudeCurve.Evaluate(altitudeMeters * Units.MetersToFeet);
+            return speedKnots / speedOfSoundAtAltitudeCurve.Evaluate(altitudeMeters * Units.MetersToFeet);
         }
 
         public static float DensityAtAltitudeFeet(float feet)
