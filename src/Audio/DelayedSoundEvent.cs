@@ -1,3 +1,4 @@
+using Falcon.Constants;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -33,7 +34,7 @@ namespace Falcon.Audio
 
             // The bubble starts at zero on the first Update. After 2 s it is 1372 units wide, so a
             // camera 1000 units away hears it after about 1.46 s.
-            soundBubble += 686f * deltaTime;
+            soundBubble += Atmosphere.kSpeedOfSoundAudio * deltaTime;
 
             if (Falcon.Utilities.Maths.IsDistanceCloserThan(cameraPosition, SoundPosition, soundBubble))
             {

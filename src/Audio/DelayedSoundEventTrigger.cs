@@ -1,3 +1,4 @@
+using Falcon.Constants;
 using FMODUnity;
 using UnityEngine;
 using UnityEngine.Events;
@@ -53,7 +54,7 @@ namespace Falcon.Audio
 
             Vector3 listenerPos = FalconStudioListenerPro.Instance.Position;
 
-            soundBubble += 686f * Time.deltaTime;
+            soundBubble += Atmosphere.kSpeedOfSoundAudio * Time.deltaTime;
 
             // Needs FalconStudioListenerPro.Instance to exist, or this throws every frame.
             if (Falcon.Utilities.Maths.IsDistanceCloserThan(FalconStudioListenerPro.Instance.Position, transform.position, soundBubble))
