@@ -105,7 +105,7 @@ namespace Falcon.Controls
 
         public void Reset()
         {
-            StickAndRudder = (StickAndRudder)Vector3.zero;
+            StickAndRudder = Vector3.zero;
             Throttle = 0.5f;
             Afterburner = 0.0f;
             NozzleAnalog = 0.0f;

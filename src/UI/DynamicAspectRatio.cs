@@ -32,7 +32,7 @@ namespace Falcon.UI
 			height = Screen.height;
 			width = Screen.width;
 
-			float ratio = (float)width / (float)height;
+			float ratio = (float)width / height;
 			ratio = Mathf.Clamp(ratio, MinRatio, MaxRatio);
 			ratioFitter.aspectRatio = ratio;
 		}
