@@ -23,8 +23,8 @@ namespace Falcon.UI
             if (Camera.main != null)
             {
                 var pointerPosition = Input.mousePosition;
-                var clampedPointer = Camera.main.ScreenToWorldPoint(pointerPosition);
-                clampedPointer.z = 0;
+                var worldPointer = Camera.main.ScreenToWorldPoint(pointerPosition);
+                worldPointer.z = 0;
                 // Raw screen pixels go straight into anchoredPosition. This only lines up when
                 // anchored at the canvas's bottom-left at scale 1.
                 rect.anchoredPosition = pointerPosition;

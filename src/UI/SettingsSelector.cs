@@ -181,25 +181,25 @@ namespace Falcon.UI
             // ones are added.
             if (Dots.Count > 0)
             {
-                foreach (GameObject GO in Dots) 
+                foreach (GameObject dot in Dots) 
                 {
-                    Destroy(GO.gameObject);
+                    Destroy(dot.gameObject);
                 }
                 Dots.Clear();
             }
 
             for (int i = 0; i < Values.Count; i++)
             {
-                GameObject GO = Instantiate(DotPrefab, DotBar);
-                Dots.Add(GO);
+                GameObject dot = Instantiate(DotPrefab, DotBar);
+                Dots.Add(dot);
                 
                 if (i == SelectedIndex)
                 {
-                    GO.GetComponentInChildren<Image>().color = DotSelectedColor;
+                    dot.GetComponentInChildren<Image>().color = DotSelectedColor;
                 }
                 else
                 {
-                    GO.GetComponentInChildren<Image>().color = DotColor;
+                    dot.GetComponentInChildren<Image>().color = DotColor;
                 }
             }
         }
