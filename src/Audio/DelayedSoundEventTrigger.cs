@@ -57,7 +57,7 @@ namespace Falcon.Audio
             soundBubble += Atmosphere.kSpeedOfSoundAudio * Time.deltaTime;
 
             // Needs FalconStudioListenerPro.Instance to exist, or this throws every frame.
-            if (Falcon.Utilities.Maths.IsDistanceCloserThan(FalconStudioListenerPro.Instance.Position, transform.position, soundBubble))
+            if (Falcon.Utilities.Maths.IsDistanceCloserThan(listenerPos, transform.position, soundBubble))
             {
                 OnSoundHeard.Invoke();
 
