@@ -117,21 +117,21 @@ public class PilotProxy : MonoBehaviour
 		{
 			float thrustAcceleration = 12f * Mathf.Abs(Physics.gravity.y);
 			rigid.AddRelativeForce(Vector3.up * thrustAcceleration, ForceMode.Acceleration);
-			Vector3 levelForward = Vector3.ProjectOnPlane(base.transform.forward, Vector3.up);
+			Vector3 levelForward = Vector3.ProjectOnPlane(transform.forward, Vector3.up);
 			Quaternion target = Quaternion.LookRotation(levelForward, Vector3.up);
 			rigid.rotation = SmoothDamp.Rotate(rigid.rotation, target, 0.2f, Time.fixedDeltaTime);
 		}
 		if (EjectState == EjectionState.FreeFalling)
 		{
-			base.transform.up = SmoothDamp.Move(base.transform.up, -rigid.velocity, 0.01f, Time.fixedDeltaTime);
+			transform.up = SmoothDamp.Move(transform.up, -rigid.velocity, 0.01f, Time.fixedDeltaTime);
 		}
 		if (EjectState == EjectionState.OpenChute)
 		{
 			// Drag rises by 0.5 per second toward 1.6, so starting from 1 it reaches full drag in
 			// about 1.2 s instead of snapping open.
 			rigid.drag = Mathf.MoveTowards(rigid.drag, 1.6f, 0.5f * Time.fixedDeltaTime);
-			base.transform.up = SmoothDamp.Move(base.transform.up, -rigid.velocity, 0.12f, Time.fixedDeltaTime);
-			rigid.rotation = base.transform.rotation;
+			transform.up = SmoothDamp.Move(transform.up, -rigid.velocity, 0.12f, Time.fixedDeltaTime);
+			rigid.rotation = transform.rotation;
 			if (SingletonMonobehaviour<Falcon.World.Environment>.Instance != null)
 			{
 				// Wind shifts the position directly rather than adding force, so the drift does
@@ -149,46 +149,46 @@ public class PilotProxy : MonoBehaviour
 		switch (state)
 		{
 		case SeatedState.Cockpit:
-			Cockpit.SetActive(value: true);
-			Seated.SetActive(value: false);
-			Floating.SetActive(value: false);
-			Parachute.SetActive(value: false);
-			ParachuteFolded.SetActive(value: false);
-			Strings.SetActive(value: false);
-			Shadow.SetActive(value: false);
+			Cockpit.SetActive(true);
+			Seated.SetActive(false);
+			Floating.SetActive(false);
+			Parachute.SetActive(false);
+			ParachuteFolded.SetActive(false);
+			Strings.SetActive(false);
+			Shadow.SetActive(false);
 			break;
 		case SeatedState.Ejecting:
-			Cockpit.SetActive(value: false);
-			Seated.SetActive(value: true);
-			Floating.SetActive(value: false);
-			Parachute.SetActive(value: false);
-			ParachuteFolded.SetActive(value: false);
-			Strings.SetActive(value: false);
-			Shadow.SetActive(value: true);
-			PilotShadowMesh.SetActive(value: true);
-			ParachuteShadowMesh.SetActive(value: false);
+			Cockpit.SetActive(false);
+			Seated.SetActive(true);
+			Floating.SetActive(false);
+			Parachute.SetActive(false);
+			ParachuteFolded.SetActive(false);
+			Strings.SetActive(false);
+			Shadow.SetActive(true);
+			PilotShadowMesh.SetActive(true);
+			ParachuteShadowMesh.SetActive(false);
 			break;
 		case SeatedState.ParachuteFolded:
-			Cockpit.SetActive(value: false);
-			Seated.SetActive(value: false);
-			Floating.SetActive(value: true);
-			Parachute.SetActive(value: false);
-			ParachuteFolded.SetActive(value: true);
-			Strings.SetActive(value: false);
-			Shadow.SetActive(value: true);
-			PilotShadowMesh.SetActive(value: true);
-			ParachuteShadowMesh.SetActive(value: false);
+			Cockpit.SetActive(false);
+			Seated.SetActive(false);
+			Floating.SetActive(true);
+			Parachute.SetActive(false);
+			ParachuteFolded.SetActive(true);
+			Strings.SetActive(false);
+			Shadow.SetActive(true);
+			PilotShadowMesh.SetActive(true);
+			ParachuteShadowMesh.SetActive(false);
 			break;
 		case SeatedState.Parachute:
-			Cockpit.SetActive(value: false);
-			Seated.SetActive(value: false);
-			Floating.SetActive(value: true);
-			Parachute.SetActive(value: true);
-			ParachuteFolded.SetActive(value: false);
-			Strings.SetActive(value: true);
-			Shadow.SetActive(value: true);
-			PilotShadowMesh.SetActive(value: false);
-			ParachuteShadowMesh.SetActive(value: true);
+			Cockpit.SetActive(false);
+			Seated.SetActive(false);
+			Floating.SetActive(true);
+			Parachute.SetActive(true);
+			ParachuteFolded.SetActive(false);
+			Strings.SetActive(true);
+			Shadow.SetActive(true);
+			PilotShadowMesh.SetActive(false);
+			ParachuteShadowMesh.SetActive(true);
 			break;
 		}
 	}
@@ -201,8 +201,8 @@ public class PilotProxy : MonoBehaviour
 	public async UniTaskVoid Eject(Vector3 startVelocity)
 	{
 		// Detached from its parent and reset to unit scale before physics takes over.
-		base.transform.SetParent(null);
-		base.transform.localScale = Vector3.one;
+		transform.SetParent(null);
+		transform.localScale = Vector3.one;
 		Collider.enabled = true;
 		SmartScaling.enabled = true;
 		rigid.isKinematic = false;
@@ -232,7 +232,7 @@ public class PilotProxy : MonoBehaviour
 	/// </summary>
 	private void OnCollisionEnter(Collision collision)
 	{
-		UnityEngine.Object.Destroy(base.gameObject);
+		UnityEngine.Object.Destroy(gameObject);
 	}
 }
 }

@@ -89,9 +89,9 @@ public class WingDamage : MonoBehaviour, IAutoReferenceAssignable
 			if (damageCounter > 0f)
 			{
 				int damageAmount = Mathf.CeilToInt(damageCounter);
-				DamageSource damageSource = new DamageSource(damageAmount, int.MaxValue, 0, 0, null, Hitbox, base.transform.position, isHorizontalAttack: false, "World");
+				DamageSource damageSource = new DamageSource(damageAmount, int.MaxValue, 0, 0, null, Hitbox, transform.position, isHorizontalAttack: false, "World");
 				damage.ApplyDamageFromImpact(damageSource);
-				Debug.Log($"{ownShip.name}:{base.name}: DAMAGE OVER TIME FOR {damageCounter}");
+				Debug.Log($"{ownShip.name}:{name}: DAMAGE OVER TIME FOR {damageCounter}");
 				damageCounter = 0f;
 			}
 			applyDamageCountdown = ApplyDamageDelay;
@@ -135,7 +135,7 @@ public class WingDamage : MonoBehaviour, IAutoReferenceAssignable
 			{
 				ChildWing.DestroyWing();
 			}
-			base.transform.SetParent(null);
+			transform.SetParent(null);
 			OnWingDestroyed.Invoke();
 			this.OnWingDestroyedAction?.Invoke();
 			ownShip.ApplyLostMassDamage(Mass);
@@ -144,7 +144,7 @@ public class WingDamage : MonoBehaviour, IAutoReferenceAssignable
 				ownShip.ApplyControlDamage(physicsDamage.Control, physicsDamage.ControlDamage);
 				ownShip.ApplyWingDamage(physicsDamage.Wing, physicsDamage.WingAreaDamage);
 			}
-			UnityEngine.Object.Destroy(base.gameObject);
+			UnityEngine.Object.Destroy(gameObject);
 		}
 	}
 
@@ -193,12 +193,12 @@ public class WingDamage : MonoBehaviour, IAutoReferenceAssignable
 		if (damage == null)
 		{
 			damage = GetComponent<Damageable>();
-			AutoAssign.Log(base.gameObject, base.name, "Damage");
+			AutoAssign.Log(gameObject, name, "Damage");
 		}
 		if (Hitbox == null)
 		{
 			Hitbox = GetComponent<Collider>();
-			AutoAssign.Log(base.gameObject, base.name, "Hitbox");
+			AutoAssign.Log(gameObject, name, "Hitbox");
 		}
 		if (PhysicsCollider == null)
 		{
@@ -207,7 +207,7 @@ public class WingDamage : MonoBehaviour, IAutoReferenceAssignable
 				if (collider.gameObject.layer == LayerIDs.Physics.ID)
 				{
 					PhysicsCollider = collider;
-					AutoAssign.Log(base.gameObject, collider.name, "PhysicsCollider");
+					AutoAssign.Log(gameObject, collider.name, "PhysicsCollider");
 					break;
 				}
 			}
